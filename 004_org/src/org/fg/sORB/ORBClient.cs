@@ -1,0 +1,176 @@
+using System;
+using System.Collections;
+
+namespace org.fg.sORB{
+	public class ORBClient
+	{
+		private string mHostname;
+		private int mPort;
+
+		private Hashtable mConnections = Hashtable.Synchronized(new Hashtable());
+
+		public ORBClient(string hostname, int port)
+		{
+			mHostname=hostname;
+			mPort=port;
+		}
+
+		public ORBObject createRemoteObject(string className){
+
+			ORBObject remote = null;
+
+			CreateObject createCommand = new CreateObject();
+			createCommand.mClassname = className;
+
+			ORBConnection connection = getConnectionForHostAndPort(mHostname,mPort);
+
+			connection.mSer.writeObject(createCommand);
+			connection.mSer.endDataStructure();
+			connection.mSer.flush();
+			
+			FGSerializeable response = connection.mDes.readObject();
+			connection.mDes.endDataStructure();
+
+			if(response.GetType() == Type.GetType("org.fg.sORB.FGException"))
+			{
+                Logger.ErrorMsg(Logger.Tags.ORB_CL_EX, "org.fg.sORB.FGException: 1", null, null);
+				throw (FGException) response;
+			}
+			
+			IOR ior = (IOR)response;
+			
+			IOR.mHostname = connection.mHostname;
+			IOR.mPort = connection.mPort;
+
+			remote = new ORBObject(this, ior);
+
+			return remote;
+		}
+
+		private ORBConnection getConnectionForIOR(IOR ior){
+			return getConnectionForHostAndPort(IOR.mHostname, IOR.mPort);
+		}
+					 
+
+		private ORBConnection getConnectionForHostAndPort(string hostname, int port)
+		{
+			string key=hostname+":"+port;
+			ORBConnection connection = (ORBConnection) mConnections[key];
+
+			if(connection==null)
+			{
+				connection = new ORBConnection(hostname,port);
+				mConnections.Add(key,connection);
+			}
+
+			return connection;
+		}
+
+		public FGSerializeable invokeRemotely(ORBObject proxy, string methodName, FGSerializeable argument){
+
+			Invoke invokeCommand = new Invoke();
+
+			invokeCommand.mMethodname = methodName;
+			invokeCommand.mArgument = argument;
+			invokeCommand.mObjectIOR = proxy.mIOR;
+
+			ORBConnection connection = getConnectionForIOR(proxy.mIOR);
+
+			connection.mSer.writeObject(invokeCommand);
+			connection.mSer.endDataStructure();
+			connection.mSer.flush();
+
+			FGSerializeable response = connection.mDes.readObject();
+			connection.mDes.endDataStructure();
+
+			if(response.GetType()== Type.GetType("org.fg.sORB.FGException"))
+			{
+                Logger.ErrorMsg(Logger.Tags.ORB_CL_EX, "org.fg.sORB.FGException: 2", null, null);
+				throw (FGException) response;
+			}
+
+			return response;
+		}
+
+        public FGSerializeable invokeLogOnRemotely(ORBObject proxy, string methodName, FGSerializeable argument, string md5Key)
+        {
+
+            Invoke invokeCommand = new Invoke();
+
+            invokeCommand.mMethodname = methodName;
+            invokeCommand.mArgument = argument;
+            invokeCommand.mObjectIOR = proxy.mIOR;
+
+            ORBConnection connection = getConnectionForIOR(proxy.mIOR);
+
+            connection.mSer.writeObject(invokeCommand);
+            connection.mSer.endDataStructure();
+            connection.mSer.flush();
+
+            FGSerializeable response = connection.mDes.readObject();
+            connection.mDes.endDataStructure();
+
+            if (response.GetType() == Type.GetType("org.fg.sORB.FGException"))
+            {
+                Logger.ErrorMsg(Logger.Tags.ORB_CL_EX, "org.fg.sORB.FGException: 2", null, null);
+                throw (FGException)response;
+            }
+
+            if (response is serwer.test.LoginResponse)
+                connection.mStream.AllowEncryptDecrypt(md5Key);
+
+            return response;
+        }
+
+		private void changeRefCount(IOR ior, int refDelta){
+
+			ChangeRefCount refCommand = new ChangeRefCount();
+
+			refCommand.mRefDelta = refDelta;
+			refCommand.mIOR = ior;
+
+			ORBConnection connection = getConnectionForIOR(ior);
+
+			connection.mSer.writeObject(refCommand);
+			connection.mSer.endDataStructure();
+			connection.mSer.flush();
+
+			FGSerializeable response = connection.mDes.readObject();
+			connection.mDes.endDataStructure();
+
+			if(response.GetType() == Type.GetType("org.fg.sORB.FGException"))
+			{
+                Logger.ErrorMsg(Logger.Tags.ORB_CL_EX, "org.fg.sORB.FGException: 3", null, null);
+				throw (FGException) response;
+			}
+		}
+
+		public void copy(IOR ior){
+			changeRefCount(ior, 1);
+		}
+
+		public void release(IOR ior){
+			changeRefCount(ior, -1);
+		}
+
+		public void disConnect(){
+
+			foreach(System.Collections.DictionaryEntry entry in mConnections){
+		
+				ORBConnection db = (ORBConnection)entry.Value;
+
+				db.mSer.writeObject(new EndSession());
+
+				db.mSer.flush();
+
+				db.mSer = null;
+				db.mDes = null;
+				db.Dispose();
+				db.mTcpClient.Close();
+				db.mTcpClient = null;
+
+
+			}
+		}
+	}
+}

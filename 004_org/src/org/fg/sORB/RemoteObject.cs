@@ -1,0 +1,12 @@
+namespace org.fg.sORB{
+	public class RemoteObject
+	{
+		public object mImplementor;
+		public int mRefCount;
+
+		public RemoteObject()
+		{
+
+		}
+	}
+}
