@@ -1,7 +1,7 @@
 using System;
 using System.Net.Sockets;
 using System.IO;
-using SerwerWspolneNamespace.Kryptografia;
+using static SerwerWspolneNamespace.Kryptografia;
 using org.fg.sORB;
 using System.Security.Cryptography;
 

@@ -42,7 +42,12 @@ namespace org.fg.sORB
             REMOTE_OB_EX,
             LICENCJA_EX,
             CREATE_DB,
-            SER_DESER
+            SER_DESER,
+            INFO,
+            SEND,
+            KONTROLER_KLIENT_SERWER,
+            SFERA,
+            BLAD_SESJI
         };
 
         public static string TagToString(Tags tag)
@@ -107,6 +112,16 @@ namespace org.fg.sORB
                     return "PDA";
                 case Tags.CREATE_DB:
                     return "C_DB_EX";
+                case Tags.INFO:
+                    return "INFO";
+                case Tags.SEND:
+                    return "SEND";
+                case Tags.KONTROLER_KLIENT_SERWER:
+                    return "KONTROLER";
+                case Tags.SFERA:
+                    return "SFERA";
+                case Tags.BLAD_SESJI:
+                    return "SESJA_EX";
                 case Tags.BRAK:
                     return "";
             }
@@ -137,7 +152,7 @@ namespace org.fg.sORB
             wlaczony = true;
         }
 
-        public static void ErrorMsg(Tags tag, string additionalMessage, Exception e, string id_PDA)
+        public static void ErrorMsg(Tags tag, string additionalMessage, Exception e = null, string id_PDA = null)
         {
             lock (flag)
             {
