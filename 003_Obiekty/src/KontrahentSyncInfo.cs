@@ -16,7 +16,10 @@ namespace Obiekty
         {
             nowyLubZmieniony = 0,
             usuniety = 1,
-            koniecZmian = 3
+            koniecZmian = 3,
+            dod = nowyLubZmieniony,
+            usu = usuniety,
+            nieok = koniecZmian
         }
 
         #endregion

@@ -16,7 +16,11 @@ namespace Obiekty
             nowyLubZmieniony = 0,
             usuniety = 1,
             zmianaIlosci = 2,
-            koniecZmian = 3
+            koniecZmian = 3,
+            TowarZmieniony = nowyLubZmieniony,
+            TowarIstniejacyUsuniety = usuniety,
+            TowarIstniejacyAktualizacjaStanu = zmianaIlosci,
+            BrakMoreTowarowDoAktualizacji = koniecZmian
         }
 
         #endregion

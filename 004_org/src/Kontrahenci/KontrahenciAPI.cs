@@ -8,7 +8,7 @@ namespace Kontrahenci
     using System.Text;
     using InsERT;
     using libraryForClientAndServer;
-    using libraryForClientAndServer.Global;
+    using static libraryForClientAndServer.Global;
     using Obiekty;
     using SerwerWspolneNamespace;
     using SubiektGTDatabase;
@@ -599,7 +599,8 @@ namespace Kontrahenci
                             tel.Usun();
                             // Each COM wrapper is released right after use, so objects are not
                             // kept alive until garbage collection.
-                            System.Runtime.InteropServices.Marshal.ReleaseComObject(tel);
+                            if (System.Runtime.InteropServices.Marshal.IsComObject(tel))
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(tel);
                         }
 
                         if (k.Telefony != null)
@@ -627,7 +628,8 @@ namespace Kontrahenci
                                 }
 
                                 telefon.Podstawowy = tel.Domyslny;
-                                System.Runtime.InteropServices.Marshal.ReleaseComObject(telefon);
+                                if (System.Runtime.InteropServices.Marshal.IsComObject(telefon))
+                                    System.Runtime.InteropServices.Marshal.ReleaseComObject(telefon);
                             }
 
                         // Unlike AddKontrahent, this leaves REGON, discounts, price level, group,
@@ -645,7 +647,8 @@ namespace Kontrahenci
                             pracownik.Imie = k.PodstawowyPracownikImie;
                             pracownik.Nazwisko = k.PodstawowyPracownikNazwisko;
                             pracownik.Podstawowy = true;
-                            System.Runtime.InteropServices.Marshal.ReleaseComObject(pracownik);
+                            if (System.Runtime.InteropServices.Marshal.IsComObject(pracownik))
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(pracownik);
                         }
 
                         if (k.RodzajKontaktu != -1)

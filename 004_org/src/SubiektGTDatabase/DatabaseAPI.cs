@@ -4,7 +4,7 @@ namespace SubiektGTDatabase
   using System.Text;
   using System.Data.SqlClient;
   using System.Data;
-  using libraryForClientAndServer.Global;
+  using static libraryForClientAndServer.Global;
   using libraryForClientAndServer.serwer;
   using StaleMobilnySubiekt = SerwerWspolneNamespace.StaleMobilnySubiekt;
   using libraryForClientAndServer;
@@ -39,6 +39,55 @@ namespace SubiektGTDatabase
     private string tablicaTriggerTableName;
     private string tablicaTriggerKeyName;
     private string tablicaTriggerModtimeName;
+
+    /// <summary>
+    /// Sesja operatora userId w bazie subject. Wczytuje kase, nazwe i magazyn operatora; przy ciagle
+    /// otwiera sesje od razu, raz na cale zycie obiektu.
+    /// </summary>
+    public DatabaseAPI(string server, string subject, string imie, string nazwisko, int userId, string passEncoded, string plainPass, bool ciagle)
+    {
+      this.server = server;
+      this.subject = subject;
+      this.podmiot = subject;
+      this.userImie = imie;
+      this.userNazwisko = nazwisko;
+      this.userId = userId;
+      this.userIdentId = userId;
+      this.userPasswordEncoded = passEncoded;
+      this.userPlainPassword = plainPass;
+      this.tablicaTriggerTableName = "ms_ZmianySlownikow";
+      this.tablicaTriggerKeyName = "msz_Tablica";
+      this.tablicaTriggerModtimeName = "msz_CzasZmiany";
+      this.ca = new ConnectionAPI();
+      this.notDisposed = true;
+      this.UpdateUserInfo();
+      this.userIdent = this.nazwaOperatora;
+      this.magazynId = this.WczytajMagazyn();
+      this.ciagleOdpalona = ciagle;
+      if (ciagle)
+        this.OdpalSferePrivate();
+    }
+
+    /// <summary>
+    /// Magazyn operatora (pd_Uzytkownik.uz_IdMagazyn) albo BrakValue, gdy operator go nie ma.
+    /// </summary>
+    private int WczytajMagazyn()
+    {
+      SqlConnection connection;
+      SqlCommand command;
+      this.ca.AcquireConnectionAndCommand(this.podmiot, out connection, out command);
+      try
+      {
+        command.CommandText = "SELECT uz_IdMagazyn FROM pd_Uzytkownik WHERE uz_Id = @uzId";
+        command.Parameters.AddWithValue("@uzId", this.userIdentId);
+        object value = command.ExecuteScalar();
+        return value == null || value is System.DBNull ? BrakValue : (int) value;
+      }
+      finally
+      {
+        this.ca.ReleaseConnectionAndCommand(ref connection, ref command);
+      }
+    }
 
     public InsERT.Subiekt Sgt
     {
@@ -185,17 +234,17 @@ namespace SubiektGTDatabase
       // session.
       try
       {
-        if (this.kontrahenci != null)
+        if (this.kontrahenci != null && System.Runtime.InteropServices.Marshal.IsComObject((object) this.kontrahenci))
           System.Runtime.InteropServices.Marshal.ReleaseComObject((object) this.kontrahenci);
-        if (this.suDokumenty != null)
+        if (this.suDokumenty != null && System.Runtime.InteropServices.Marshal.IsComObject((object) this.suDokumenty))
           System.Runtime.InteropServices.Marshal.ReleaseComObject((object) this.suDokumenty);
-        if (this.finManager != null)
+        if (this.finManager != null && System.Runtime.InteropServices.Marshal.IsComObject((object) this.finManager))
           System.Runtime.InteropServices.Marshal.ReleaseComObject((object) this.finManager);
-        if (this.danePodmiotu != null)
+        if (this.danePodmiotu != null && System.Runtime.InteropServices.Marshal.IsComObject((object) this.danePodmiotu))
           System.Runtime.InteropServices.Marshal.ReleaseComObject((object) this.danePodmiotu);
-        if (this.kontrahenciManager != null)
+        if (this.kontrahenciManager != null && System.Runtime.InteropServices.Marshal.IsComObject((object) this.kontrahenciManager))
           System.Runtime.InteropServices.Marshal.ReleaseComObject((object) this.kontrahenciManager);
-        if (this.suDokumentyManager != null)
+        if (this.suDokumentyManager != null && System.Runtime.InteropServices.Marshal.IsComObject((object) this.suDokumentyManager))
           System.Runtime.InteropServices.Marshal.ReleaseComObject((object) this.suDokumentyManager);
         if (this.sgt != null)
           this.sgt.Zakoncz();
@@ -347,7 +396,7 @@ namespace SubiektGTDatabase
       }
       catch (System.Exception ex)
       {
-        org.fg.sORB.Logger.ErrorMsg(org.fg.sORB.Logger.Tags.CREATE_DB, "CreateModTimeTable", ex, (object[]) null);
+        org.fg.sORB.Logger.ErrorMsg(org.fg.sORB.Logger.Tags.CREATE_DB, "CreateModTimeTable", ex, null);
       }
       finally
       {
@@ -484,7 +533,7 @@ namespace SubiektGTDatabase
       }
       else
       {
-        org.fg.sORB.Logger.ErrorMsg(org.fg.sORB.Logger.Tags.DBAPI_EXCEPTION, "CreateUpdateTrigger", (System.Exception) null, (object[]) null);
+        org.fg.sORB.Logger.ErrorMsg(org.fg.sORB.Logger.Tags.DBAPI_EXCEPTION, "CreateUpdateTrigger", (System.Exception) null, null);
         throw new System.ArgumentException();
       }
     }
@@ -552,7 +601,7 @@ namespace SubiektGTDatabase
       }
       else
       {
-        org.fg.sORB.Logger.ErrorMsg(org.fg.sORB.Logger.Tags.DBAPI_EXCEPTION, "CreateDeleteTrigger", (System.Exception) null, (object[]) null);
+        org.fg.sORB.Logger.ErrorMsg(org.fg.sORB.Logger.Tags.DBAPI_EXCEPTION, "CreateDeleteTrigger", (System.Exception) null, null);
         throw new System.ArgumentException();
       }
     }

@@ -46,7 +46,8 @@ namespace serwer
                         }
                         finally
                         {
-                            Marshal.ReleaseComObject(scr);
+                            if (Marshal.IsComObject(scr))
+                                Marshal.ReleaseComObject(scr);
                             if (conn != null)
                                 conn.Close();
                         }
@@ -271,7 +272,8 @@ namespace serwer
                 }
                 finally
                 {
-                    Marshal.ReleaseComObject(scr);
+                    if (Marshal.IsComObject(scr))
+                        Marshal.ReleaseComObject(scr);
                     if (conn != null)
                         conn.Close();
                 }
@@ -311,7 +313,8 @@ namespace serwer
                 }
                 finally
                 {
-                    Marshal.ReleaseComObject(scr);
+                    if (Marshal.IsComObject(scr))
+                        Marshal.ReleaseComObject(scr);
                     if (conn != null)
                         try
                         {

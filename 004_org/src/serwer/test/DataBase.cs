@@ -1,4 +1,3 @@
-using DrameLor.GT100;
 using Kontrahenci;
 using Towary;
 using Sprzedaz;

@@ -3,9 +3,8 @@ using System.Linq;
 using System.Text;
 using System.Collections.Generic;
 using System.Threading;
-using DrameLor.GT100;
 using org.fg.sORB;
-using libraryForClientAndServer.Global;
+using static libraryForClientAndServer.Global;
 using libraryForClientAndServer;
 using System.Data;
 

@@ -5,12 +5,11 @@ using System.Collections;
 using System.Threading;
 using Common;
 using serwer.test;
-using Kernel;
 using System.Reflection;
 using APIUzytkownikow;
 using SubiektGTDatabase;
 using DbManLib;
-using SerwerWspolneNamespace.Kryptografia;
+using static SerwerWspolneNamespace.Kryptografia;
 using libraryForClientAndServer;
 
 namespace org.fg.sORB
@@ -450,7 +449,7 @@ namespace org.fg.sORB
                         if (objectInstance == null)
                         {
                             Logger.ErrorMsg(Logger.Tags.OTHER, "object Index invalid", null, id);
-                            Object retVal = new FGException("object Index invalid");
+                            FGSerializeable retVal = new FGException("object Index invalid");
 
                             serializer.writeObject(retVal);
                         }
@@ -462,7 +461,7 @@ namespace org.fg.sORB
                             if (method == null)
                             {
                                 Logger.ErrorMsg(Logger.Tags.OTHER, "method not existent for this object", null, id);
-                                Object retVal = new FGException("method not existent for this object");
+                                FGSerializeable retVal = new FGException("method not existent for this object");
 
                                 serializer.writeObject(retVal);
                             }

@@ -1,0 +1,72 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Threading;
+using libraryForClientAndServer;
+using org.fg.sORB;
+using poczta;
+using SerwerWspolneNamespace;
+using Xunit;
+
+public class PocztaTests : IClassFixture<BazaTestowa>
+{
+    private readonly BazaTestowa baza;
+
+    public PocztaTests(BazaTestowa baza)
+    {
+        this.baza = baza;
+        Global.Parametry = baza.Parametry();
+    }
+
+    private static DataRow[] Wiersze() { return DokumentyEmail.GetPocztaForGrid().Select("", "ID"); }
+
+    [Fact]
+    public void KolejkaMaili()
+    {
+        StaleMobilnySubiekt.MobilnySubiektStartUpFile = Path.GetTempFileName();
+        DokumentyEmail.Initialize();
+        DokumentyEmail.WyslijDokument(1, "Firma O'Neil", "jan@example.com", "FS 1/2026", "Magazyn", "2026-12-14", "", "1");
+        DokumentyEmail.WyslijDokument(2, "Hurt", "zly-adres", "FS 2/2026", "Magazyn", "2026-12-14", "", "1");
+        DataRow[] maile = Wiersze();
+        Assert.Equal(2, maile.Length);
+        Assert.Equal("Firma O'Neil", maile[0]["Kontrahent"]);
+        Assert.Equal("zly-adres", maile[1]["Adres e-mail"]);
+
+        // Watek wysylki zapisuje blad przy kazdym mailu bez pliku wydruku.
+        Global.Parametry.MailEnabled = true;
+        Global.Parametry.MailFrom = "serwer@example.com";
+        Global.Parametry.MailSmtpHost = "127.0.0.1";
+        Global.Parametry.MailPort = 25;
+        Global.Parametry.MailUser = "serwer";
+        DokumentyEmail.ApplyNewSettings(Global.Parametry);
+        for (int i = 0; i < 100 && Wiersze()[1]["error"] is DBNull; i++)
+            Thread.Sleep(100);
+        DokumentyEmail.Stop();
+        maile = Wiersze();
+        Assert.Contains("Niepoprawny format", (string)maile[1]["error"]);
+        Assert.Contains("Brak pliku wydruku", (string)maile[0]["error"]);
+
+        int pierwszy = (int)maile[0]["ID"], drugi = (int)maile[1]["ID"];
+        DokumentyEmail.ResetujBlad(pierwszy);
+        Assert.IsType<DBNull>(Wiersze()[0]["error"]);
+        Assert.IsType<string>(Wiersze()[1]["error"]);
+        DokumentyEmail.ZmienAdres(drugi, "anna@example.com");
+        Assert.Equal("anna@example.com", Wiersze()[1]["Adres e-mail"]);
+        Assert.IsType<DBNull>(Wiersze()[1]["error"]);
+
+        DokumentyEmail.UsunEmail(pierwszy);
+        Assert.Equal(drugi, (int)Wiersze()[0]["ID"]);
+        DokumentyEmail.UsunWszystko();
+        Assert.Empty(Wiersze());
+    }
+
+    [Fact]
+    public void BladBazyJestLogowanyIRzucany()
+    {
+        StaleMobilnySubiekt.Error_file = Path.GetTempFileName();
+        Logger.WlaczLogowanie();
+        Global.Parametry.Podmiot = "BrakTakiejBazy";
+        Assert.ThrowsAny<Exception>(() => DokumentyEmail.Initialize());
+        Assert.Contains("C_DB_EX", File.ReadAllText(StaleMobilnySubiekt.Error_file));
+    }
+}
