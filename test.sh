@@ -6,4 +6,4 @@ export MONO_IOMAP=all
 pg_ctlcluster 15 main status >/dev/null 2>&1 && pg_was_up=1 || pg_was_up=0
 bash stubs/SqlServer/start.sh
 trap 'bash stubs/SqlServer/stop.sh; [ $pg_was_up = 1 ] || pg_ctlcluster 15 main stop' EXIT
-dotnet test tests/Server.Tests
+xvfb-run -a dotnet test tests/Server.Tests

@@ -268,7 +268,7 @@ namespace MobilnySubiektSerwer
                 Tools.checkIfInformationTableExist();
                 #endregion
                 Licencja.RefreshLicenseAndTryRunApp(Global.Parametry.Podmiot);
-                poczta.DokumentyEmail2.Instancja.Start();
+                poczta.DokumentyEmail.Initialize();
                 DataTable userIdPdaCecha = GlobalConnections.users.listaUzytkownikowPodmiotu(Global.Parametry.Podmiot);
                 // The map is cleared before it is filled, so a restart from Konfiguruj does not
                 // keep stale devices. Hashtable.Add throws on a duplicate ID_PDA, which aborts
@@ -409,7 +409,7 @@ namespace MobilnySubiektSerwer
                 }
             }
             //3. konczymy z mail watkiem
-            poczta.DokumentyEmail2.Instancja.Zakoncz();
+            poczta.DokumentyEmail.Zakoncz();
         }
         #endregion
 
@@ -576,43 +576,43 @@ namespace MobilnySubiektSerwer
         }
         #endregion
         #region zarządzanie pocztą
-        public List<WiadomoscEmail> Maile_GetPocztaForGrid()
+        public DataTable Maile_GetPocztaForGrid()
         {
-            return poczta.DokumentyEmail2.Instancja.PocztaNiewyslana;
+            return poczta.DokumentyEmail.GetPocztaForGrid();
         }
         public void Maile_Stop()
         {
-            poczta.DokumentyEmail2.Instancja.Stop();
+            poczta.DokumentyEmail.Stop();
         }
 
         public void Maile_AplikujZmiany(Parameters parametry)
         {
-            poczta.DokumentyEmail2.Instancja.ApplyNewSettings(parametry);
+            poczta.DokumentyEmail.ApplyNewSettings(parametry);
         }
 
         public void Maile_ResetujBlad(int id)
         {
-            poczta.DokumentyEmail2.Instancja.ResetujBlad(id);
+            poczta.DokumentyEmail.ResetujBlad(id);
         }
 
         public void Maile_ResetujWszystkieBledy()
         {
-            poczta.DokumentyEmail2.Instancja.ResetujWszystkieBledy();
+            poczta.DokumentyEmail.ResetujWszystkieBledy();
         }
 
         public void Maile_ZmienAdres(int id, string adres)
         {
-            poczta.DokumentyEmail2.Instancja.ZmienAdres(id, adres);
+            poczta.DokumentyEmail.ZmienAdres(id, adres);
         }
 
         public void Maile_UsunEmail(int id)
         {
-            poczta.DokumentyEmail2.Instancja.UsunEmail(id);
+            poczta.DokumentyEmail.UsunEmail(id);
         }
 
         public void Maile_UsunWszystkie()
         {
-            poczta.DokumentyEmail2.Instancja.UsunWszystko();
+            poczta.DokumentyEmail.UsunWszystko();
         }
 	
 		#endregion

@@ -186,7 +186,7 @@ namespace MobilnySubiektSerwer
                                     ((LoginResponse)result).Time = time;
                                     ((LoginResponse)result).GUID = libraryForClientAndServer.Global.Parametry.PodmiotGUID;
                                     ((LoginResponse)result).IdMagazynu = (int)user.Rows[0]["IdMagazynu"];
-                                    ((LoginResponse)result).EmailOK = poczta.DokumentyEmail2.Instancja.SkonfigurowanaPoczta;
+                                    ((LoginResponse)result).EmailOK = poczta.DokumentyEmail.SkonfigurowanaPoczta();
                                     ((LoginResponse)result).CechaKh = GetCechaID(tempId_pda);
                                     ((LoginResponse)result).Blokada = (int)user.Rows[0]["blokada"];
                                 }
@@ -261,7 +261,7 @@ namespace MobilnySubiektSerwer
                         ((LoginResponse)result).Time = time;
                         ((LoginResponse)result).GUID = libraryForClientAndServer.Global.Parametry.PodmiotGUID;
                         ((LoginResponse)result).IdMagazynu = (int)user.Rows[0]["IdMagazynu"];
-                        ((LoginResponse)result).EmailOK = poczta.DokumentyEmail2.Instancja.SkonfigurowanaPoczta;
+                        ((LoginResponse)result).EmailOK = poczta.DokumentyEmail.SkonfigurowanaPoczta();
                         ((LoginResponse)result).CechaKh = GetCechaID(tempId_pda);
                         ((LoginResponse)result).Blokada = (int)user.Rows[0]["blokada"];
                     }
@@ -769,7 +769,7 @@ namespace MobilnySubiektSerwer
             try
             {
                 Response res = new Response();
-                res.addArgument(poczta.DokumentyEmail2.Instancja.SkonfigurowanaPoczta);
+                res.addArgument(poczta.DokumentyEmail.SkonfigurowanaPoczta());
                 return res;
             }
             catch (Exception e)

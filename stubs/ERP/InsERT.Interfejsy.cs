@@ -3,6 +3,7 @@
 // InsERT.Obiekty.cs implements them. Only the members the project calls are declared. A VARIANT
 // is an object; a dictionary VARIANT takes an int id or unchecked((SlownikEnum)int.MinValue)
 // for "none".
+using System;
 using System.Collections;
 using System.Runtime.InteropServices;
 
@@ -85,16 +86,105 @@ namespace InsERT
         object Wczytaj(string symbol);
     }
 
+    public enum FormatWydrukuEnum
+    {
+        gtaFormatTekst = 1,
+        gtaFormatPdf = 2
+    }
+
     public interface SuDokumenty
     {
+        /// <summary>Returns a new, unsaved SuDokument of this type (dok_Typ).</summary>
+        object Dodaj(int typ);
+        /// <summary>Prints the saved documents (dok_Id), one after another, to one file.</summary>
+        void DrukujDoPliku(object[] idy, string plik, FormatWydrukuEnum format, bool kopia);
     }
 
     public interface SuDokumentyManager
     {
+        SuDokument DodajDokument(int typ);
+        void DrukujDoPliku(object[] idy, string plik, FormatWydrukuEnum format, bool kopia);
     }
 
     public interface FinManager
     {
+        /// <summary>Returns a new, unsaved cash receipt (KP) of this cash desk.</summary>
+        DokumentKasowy DodajKP(object kasaId);
+    }
+
+    /// <summary>A sales or warehouse document being issued. Ids are VARIANTs (int).</summary>
+    public interface SuDokument
+    {
+        int Podtyp { set; }
+        object KontrahentId { set; }
+        object OdbiorcaId { set; }
+        object MagazynId { set; }
+        /// <summary>Unset: the next free number of the type, extension and year.</summary>
+        int Numer { set; }
+        string Rozszerzenie { set; }
+        DateTime DataWystawienia { set; }
+        DateTime DataSprzedazy { set; }
+        int Status { set; }
+        string Tytul { set; }
+        string Podtytul { set; }
+        string MiejsceWystawienia { set; }
+        string Uwagi { set; }
+        object KategoriaId { set; }
+        object PoziomCenyId { set; }
+        bool LiczonyOdCenNetto { set; }
+        decimal PlatnoscGotowkaKwota { set; }
+        decimal PlatnoscKredytKwota { set; }
+        DateTime PlatnoscKredytTermin { set; }
+        string Odebral { set; }
+        string Wystawil { set; }
+        object OperatorId { set; }
+        SuPozycje Pozycje { get; }
+        /// <summary>dok_Id once saved, 0 before.</summary>
+        object Identyfikator { get; }
+        string NumerPelny { get; }
+        decimal WartoscNetto { get; }
+        decimal WartoscBrutto { get; }
+        void Zapisz();
+        void Zamknij();
+    }
+
+    public interface SuPozycje
+    {
+        int Liczba { get; }
+        /// <summary>Adds a position of the product tw_Id; returns it as a SuPozycja.</summary>
+        object Dodaj(object towarId);
+    }
+
+    public interface SuPozycja
+    {
+        decimal IloscJm { set; }
+        string Jm { set; }
+        decimal RabatProcent { set; }
+        decimal CenaNettoPrzedRabatem { set; }
+        decimal CenaBruttoPrzedRabatem { set; }
+        /// <summary>Unset: the product's sales VAT rate.</summary>
+        object VatId { set; }
+    }
+
+    /// <summary>A cash receipt being issued.</summary>
+    public interface DokumentKasowy
+    {
+        object KontrahentId { set; }
+        DateTime DataWystawienia { set; }
+        decimal Kwota { set; }
+        string Tytulem { set; }
+        string Opis { set; }
+        string Wplacil { set; }
+        string Wystawil { set; }
+        object KategoriaId { set; }
+        /// <summary>The receivable (nzf_Id) the receipt pays.</summary>
+        object NaleznoscId { set; }
+        object Identyfikator { get; }
+        string NumerPelny { get; }
+        /// <summary>The part of the amount that paid the receivable, after Zapisz.</summary>
+        decimal KwotaRozliczona { get; }
+        void Zapisz();
+        void Zamknij();
     }
 
     public interface DanePodmiotu

@@ -2,6 +2,7 @@
 // cannot run here. It opens sessions against the company database through SqlClient and writes
 // the customers saved through it to the same tables the project's own queries read
 // (kh__Kontrahent, adr__Ewid, tel__Ewid, kh_Pracownik, kh_CechaKh), with parameterized SQL.
+// Documents and cash receipts are in InsERT.Dokumenty.cs.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -122,6 +123,8 @@ namespace InsERT
     {
         private readonly string polaczenie;
         private readonly Kartoteka kartoteka;
+        private readonly Dokumenty dokumenty;
+        private readonly Finanse finanse;
         private readonly Pusty pusty = new Pusty();
         private bool zakonczona;
 
@@ -130,6 +133,8 @@ namespace InsERT
         {
             this.polaczenie = new SqlConnectionStringBuilder { DataSource = serwer ?? "", InitialCatalog = baza ?? "", UserID = login ?? "", Password = haslo ?? "" }.ConnectionString;
             this.kartoteka = new Kartoteka(this);
+            this.dokumenty = new Dokumenty(this);
+            this.finanse = new Finanse(this);
             try
             {
                 using (SqlConnection c = new SqlConnection(this.polaczenie))
@@ -142,10 +147,10 @@ namespace InsERT
         }
 
         public Kontrahenci Kontrahenci { get { return this.kartoteka; } }
-        public SuDokumenty Dokumenty { get { return this.pusty; } }
+        public SuDokumenty Dokumenty { get { return this.dokumenty; } }
         public KontrahenciManager KontrahenciManager { get { return this.kartoteka; } }
-        public SuDokumentyManager SuDokumentyManager { get { return this.pusty; } }
-        public FinManager FinManager { get { return this.pusty; } }
+        public SuDokumentyManager SuDokumentyManager { get { return this.dokumenty; } }
+        public FinManager FinManager { get { return this.finanse; } }
         public DanePodmiotu DanePodmiotu { get { return this.pusty; } }
 
         public void Zakoncz()
@@ -175,8 +180,8 @@ namespace InsERT
         }
     }
 
-    /// <summary>Document and finance objects: nothing in them is called yet.</summary>
-    internal sealed class Pusty : SuDokumenty, SuDokumentyManager, FinManager, DanePodmiotu
+    /// <summary>Company data object: nothing in it is called yet.</summary>
+    internal sealed class Pusty : DanePodmiotu
     {
     }
 

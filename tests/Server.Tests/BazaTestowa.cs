@@ -40,7 +40,7 @@ public class BazaTestowa : IDisposable
         }
     }
 
-    public void Dispose()
+    public virtual void Dispose()
     {
         SqlConnection.ClearAllPools();
         try { Master("DROP DATABASE [" + Podmiot + "]"); } catch (SqlException) { }

@@ -23,7 +23,8 @@ CREATE TABLE tel__Ewid (
 GO
 CREATE TABLE nz__Finanse (
   nzf_Id int IDENTITY(1,1) PRIMARY KEY, nzf_IdObiektu int NOT NULL, nzf_Typ int NOT NULL, nzf_TypObiektu int NOT NULL,
-  nzf_Wartosc money NOT NULL, nzf_Splata money NOT NULL DEFAULT 0, nzf_Zaliczka bit NOT NULL DEFAULT 0, nzf_TerminPlatnosci datetime NULL)
+  nzf_Wartosc money NOT NULL, nzf_Splata money NOT NULL DEFAULT 0, nzf_Zaliczka bit NOT NULL DEFAULT 0, nzf_TerminPlatnosci datetime NULL,
+  nzf_IdDokumentu int NULL)
 GO
 CREATE TABLE kh_CechaKh (ck_IdKhnt int NOT NULL, ck_IdCecha int NOT NULL, PRIMARY KEY (ck_IdKhnt, ck_IdCecha))
 GO
@@ -99,6 +100,62 @@ GO
 CREATE TABLE sl_Wojewodztwo (woj_Id int PRIMARY KEY, woj_Nazwa varchar(50) NOT NULL)
 GO
 CREATE TABLE sl_Panstwo (pa_Id int PRIMARY KEY, pa_Nazwa varchar(50) NOT NULL)
+GO
+
+-- Sales documents (dok_Typ 2 FS, 4 RS, 10 PZ, 11 WZ, 16 ZK, 21 PA; dok_Status as StatusDokumentuEnum),
+-- their positions (prices before discount, values after it) and cash receipts (dks_Typ 17 KP).
+CREATE TABLE dok__Dokument (
+  dok_Id int IDENTITY(1,1) PRIMARY KEY, dok_Typ int NOT NULL, dok_Podtyp int NOT NULL DEFAULT 0, dok_Nr int NOT NULL,
+  dok_NrRoz varchar(10) NOT NULL DEFAULT '', dok_NrPelny varchar(30) NOT NULL, dok_PlatnikId int NULL, dok_OdbiorcaId int NULL,
+  dok_MagId int NOT NULL, dok_DataWyst datetime NOT NULL, dok_DataSprzedazy datetime NOT NULL, dok_Status int NOT NULL DEFAULT 8,
+  dok_Tytul varchar(50) NOT NULL DEFAULT '', dok_Podtytul varchar(50) NOT NULL DEFAULT '', dok_MscWyst varchar(40) NOT NULL DEFAULT '',
+  dok_Uwagi varchar(500) NOT NULL DEFAULT '', dok_KatId int NULL, dok_CenyPoziom int NULL, dok_CenyLiczonaOdNetto bit NOT NULL DEFAULT 1,
+  dok_PlatGotowka money NOT NULL DEFAULT 0, dok_PlatKredyt money NOT NULL DEFAULT 0, dok_PlatTermin datetime NULL,
+  dok_WartNetto money NOT NULL DEFAULT 0, dok_WartBrutto money NOT NULL DEFAULT 0, dok_Odebral varchar(40) NOT NULL DEFAULT '',
+  dok_Wystawil varchar(40) NOT NULL DEFAULT '', dok_PersonelId int NULL)
+GO
+CREATE TABLE dok_Pozycja (
+  ob_Id int IDENTITY(1,1) PRIMARY KEY, ob_DokHanId int NOT NULL, ob_Lp int NOT NULL, ob_TowId int NOT NULL, ob_Ilosc money NOT NULL,
+  ob_Jm varchar(10) NOT NULL DEFAULT '', ob_Rabat money NOT NULL DEFAULT 0, ob_CenaNetto money NOT NULL, ob_CenaBrutto money NOT NULL,
+  ob_WartNetto money NOT NULL, ob_WartBrutto money NOT NULL, ob_VatId int NULL, ob_VatProc money NOT NULL DEFAULT 0)
+GO
+CREATE TABLE dks__Dokument (
+  dks_Id int IDENTITY(1,1) PRIMARY KEY, dks_Typ int NOT NULL, dks_Nr int NOT NULL, dks_NrPelny varchar(30) NOT NULL, dks_KasaId int NOT NULL,
+  dks_PodmiotId int NULL, dks_DataWyst datetime NOT NULL, dks_Kwota money NOT NULL, dks_Tytulem varchar(200) NOT NULL DEFAULT '',
+  dks_Opis varchar(500) NOT NULL DEFAULT '', dks_Wplacil varchar(100) NOT NULL DEFAULT '', dks_Wystawil varchar(40) NOT NULL DEFAULT '',
+  dks_KatId int NULL, dks_IdNaleznosci int NULL, dks_Rozliczono money NOT NULL DEFAULT 0)
+GO
+-- Document settings per type and subtype, user-defined document kinds, custom fields (pwp_TypObiektu
+-- 1 customer, 2 document; pwp_Typ as PoleWlasne.TypPolaWlasnego) and their values.
+CREATE TABLE dok_Parametr (
+  dpr_Typ int NOT NULL, dpr_Podtyp int NOT NULL, dpr_KatId int NULL, dpr_Tytul varchar(50) NOT NULL DEFAULT '',
+  dpr_Podtytul varchar(50) NOT NULL DEFAULT '', dpr_MscWyst varchar(40) NOT NULL DEFAULT '', dpr_CenyPoziom int NULL,
+  dpr_LiczonyOdNetto bit NOT NULL DEFAULT 1, dpr_KontrolaWartosci int NOT NULL DEFAULT 0, dpr_Prog int NOT NULL DEFAULT 0,
+  dpr_WartoscProgu money NOT NULL DEFAULT 0, dpr_IdDefiniowalny int NOT NULL DEFAULT 0, PRIMARY KEY (dpr_Typ, dpr_Podtyp))
+GO
+CREATE TABLE dok_Definiowalny (ddf_Id int PRIMARY KEY, ddf_Typ int NOT NULL, ddf_Nazwa varchar(50) NOT NULL, ddf_Symbol varchar(5) NOT NULL)
+GO
+CREATE TABLE pw_Pole (
+  pwp_Id int PRIMARY KEY, pwp_TypObiektu int NOT NULL, pwp_Nazwa varchar(50) NOT NULL, pwp_Typ int NOT NULL,
+  pwp_Wymagane bit NOT NULL DEFAULT 0, pwp_WartoscDomyslna varchar(255) NULL, pwp_Pole varchar(30) NOT NULL)
+GO
+CREATE TABLE pw_Wartosc (
+  pww_IdPola int NOT NULL, pww_IdObiektu int NOT NULL, pww_Tekst varchar(255) NULL, pww_Data datetime NULL, pww_Liczba int NULL,
+  pww_Kwota money NULL, PRIMARY KEY (pww_IdPola, pww_IdObiektu))
+GO
+CREATE TABLE sl_StawkaVAT (vat_Id int PRIMARY KEY, vat_Nazwa varchar(10) NOT NULL, vat_Stawka money NOT NULL)
+GO
+CREATE TABLE sl_Kategoria (kat_Id int PRIMARY KEY, kat_Nazwa varchar(50) NOT NULL)
+GO
+CREATE TABLE sl_Rabat (rb_Id int PRIMARY KEY, rb_Nazwa varchar(50) NOT NULL, rb_Procent money NOT NULL)
+GO
+CREATE TABLE kh_Parametr (khp_Id int PRIMARY KEY, khp_IdFormaP int NOT NULL, khp_MaxDniSp int NOT NULL DEFAULT 0)
+GO
+CREATE TABLE dok_Promocja (prm_Id int PRIMARY KEY, prm_Nazwa varchar(50) NOT NULL, prm_DataOd datetime NOT NULL, prm_DataDo datetime NOT NULL, prm_Rabat money NOT NULL)
+GO
+CREATE TABLE dok_PromocjaTowar (prt_IdPromocji int NOT NULL, prt_IdTowaru int NOT NULL, PRIMARY KEY (prt_IdPromocji, prt_IdTowaru))
+GO
+CREATE TABLE dok_PromocjaKontrahent (prk_IdPromocji int NOT NULL, prk_IdKontrahenta int NOT NULL, PRIMARY KEY (prk_IdPromocji, prk_IdKontrahenta))
 GO
 
 -- Customers whose search words (xkh_Ewid) start with @search; @cecha -1 = any attribute.

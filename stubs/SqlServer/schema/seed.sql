@@ -72,6 +72,21 @@ INSERT INTO xtw_Ewid VALUES (1, 'KAWA-500'), (1, 'Kawa'), (2, 'HERBATA'), (2, 'H
   (4, 'ZESTAW'), (4, 'Zestaw'), (5, 'WODA-05'), (5, 'Woda'), (6, 'ARCHIWUM')
 GO
 
+-- Documents: VAT rates, categories, discounts, settings of FS and PA, a document kind, a custom
+-- field of documents, document flags (groups 4 FS, 6 PA), promotions; no documents yet.
+INSERT INTO sl_StawkaVAT VALUES (1, '23', 23), (2, '8', 8), (3, '5', 5), (4, '0', 0), (5, 'zw', 0)
+INSERT INTO sl_Kategoria VALUES (1, 'Sprzedaż'), (2, 'Sprzedaż mobilna')
+INSERT INTO sl_Rabat VALUES (1, 'Stały klient', 5)
+INSERT INTO kh_Parametr VALUES (1, 1, 0)
+INSERT INTO dok_Parametr (dpr_Typ, dpr_Podtyp, dpr_KatId, dpr_Tytul, dpr_MscWyst, dpr_CenyPoziom) VALUES (2, 0, 2, 'Faktura', 'Warszawa', 1), (21, 0, NULL, '', 'Warszawa', NULL)
+INSERT INTO dok_Definiowalny VALUES (1, 16, 'Zamówienie mobilne', 'ZM')
+INSERT INTO pw_Pole (pwp_Id, pwp_TypObiektu, pwp_Nazwa, pwp_Typ, pwp_Wymagane, pwp_Pole) VALUES (1, 2, 'Numer zamówienia klienta', 3, 0, 'pww_Tekst')
+INSERT INTO fl__Flagi VALUES (3, 4, 1, 'Pilne'), (4, 6, 2, 'Sprawdzony')
+INSERT INTO dok_Promocja VALUES (1, 'Kawa taniej', getdate() + -1, getdate() + 30, 10)
+INSERT INTO dok_PromocjaTowar VALUES (1, 1)
+INSERT INTO dok_PromocjaKontrahent VALUES (1, 1)
+GO
+
 -- Operators; uz_Haslo = Encode(password, 16) (README.md): jan123, anna, szef.
 INSERT INTO pd_Uzytkownik (uz_Imie, uz_Nazwisko, uz_IdKasy, uz_IdMagazyn, uz_Haslo)
 VALUES ('Jan', 'Kowalski', 1, 1, '007A0070007C002200260026'), ('Anna', 'Nowak', 1, 1, '0071007F007C0072'), ('Szef', NULL, 1, 1, '0063006B00770075')

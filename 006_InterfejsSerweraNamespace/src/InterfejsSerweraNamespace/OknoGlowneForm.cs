@@ -1,0 +1,107 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+using InsERT;
+using MobilnySubiektSerwer;
+using SerwerWspolneNamespace;
+
+namespace InterfejsSerweraNamespace
+{
+    /// <summary>
+    /// Okno glowne: uruchamia serwer w tym procesie, pokazuje stan konfiguracji i blad uruchomienia
+    /// oraz zapisuje ustawienia polaczenia i nasluchu przez Konfiguruj.
+    /// </summary>
+    public class OknoGlowneForm : Form
+    {
+        private readonly MobilnySerwer serwer;
+        private readonly string argument;
+        private readonly TableLayoutPanel uklad = new TableLayoutPanel();
+        private readonly TextBox tbSerwerSQL = new TextBox();
+        private readonly TextBox tbLoginSQL = new TextBox();
+        private readonly TextBox tbHasloSQL = new TextBox();
+        private readonly ComboBox cbAutentykacja = new ComboBox();
+        private readonly TextBox tbPodmiot = new TextBox();
+        private readonly TextBox tbAdres = new TextBox();
+        private readonly NumericUpDown nudPort = new NumericUpDown();
+        private readonly Label lStan = new Label();
+        private readonly Button bZapisz = new Button();
+
+        /// <param name="argument">Pierwszy argument wiersza polecen albo null.</param>
+        public OknoGlowneForm(string argument)
+        {
+            this.argument = argument;
+            Text = "Serwer sprzedaży mobilnej";
+            Icon = global::serwer.Properties.Resources.mobilnySerwer_ok;
+            ClientSize = new Size(460, 330);
+            tbHasloSQL.UseSystemPasswordChar = true;
+            cbAutentykacja.DropDownStyle = ComboBoxStyle.DropDownList;
+            cbAutentykacja.Items.AddRange(new object[] { AutentykacjaEnum.gtaAutentykacjaMieszana, AutentykacjaEnum.gtaAutentykacjaWindows });
+            nudPort.Maximum = 65535;
+            lStan.AutoSize = true;
+            lStan.MaximumSize = new Size(440, 0);
+            bZapisz.Text = "Zapisz i uruchom";
+            bZapisz.AutoSize = true;
+            bZapisz.Click += bZapisz_Click;
+
+            uklad.Dock = DockStyle.Fill;
+            uklad.ColumnCount = 2;
+            Dodaj("Serwer SQL:", tbSerwerSQL);
+            Dodaj("Login SQL:", tbLoginSQL);
+            Dodaj("Hasło SQL:", tbHasloSQL);
+            Dodaj("Uwierzytelnianie:", cbAutentykacja);
+            Dodaj("Podmiot:", tbPodmiot);
+            Dodaj("Adres nasłuchu:", tbAdres);
+            Dodaj("Port:", nudPort);
+            uklad.Controls.Add(bZapisz, 1, uklad.RowCount++);
+            uklad.Controls.Add(lStan, 0, uklad.RowCount++);
+            uklad.SetColumnSpan(lStan, 2);
+            Controls.Add(uklad);
+            FormClosing += (s, e) => serwer.Zatrzymaj();
+
+            serwer = new MobilnySerwer(true);
+            Parameters p = serwer.ZwrocParametry();
+            tbSerwerSQL.Text = p.SerwerSQL;
+            tbLoginSQL.Text = p.LoginSQL;
+            tbHasloSQL.Text = p.HasloSQL;
+            cbAutentykacja.SelectedItem = p.Autentykacja;
+            tbPodmiot.Text = p.Podmiot;
+            tbAdres.Text = p.Adres;
+            nudPort.Value = p.Port;
+            PokazStan(serwer.ZwrocBladUruchomienia());
+        }
+
+        private void Dodaj(string opis, Control pole)
+        {
+            pole.Dock = DockStyle.Fill;
+            uklad.Controls.Add(new Label { Text = opis, AutoSize = true, Anchor = AnchorStyles.Left }, 0, uklad.RowCount);
+            uklad.Controls.Add(pole, 1, uklad.RowCount++);
+        }
+
+        private void PokazStan(string blad)
+        {
+            lStan.Text = "Stan: " + serwer.ZwrocStanKonfiguracji() + (String.IsNullOrEmpty(blad) ? "" : Environment.NewLine + blad);
+        }
+
+        private void bZapisz_Click(object sender, EventArgs e)
+        {
+            Parameters p = serwer.ZwrocParametry();
+            p.SerwerSQL = tbSerwerSQL.Text;
+            p.LoginSQL = tbLoginSQL.Text;
+            p.HasloSQL = tbHasloSQL.Text;
+            p.Autentykacja = (AutentykacjaEnum)cbAutentykacja.SelectedItem;
+            p.Podmiot = tbPodmiot.Text;
+            p.Adres = tbAdres.Text;
+            p.Port = (int)nudPort.Value;
+            string blad = null;
+            try
+            {
+                serwer.Konfiguruj(p);
+            }
+            catch (Exception ex)
+            {
+                blad = ex.Message;
+            }
+            PokazStan(blad);
+        }
+    }
+}
