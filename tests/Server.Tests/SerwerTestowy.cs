@@ -69,6 +69,7 @@ public class SerwerTestowy : BazaTestowa
         SimpleORB.StopSimpleORB(MobilnySerwer.rs);
         nasluch.Join(5000);
         poczta.DokumentyEmail.Zakoncz();
+        Common.Synchronization.concurrencyFlag.ApplicationNotStoping = true;
         base.Dispose();
     }
 }
