@@ -108,8 +108,6 @@ namespace MobilnySubiektSerwer
 
                     if (user.Rows.Count > 0)
                     {
-                        tempId_pda = req.Id_pda_old;
-
                         GlobalConnections.users.changeID((int)user.Rows[0]["Id"], req.Id_pda, libraryForClientAndServer.Global.Parametry.Podmiot);
 
                         int cechaid = -1;
@@ -269,6 +267,7 @@ namespace MobilnySubiektSerwer
                 {
                     if (!serwer.Licencja.UseOneLicense())
                     {
+                        DataBaseProvider.deleteDataBase(req.Id_pda);
                         errResult.ErrorId = 8;
                         result = errResult;
                     }

@@ -40,6 +40,12 @@ public class BazaTestowa : IDisposable
         }
     }
 
+    /// <summary>Polecenie SQL w bazie podmiotu (zmiany danych "z systemu").</summary>
+    public static void Sql(string sql)
+    {
+        new ConnectionAPI().RunSQL(sql, Global.Parametry.Podmiot);
+    }
+
     public virtual void Dispose()
     {
         SqlConnection.ClearAllPools();

@@ -2,14 +2,17 @@ using System;
 using System.Collections;
 using System.Data;
 using System.Linq;
-using Kontrahenci;
+using MobilnySubiektSerwer;
 using Obiekty;
-using serwer.test;
 using Xunit;
 
-/// <summary>Kontrahenci na urzadzeniu (seed: 1 ALFA, 2 BETA, 3 KOWALSKI, 4 zablokowany).</summary>
-public class KontrahenciTests : IClassFixture<BazaTestowa>
+/// <summary>Kontrahenci na urzadzeniu przez nasluch (seed: 1 ALFA, 2 BETA, 3 KOWALSKI, 4 zablokowany; cecha 3 Mobilny: 1 i 3).</summary>
+public class KontrahenciTests : IClassFixture<SerwerTestowy>
 {
+    private readonly SerwerTestowy serwer;
+
+    public KontrahenciTests(SerwerTestowy serwer) { this.serwer = serwer; }
+
     static int[] Idy(DataTable t)
     {
         return t.Rows.Cast<DataRow>().Select(r => (int)r["Id"]).ToArray();
@@ -18,18 +21,20 @@ public class KontrahenciTests : IClassFixture<BazaTestowa>
     [Fact]
     public void SzukanieSzczegolyIPlatnosci()
     {
-        long tics = SesjaUrzadzenia.Otworz("KH1");
-        KontrahenciAPI api = DataBaseProvider.getKontrahenciAPI("KH1", tics);
+        Pda pda = serwer.Zalogowany("KH1");
+        Assert.Equal(new ArrayList { 1, 1 }, pda.Daj<ArrayList>("FindKontrahent", "alfa sp", null, null, null, -2, -1, 10, 0));
+        Assert.Equal(new[] { 1 }, Idy(pda.Daj<DataTable>("getMoreKontrahent", 0, false)));
+        Assert.Equal(3, pda.Daj<DataTable>("getMoreKontrahent", 0, false).Columns.Count);
+        Assert.Equal(new ArrayList { 1, 1 }, pda.Daj<ArrayList>("FindKontrahentInsTYNKT", "Kowal", 10, 0));
+        // Cecha urzadzenia z okna zarzadzania ogranicza wyszukiwanie.
+        var zarzadzanie = new MobilnySerwer(false);
+        zarzadzanie.Uzytkownicy_Modyfikuj(1, zarzadzanie.Kontrahenci_ZwrocCechy().Single(c => c.Nazwa == "Mobilny"), "KH1", new ArrayList { 1, 2 }, null, true, true, 0);
+        Assert.Equal(3, pda.Daj<int>("GetCechaKh"));
+        Assert.Equal(new ArrayList { 2, 2 }, pda.Daj<ArrayList>("FindKontrahent", null, null, null, null, -2, -1, 1, 1));
+        Assert.Equal(new[] { 3 }, Idy(pda.Daj<DataTable>("getMoreKontrahent", 1, false)));
+        Assert.Equal(new[] { 1, 3 }, pda.Daj<DataTable>("getMoreKontrahent", 0, true).Rows.Cast<DataRow>().Select(r => (int)r[0]));
 
-        Assert.Equal(new ArrayList { 1, 1 }, api.FindKontrahent("alfa sp", null, null, null, -2, -1, 10, -1, 0));
-        Assert.Equal(new[] { 1 }, Idy(api.GetMoreKontrahent(0, false)));
-        Assert.Equal(new ArrayList { 2, 2 }, api.FindKontrahent(null, null, null, null, -2, 3, 1, -1, 1));
-        Assert.Equal(new[] { 3 }, Idy(api.GetMoreKontrahent(1, false)));
-        Assert.Equal(new[] { 1, 3 }, api.GetMoreKontrahent(0, true).Rows.Cast<DataRow>().Select(r => (int)r[0]));
-        Assert.Equal(new ArrayList { 1, 1 }, api.FindKontrahentInsTYNKT("Kowal", 10, -1, 0));
-        Assert.Equal(3, api.GetMoreKontrahent(0, false).Columns.Count);
-
-        Kontrahent k = api.ViewKontrahentDetails(1);
+        Kontrahent k = pda.Daj<Kontrahent>("ViewKontrahentDetails", 1);
         Assert.Equal("ALFA", k.Symbol);
         Assert.Equal("Alfa Sp. z o.o.", k.Nazwa);
         Assert.Equal(new[] { "22 111 22 33", "22 111 22 34" }, k.Telefony.Cast<Telefon>().Select(t => t.Numer).OrderBy(n => n));
@@ -42,20 +47,19 @@ public class KontrahenciTests : IClassFixture<BazaTestowa>
         Assert.Equal(1730.50m, k.SumaNaleznosci);
         Assert.Equal(200m, k.SplatyNaleznosci);
         Assert.Equal(2, k.LiczbaKredytowanychDokumentow);
-        Assert.Equal(new[] { 0m, 320.99m, 0m, 0m, 0m }, api.SumyZobowiazanINaleznosci(2).Rows.Cast<DataRow>().Select(r => (decimal)r[0]));
+        Assert.Equal(new[] { 0m, 320.99m, 0m, 0m, 0m }, pda.Daj<DataTable>("SumyZINKontrahenta", 2).Rows.Cast<DataRow>().Select(r => (decimal)r[0]));
 
-        PrzeterminowanePlatnosci p = api.ZwrocInformacjeOPrzeterminowanychPlatnosciach(1);
+        PrzeterminowanePlatnosci p = pda.Daj<PrzeterminowanePlatnosci>("ZwrocInformacjeOPrzeterminowanychPlatnosciach", 1);
         Assert.Equal(1, p.LiczbaDokumentow);
         Assert.Equal(1230.50m, p.SumaNaleznosci);
         Assert.Equal(DateTime.Today.AddDays(-30), p.NajstarszyDokument.Date);
-        Assert.Equal(0, api.ZwrocInformacjeOPrzeterminowanychPlatnosciach(2).LiczbaDokumentow);
+        Assert.Equal(0, pda.Daj<PrzeterminowanePlatnosci>("ZwrocInformacjeOPrzeterminowanychPlatnosciach", 2).LiczbaDokumentow);
     }
 
     [Fact]
     public void DodanieIZmiana()
     {
-        long tics = SesjaUrzadzenia.Otworz("KH2", 2);
-        KontrahenciAPI api = DataBaseProvider.getKontrahenciAPI("KH2", tics);
+        Pda pda = serwer.Zalogowany("KH2", 2);
         Kontrahent k = new Kontrahent
         {
             Symbol = "NOWY", Nazwa = "Nowy klient", PelnaNazwa = "Nowy klient sp. j.", Ulica = "Nowa", NrDomu = "2", NrLokalu = "",
@@ -64,9 +68,9 @@ public class KontrahenciTests : IClassFixture<BazaTestowa>
             Telefony = new ArrayList { new Telefon(false, 2, "500 600 700", "Komórka", true) }, Cechy = new ArrayList { 2 },
             PodstawowyPracownikImie = "Ewa", PodstawowyPracownikNazwisko = "Lis"
         };
-        int id = api.AddKontrahent(k);
+        int id = pda.Daj<int>("addKontrahent", k);
         Assert.True(id > 4);
-        Kontrahent zapisany = api.ViewKontrahentDetails(id);
+        Kontrahent zapisany = pda.Daj<Kontrahent>("ViewKontrahentDetails", id);
         Assert.Equal("Nowy klient", zapisany.Nazwa);
         Assert.Equal(2, zapisany.RodzajKontaktu);
         Assert.Equal(3, zapisany.KredytMaksLiczbaDokumentow);
@@ -74,12 +78,13 @@ public class KontrahenciTests : IClassFixture<BazaTestowa>
         Assert.Equal("500 600 700", ((Telefon)zapisany.Telefony[0]).Numer);
         Assert.Equal(new ArrayList { 2 }, zapisany.Cechy);
         Assert.Equal("Lis", zapisany.PodstawowyPracownikNazwisko);
-        Assert.Throws<Exception>(() => api.AddKontrahent(k));
+        Assert.Contains("nie został dodany", Assert.Throws<Exception>(() => pda.Wywolaj("addKontrahent", k)).Message);
 
+        // Polecenie bierze kontrahenta z argumentu 0, a kolejny parametr z argumentu 2.
         zapisany.Email = "inny@example.com";
         zapisany.Telefony = new ArrayList();
-        api.UpdateKontrahent(zapisany, 0);
-        Kontrahent zmieniony = api.ViewKontrahentDetails(id);
+        Assert.True(pda.Daj<bool>("UpdateKontrahent", zapisany, null, 0));
+        Kontrahent zmieniony = pda.Daj<Kontrahent>("ViewKontrahentDetails", id);
         Assert.Equal("inny@example.com", zmieniony.Email);
         Assert.Empty(zmieniony.Telefony);
         Assert.Equal("Nowy klient", zmieniony.Nazwa);

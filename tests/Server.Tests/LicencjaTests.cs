@@ -1,33 +1,35 @@
 using System;
 using System.Collections;
 using libraryForClientAndServer;
+using MobilnySubiektSerwer;
 using serwer;
-using SubiektGTDatabase;
 using Xunit;
 
-/// <summary>Licencja: menedzer licencji odmawia; licznik uzytkownikow wzgledem MaxLicenseCount ustawionego w tescie.</summary>
+/// <summary>Licencja: menedzer licencji odmawia; wolne licencje wzgledem MaxLicenseCount ustawionego w tescie.</summary>
 public class LicencjaTests : IClassFixture<BazaTestowa>
 {
+    private readonly BazaTestowa baza;
+
+    public LicencjaTests(BazaTestowa baza) { this.baza = baza; }
+
     [Fact]
     public void LicencjaOdmowiona()
     {
-        Assert.False(Licencja.SprawdzLicencjeGTPodmiotu());
         Assert.ThrowsAny<Exception>(() => Licencja.RefreshLicenseAndTryRunApp(Global.Parametry.Podmiot));
-        Assert.False(Licencja.SprawdzCzyJestLicencja(Global.Parametry.Podmiot));
+        var biezace = Global.Parametry;
+        Assert.False(new MobilnySerwer(false).Licencje_SprawdzCzyJest(baza.Parametry()));
+        Assert.Same(biezace, Global.Parametry);
     }
 
     [Fact]
-    public void LicencjeLiczoneWzgledemMaksimum()
+    public void WolneLicencje()
     {
-        GlobalConnections.users.addMobileUser(UzytkownicyTests.Operatorzy()[0], Global.Parametry.Podmiot, "(dowolna)", "PDA", new ArrayList { 1 }, null, true, true, 0);
-        Licencja.currentLicenseCount = 0;
+        var serwer = new MobilnySerwer(false);
+        serwer.Uzytkownicy_Modyfikuj(1, UzytkownicyTests.Dowolna, "PDA", new ArrayList { 1 }, null, true, true, 0);
         Licencja.MaxLicenseCount = 1;
-        Assert.True(Licencja.isUnusedLicense(true));
-        Assert.False(Licencja.isUnusedLicense(false));
-        Assert.True(Licencja.UseOneLicense());
-        Licencja.ReleaseLicense();
+        Assert.True(serwer.Licencje_JestWolna(true));
+        Assert.False(serwer.Licencje_JestWolna(false));
         Licencja.MaxLicenseCount = 0;
-        Assert.False(Licencja.UseOneLicense());
-        Assert.False(Licencja.isUnusedLicense(true));
+        Assert.False(serwer.Licencje_JestWolna(true));
     }
 }

@@ -31,4 +31,19 @@ public class MobilnySerwerTests : IClassFixture<BazaTestowa>
         Assert.Equal(KonfiguracjaEnum.KONFIGURACJA_ZLA, drugi.ZwrocStanKonfiguracji());
         Assert.Contains("Niepoprawne uprawnienia", drugi.ZwrocBladUruchomienia());
     }
+
+    [Fact]
+    public void ZatrzymajKonczyNasluchIPolaczenia()
+    {
+        using (var nasluch = new SerwerTestowy())
+        {
+            Pda pda = nasluch.Zalogowany("STOP");
+            new MobilnySerwer(false).Zatrzymaj();
+            Assert.False(MobilnySerwer.rs.IsRunning);
+            Assert.True(pda.Rozlaczone());
+            Assert.ThrowsAny<System.Exception>(() => nasluch.Polacz("STOP2"));
+            Assert.Equal(0, serwer.Licencja.currentLicenseCount);
+            Assert.Empty(serwer.test.DataBaseProvider.GetActiveUsers());
+        }
+    }
 }

@@ -1,8 +1,10 @@
 using System;
 using System.Data;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using libraryForClientAndServer;
+using MobilnySubiektSerwer;
 using org.fg.sORB;
 using poczta;
 using SerwerWspolneNamespace;
@@ -18,7 +20,9 @@ public class PocztaTests : IClassFixture<BazaTestowa>
         Global.Parametry = baza.Parametry();
     }
 
-    private static DataRow[] Wiersze() { return DokumentyEmail.GetPocztaForGrid().Select("", "ID"); }
+    private readonly MobilnySerwer serwer = new MobilnySerwer(false);
+
+    private DataRow[] Wiersze() { return serwer.Maile_GetPocztaForGrid().Select("", "ID"); }
 
     [Fact]
     public void KolejkaMaili()
@@ -33,30 +37,31 @@ public class PocztaTests : IClassFixture<BazaTestowa>
         Assert.Equal("zly-adres", maile[1]["Adres e-mail"]);
 
         // Watek wysylki zapisuje blad przy kazdym mailu bez pliku wydruku.
-        Global.Parametry.MailEnabled = true;
-        Global.Parametry.MailFrom = "serwer@example.com";
-        Global.Parametry.MailSmtpHost = "127.0.0.1";
-        Global.Parametry.MailPort = 25;
-        Global.Parametry.MailUser = "serwer";
-        DokumentyEmail.ApplyNewSettings(Global.Parametry);
+        Parameters p = baza.Parametry();
+        p.MailEnabled = true; p.MailFrom = "serwer@example.com"; p.MailSmtpHost = "127.0.0.1"; p.MailPort = 25; p.MailUser = "serwer";
+        serwer.Maile_AplikujZmiany(p);
         for (int i = 0; i < 100 && Wiersze()[1]["error"] is DBNull; i++)
             Thread.Sleep(100);
-        DokumentyEmail.Stop();
+        serwer.Maile_Stop();
+        Assert.False(Global.Parametry.MailEnabled);
         maile = Wiersze();
         Assert.Contains("Niepoprawny format", (string)maile[1]["error"]);
         Assert.Contains("Brak pliku wydruku", (string)maile[0]["error"]);
 
         int pierwszy = (int)maile[0]["ID"], drugi = (int)maile[1]["ID"];
-        DokumentyEmail.ResetujBlad(pierwszy);
+        serwer.Maile_ResetujBlad(pierwszy);
         Assert.IsType<DBNull>(Wiersze()[0]["error"]);
         Assert.IsType<string>(Wiersze()[1]["error"]);
-        DokumentyEmail.ZmienAdres(drugi, "anna@example.com");
+        serwer.Maile_ZmienAdres(drugi, "anna@example.com");
         Assert.Equal("anna@example.com", Wiersze()[1]["Adres e-mail"]);
         Assert.IsType<DBNull>(Wiersze()[1]["error"]);
+        BazaTestowa.Sql("UPDATE dok_Email SET error = 'x'");
+        serwer.Maile_ResetujWszystkieBledy();
+        Assert.All(Wiersze(), w => Assert.IsType<DBNull>(w["error"]));
 
-        DokumentyEmail.UsunEmail(pierwszy);
-        Assert.Equal(drugi, (int)Wiersze()[0]["ID"]);
-        DokumentyEmail.UsunWszystko();
+        serwer.Maile_UsunEmail(pierwszy);
+        Assert.Equal(drugi, (int)Wiersze().Single()["ID"]);
+        serwer.Maile_UsunWszystkie();
         Assert.Empty(Wiersze());
     }
 

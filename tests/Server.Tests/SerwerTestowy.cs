@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -7,6 +8,7 @@ using org.fg;
 using org.fg.sORB;
 using serwer;
 using serwer.test;
+using SubiektGTDatabase;
 using SerwerWspolneNamespace;
 using static SerwerWspolneNamespace.Kryptografia;
 
@@ -17,6 +19,8 @@ using static SerwerWspolneNamespace.Kryptografia;
 public class SerwerTestowy : BazaTestowa
 {
     public const string KlasaZdalna = "MobilnySubiektSerwer.RemoteObject, Server, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null";
+    /// <summary>Hasla operatorow z seeda: 1 Jan Kowalski, 2 Anna Nowak, 3 Szef.</summary>
+    public static readonly string[] Hasla = { null, "jan123", "anna", "szef" };
     public readonly int Port;
     private readonly Thread nasluch;
 
@@ -30,6 +34,7 @@ public class SerwerTestowy : BazaTestowa
         Global.Parametry.Port = Port;
         Licencja.MaxLicenseCount = 5;
         Licencja.currentLicenseCount = 0;
+        StaleMobilnySubiekt.MobilnySubiektStartUpFile = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Podmiot + ".xml");
         Common.Synchronization.concurrencyFlag.ApplicationNotStoping = true;
         Tools.checkIfInformationTableExist();
         poczta.DokumentyEmail.Initialize();
@@ -40,28 +45,26 @@ public class SerwerTestowy : BazaTestowa
     }
 
     /// <summary>Nowe polaczenie PDA z obiektem RemoteObject na serwerze.</summary>
-    public ORBObject Polacz()
+    public Pda Polacz(string idPda)
     {
-        return new ORBClient("127.0.0.1", Port).createRemoteObject(KlasaZdalna);
+        return new Pda(new ORBClient("127.0.0.1", Port), idPda);
     }
 
-    /// <summary>Logowanie jak PDA (potem strumien jest szyfrowany); zwraca odpowiedz serwera.</summary>
-    public static FGSerializeable Zaloguj(ORBObject o, string idPda, string haslo, string staryIdPda = "")
+    /// <summary>Konto mobilne operatora (ceny 1 i 2) i zalogowane nim urzadzenie.</summary>
+    public Pda Zalogowany(string idPda, int operatorId = 1)
     {
-        var req = new LoginRequest { Id_pda = idPda, Id_pda_old = staryIdPda, Sha1Pass = AlgSHA1.EncryptAndGetString(haslo) };
-        return o.invokeLogOn("loguj", req, AlgMD5.EncryptAndGetString(haslo));
+        GlobalConnections.users.addMobileUser(operatorId, Podmiot, "(dowolna)", idPda, new ArrayList { 1, 2 }, null, true, true, 0);
+        Pda pda = Polacz(idPda);
+        Xunit.Assert.IsType<LoginResponse>(pda.Zaloguj(Hasla[operatorId]));
+        return pda;
     }
 
-    /// <summary>Polecenie z argumentami w sesji zalogowanego PDA.</summary>
-    public static Response Wywolaj(ORBObject o, string polecenie, string idPda, long tics, params object[] argumenty)
+    /// <summary>Czeka do 5 s, az warunek (np. sprzatanie po polaczeniu w watku serwera) bedzie spelniony.</summary>
+    public static bool Czekaj(System.Func<bool> warunek)
     {
-        var req = new Request { Id_pda = idPda, Tics = tics };
-        foreach (object a in argumenty)
-            req.addArgument(a);
-        FGSerializeable wynik = o.invoke(polecenie, req);
-        if (wynik is Error)
-            throw new System.Exception(((Error)wynik).ErrorId + ": " + ((Error)wynik).Msg);
-        return (Response)wynik;
+        for (int i = 0; i < 100 && !warunek(); i++)
+            Thread.Sleep(50);
+        return warunek();
     }
 
     public override void Dispose()
@@ -71,5 +74,63 @@ public class SerwerTestowy : BazaTestowa
         poczta.DokumentyEmail.Zakoncz();
         Common.Synchronization.concurrencyFlag.ApplicationNotStoping = true;
         base.Dispose();
+    }
+}
+
+/// <summary>Urzadzenie: ORBClient i obiekt RemoteObject; po zalogowaniu numer sesji (Tics).</summary>
+public class Pda
+{
+    public readonly ORBClient Klient;
+    public readonly ORBObject O;
+    public readonly string Id;
+    public long Tics;
+
+    public Pda(ORBClient klient, string id)
+    {
+        Klient = klient;
+        O = klient.createRemoteObject(SerwerTestowy.KlasaZdalna);
+        Id = id;
+    }
+
+    /// <summary>Logowanie jak PDA (potem strumien jest szyfrowany); zwraca odpowiedz serwera.</summary>
+    public FGSerializeable Zaloguj(string haslo, string staryIdPda = "")
+    {
+        var req = new LoginRequest { Id_pda = Id, Id_pda_old = staryIdPda, Sha1Pass = AlgSHA1.EncryptAndGetString(haslo) };
+        FGSerializeable wynik = O.invokeLogOn("loguj", req, AlgMD5.EncryptAndGetString(haslo));
+        if (wynik is LoginResponse)
+            Tics = ((LoginResponse)wynik).Time;
+        return wynik;
+    }
+
+    /// <summary>Polecenie z argumentami w sesji urzadzenia; blad serwera jako wyjatek "ErrorId: Msg".</summary>
+    public Response Wywolaj(string polecenie, params object[] argumenty)
+    {
+        var req = new Request { Id_pda = Id, Tics = Tics };
+        foreach (object a in argumenty)
+            req.addArgument(a);
+        FGSerializeable wynik = O.invoke(polecenie, req);
+        if (wynik is Error)
+            throw new System.Exception(((Error)wynik).ErrorId + ": " + ((Error)wynik).Msg);
+        return (Response)wynik;
+    }
+
+    /// <summary>Czy serwer zamknal polaczenie: polecenie nie dostaje zadnej odpowiedzi (nawet bledu).</summary>
+    public bool Rozlaczone(string polecenie = "Ping")
+    {
+        try
+        {
+            O.invoke(polecenie, new Request { Id_pda = Id, Tics = Tics });
+            return false;
+        }
+        catch (System.Exception)
+        {
+            return true;
+        }
+    }
+
+    /// <summary>Pierwsza wartosc odpowiedzi polecenia.</summary>
+    public T Daj<T>(string polecenie, params object[] argumenty)
+    {
+        return (T)Wywolaj(polecenie, argumenty)[0];
     }
 }

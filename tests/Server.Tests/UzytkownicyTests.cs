@@ -3,57 +3,44 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using libraryForClientAndServer;
-using SubiektGTDatabase;
+using MobilnySubiektSerwer;
+using SerwerWspolne;
 using Xunit;
 
-/// <summary>Uzytkownicy mobilni, jak nimi zarzadza MobilnySerwer (GlobalConnections.users).</summary>
+/// <summary>Uzytkownicy mobilni przez wywolania zarzadzania MobilnySerwer (seed: operatorzy 1-3, cechy 1 Hurt, 3 Mobilny).</summary>
 public class UzytkownicyTests : IClassFixture<BazaTestowa>
 {
-    /// <summary>Aktywni operatorzy podmiotu.</summary>
-    public static int[] Operatorzy()
-    {
-        return GlobalConnections.users.listaUzytkownikowPodmiotu(Global.Parametry.Podmiot).Rows.Cast<DataRow>().Where(r => (bool)r["Status"]).Select(r => (int)r["Id"]).ToArray();
-    }
+    private readonly MobilnySerwer serwer = new MobilnySerwer(false);
 
-    static DataRow Wiersz(int id)
+    public static readonly CechaKontrahenta Dowolna = new CechaKontrahenta { Id = -1, Nazwa = "(dowolna)" };
+
+    DataRow Wiersz(int id)
     {
-        return GlobalConnections.users.listaUzytkownikowPodmiotu(Global.Parametry.Podmiot).Rows.Cast<DataRow>().Single(r => (int)r["Id"] == id);
+        return serwer.Uzytkownicy_ZwrocListe().Rows.Cast<DataRow>().Single(r => (int)r["Id"] == id);
     }
 
     [Fact]
-    public void DodajListaZmienNumeracjaUsun()
+    public void ModyfikacjaNumeracjaIUsuniecie()
     {
-        var u = GlobalConnections.users;
-        string p = Global.Parametry.Podmiot;
-        int id = Operatorzy()[0];
-        DataRow cecha = new ConnectionAPI().GetKontrahenciCechy().Rows[0];
+        CechaKontrahenta hurt = serwer.Kontrahenci_ZwrocCechy().Single(c => c.Id == 1);
+        Assert.Equal("Hurt", hurt.Nazwa);
+        serwer.Uzytkownicy_Modyfikuj(1, hurt, "PDA1", new ArrayList { 1, 2 }, new ArrayList { "FS", "PA" }, true, false, 3);
+        Assert.Equal(new object[] { "PDA1", 1, true, false, 3 }, new[] { "ID_PDA", "um_Cecha", "OfflineOk", "PodgladInnychOk", "blokada" }.Select(k => Wiersz(1)[k]));
+        Assert.Equal(1, MobilnySerwer.userIdPdaAndCecha["PDA1"]);
+        Assert.Equal(new ArrayList { "FS", "PA" }, serwer.Uzytkownicy_ZwrocUstawieniaNumeracji(1));
 
-        u.addMobileUser(id, p, (string)cecha[1], "PDA1", new ArrayList { 1, 2 }, new ArrayList { "FS", "PA" }, true, false, 3);
-        Assert.Equal("PDA1", Wiersz(id)["ID_PDA"]);
-        Assert.Equal(cecha[0], Wiersz(id)["um_Cecha"]);
-        Assert.Equal(new[] { id }, u.listaUzytkownikowMobilnychPodmiotu(p).Rows.Cast<DataRow>().Select(r => (int)r["Id"]));
-        Assert.Equal(new ArrayList { "FS", "PA" }, u.UstawieniaNumeracji(p, id));
-        DataRow login = u.loguj("PDA1", p).Rows[0];
-        Assert.Equal(id, login["Id"]);
-        Assert.Equal(3, login["blokada"]);
-        Assert.NotNull(u.usersPass("PDA1", p));
+        serwer.Uzytkownicy_Modyfikuj(1, Dowolna, "PDA2", new ArrayList { 3 }, new ArrayList { "FV" }, false, true, 0);
+        Assert.Equal(new object[] { "PDA2", DBNull.Value }, new[] { Wiersz(1)["ID_PDA"], Wiersz(1)["um_Cecha"] });
+        Assert.Equal(-1, MobilnySerwer.userIdPdaAndCecha["PDA2"]);
+        Assert.Equal(new ArrayList { "FV" }, serwer.Uzytkownicy_ZwrocUstawieniaNumeracji(1));
 
-        u.updateMobileUser(p, id, "(dowolna)", "PDA2", new ArrayList { 3 }, new ArrayList { "FV" }, false, true, 0);
-        u.changeID(id, "PDA3", p);
-        Assert.Equal(DBNull.Value, Wiersz(id)["um_Cecha"]);
-        Assert.Equal(0, u.loguj("PDA2", p).Rows.Count);
-        Assert.Equal(1, u.loguj("PDA3", p).Rows.Count);
-        Assert.Equal(new ArrayList { "FV" }, u.UstawieniaNumeracji(p, id));
-
-        u.removeMobileUser(id, p);
-        Assert.Equal(DBNull.Value, Wiersz(id)["ID_PDA"]);
-        Assert.Null(u.usersPass("PDA3", p));
-        Assert.Empty(u.UstawieniaNumeracji(p, id));
+        serwer.Uzytkownicy_Usun(1);
+        Assert.Equal(DBNull.Value, Wiersz(1)["ID_PDA"]);
+        Assert.Empty(serwer.Uzytkownicy_ZwrocUstawieniaNumeracji(1));
     }
 }
 
-/// <summary>Widocznosc cen: domyslne, uzytkownika, wszyscy/wybrani i filtr.</summary>
+/// <summary>Widocznosc cen: domyslne, uzytkownika, wszyscy i wybrani (filtr: LogowanieTests).</summary>
 public class CenyTests : IClassFixture<BazaTestowa>
 {
     static int[] Widoczne(DataTable t)
@@ -64,30 +51,23 @@ public class CenyTests : IClassFixture<BazaTestowa>
     [Fact]
     public void WidocznoscCen()
     {
-        var u = GlobalConnections.users;
-        string p = Global.Parametry.Podmiot;
-        Assert.Equal(Enumerable.Range(1, 10), u.GetCenyDomyslnie(p).Cast<int>());
-        u.SetCenyDomyslne(new Dictionary<int, bool> { { 1, false }, { 10, false } }, p);
-        Assert.Equal(Enumerable.Range(2, 8), u.GetCenyDomyslnie(p).Cast<int>());
-        Assert.Equal(10, u.GetCeny_ID(p).Count);
-        Assert.Equal(2, u.GetCeny_String(p)[u.GetCeny_ID(p)[2]]);
+        var s = new MobilnySerwer(false);
+        Assert.Equal(Enumerable.Range(1, 10), s.Ceny_GetDomyslnie().Cast<int>());
+        s.Ceny_SetDomyslne(new Dictionary<int, bool> { { 1, false }, { 10, false } });
+        Assert.Equal(Enumerable.Range(2, 8), s.Ceny_GetDomyslnie().Cast<int>());
+        Assert.Equal(10, s.Ceny_GetIDy().Count);
+        Assert.Equal(2, s.Ceny_GetNazwy()[s.Ceny_GetIDy()[2]]);
 
-        int a = UzytkownicyTests.Operatorzy()[0], b = UzytkownicyTests.Operatorzy()[1];
-        u.addMobileUser(a, p, "(dowolna)", "A", new ArrayList { 1, 2 }, null, true, true, 0);
-        u.addMobileUser(b, p, "(dowolna)", "B", new ArrayList { 2 }, null, true, true, 0);
-        Assert.Equal(new[] { 1, 2 }, Widoczne(u.GetCenyUzytkownika(a, p)));
-        Assert.Equal(new[] { 2 }, Widoczne(u.GetCenyWszyscy(p)));
-        u.SetCenyWybrani(new[] { b }, new Dictionary<int, bool> { { 1, true }, { 5, true } }, p);
-        Assert.Equal(new[] { 1, 2 }, Widoczne(u.GetCenyWybrani(new[] { a, b }, p)));
-        Assert.Equal(new[] { 1, 2, 5 }, Widoczne(u.GetCenyUzytkownika(b, p)));
+        s.Uzytkownicy_Modyfikuj(1, UzytkownicyTests.Dowolna, "A", new ArrayList { 1, 2 }, null, true, true, 0);
+        s.Uzytkownicy_Modyfikuj(2, UzytkownicyTests.Dowolna, "B", new ArrayList { 2 }, null, true, true, 0);
+        Assert.Equal(new[] { 1, 2 }, Widoczne(s.Ceny_GetCenyUzytkownika(1)));
+        Assert.Equal(new[] { 2 }, Widoczne(s.Ceny_GetWszyscy()));
+        s.Ceny_SetWybrani(new[] { 2 }, new Dictionary<int, bool> { { 1, true }, { 5, true } });
+        Assert.Equal(new[] { 1, 2 }, Widoczne(s.Ceny_GetWybrani(new[] { 1, 2 })));
+        Assert.Equal(new[] { 1, 2, 5 }, Widoczne(s.Ceny_GetCenyUzytkownika(2)));
 
-        u.SetCenyWszyscy(new Dictionary<int, bool> { { 1, false }, { 2, false } }, p);
-        Assert.Empty(Widoczne(u.GetCenyUzytkownika(a, p)));
-        Assert.True(u.GetCenyWybraneEnabled(p));
-        Assert.False(u.SprawdzCenyUzytkownika(a, p));
-        Assert.True(u.SprawdzCenyUzytkownika(b, p));
-        u.SetCenyWybraneEnabled(p, false);
-        Assert.False(u.GetCenyWybraneEnabled(p));
-        Assert.True(u.SprawdzCenyUzytkownika(a, p));
+        s.Ceny_SetWszyscy(new Dictionary<int, bool> { { 1, false }, { 2, false } });
+        Assert.Empty(Widoczne(s.Ceny_GetCenyUzytkownika(1)));
+        Assert.Equal(new[] { 5 }, Widoczne(s.Ceny_GetCenyUzytkownika(2)));
     }
 }

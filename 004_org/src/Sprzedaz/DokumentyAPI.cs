@@ -67,10 +67,16 @@ namespace Sprzedaz
             rozpoczety.Pozycje.AddRange(paczka.Pozycje);
         }
 
+        private static ArrayList Wynik(object id, string numer, object netto, object brutto)
+        {
+            Func<object, string> kwota = k => ((decimal)k).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);
+            return new ArrayList { id.ToString(), numer, kwota(netto), kwota(brutto) };
+        }
+
         /// <summary>
         /// Wystawia doc albo, dla null, dokument rozpoczety przez RozpocznijDokument. Zwraca
-        /// [dok_Id, numer pelny, wartosc netto, wartosc brutto]. Dokument o znanym juz GUID nie jest
-        /// zapisywany drugi raz: wynik pochodzi z zapisanego.
+        /// [dok_Id, numer pelny, wartosc netto, wartosc brutto] jako tekst (lista przez ORB niesie jeden
+        /// typ elementow). Dokument o znanym juz GUID nie jest zapisywany drugi raz: wynik pochodzi z zapisanego.
         /// </summary>
         public ArrayList WystawDokument(Dokument doc)
         {
@@ -85,7 +91,7 @@ namespace Sprzedaz
             if (zapisany != null)
             {
                 DataRow r = Zapytanie(dba, "SELECT dok_Id, dok_NrPelny, dok_WartNetto, dok_WartBrutto FROM dok__Dokument WHERE dok_Id = @id", P("@id", zapisany)).Rows[0];
-                return new ArrayList(r.ItemArray);
+                return Wynik(r[0], (string)r[1], r[2], r[3]);
             }
             if (doc.Pozycje == null || doc.Pozycje.Count == 0)
                 throw new DokumentException("Dokument nie zawiera pozycji.");
@@ -153,7 +159,7 @@ namespace Sprzedaz
                     int id = (int)sd.Identyfikator;
                     ZapiszFlageIPola(doc, id);
                     Zapamietaj(doc.GUID, RodzajDokument, id);
-                    return new ArrayList { id, sd.NumerPelny, sd.WartoscNetto, sd.WartoscBrutto };
+                    return Wynik(id, sd.NumerPelny, sd.WartoscNetto, sd.WartoscBrutto);
                 }
                 finally
                 {

@@ -73,15 +73,7 @@ namespace SubiektGTDatabase
         /// <summary>Wynik zapytania; przy bledzie pusta tabela (bez kolumn), a blad trafia do logu.</summary>
         public DataTable RunSqlQuery(string sql, string podmiot)
         {
-            try
-            {
-                return Wypelnij(sql, podmiot, CommandBehavior.Default);
-            }
-            catch (Exception e)
-            {
-                Logger.ErrorMsg(Logger.Tags.CONN_API_EX, "RunSqlQuery: " + sql, e);
-                return new DataTable();
-            }
+            return WypelnijBezBledu(sql, podmiot, CommandBehavior.Default);
         }
 
         /// <summary>Pierwsza kolumna pierwszego wiersza; null, gdy zapytanie nie zwrocilo wiersza.</summary>
@@ -102,21 +94,26 @@ namespace SubiektGTDatabase
 
         public DataTable RunSqlQuerySingleRow(string sql, string podmiot)
         {
-            try
-            {
-                return Wypelnij(sql, podmiot, CommandBehavior.SingleRow);
-            }
-            catch (Exception e)
-            {
-                Logger.ErrorMsg(Logger.Tags.CONN_API_EX, "RunSqlQuerySingleRow: " + sql, e);
-                return new DataTable();
-            }
+            return WypelnijBezBledu(sql, podmiot, CommandBehavior.SingleRow);
         }
 
         /// <summary>Jak RunSqlQuerySingleRow, ale blad SQL jest rzucany.</summary>
         public DataTable RunSqlQuerySingleRowThrow(string sql, string podmiot)
         {
             return Wypelnij(sql, podmiot, CommandBehavior.SingleRow);
+        }
+
+        private DataTable WypelnijBezBledu(string sql, string podmiot, CommandBehavior zachowanie)
+        {
+            try
+            {
+                return Wypelnij(sql, podmiot, zachowanie);
+            }
+            catch (Exception e)
+            {
+                Logger.ErrorMsg(Logger.Tags.CONN_API_EX, "RunSqlQuery: " + sql, e);
+                return new DataTable();
+            }
         }
 
         private DataTable Wypelnij(string sql, string podmiot, CommandBehavior zachowanie)
