@@ -43,7 +43,7 @@ public class MobilnySerwerTests : IClassFixture<BazaTestowa>
             Assert.True(pda.Rozlaczone());
             Assert.ThrowsAny<System.Exception>(() => nasluch.Polacz("STOP2"));
             Assert.Equal(0, serwer.Licencja.currentLicenseCount);
-            Assert.Empty(serwer.test.DataBaseProvider.GetActiveUsers());
+            Assert.Throws<System.Collections.Generic.KeyNotFoundException>(() => serwer.test.DataBaseProvider.getTowaryAPI(pda.Id, pda.Tics));
         }
     }
 }
