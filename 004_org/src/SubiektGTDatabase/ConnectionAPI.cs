@@ -54,20 +54,7 @@ namespace SubiektGTDatabase
         /// <summary>Wykonuje polecenie; blad jest logowany i rzucany dalej.</summary>
         public void RunSQL(string sql, string podmiot)
         {
-            try
-            {
-                using (SqlConnection c = Otworz(podmiot))
-                using (SqlCommand cmd = new SqlCommand(sql, c))
-                {
-                    cmd.CommandTimeout = Global.Parametry.SqlCommandTimeout;
-                    cmd.ExecuteNonQuery();
-                }
-            }
-            catch (Exception e)
-            {
-                Logger.ErrorMsg(Logger.Tags.CONN_API_EX, "RunSQL: " + sql, e);
-                throw;
-            }
+            Wykonaj(sql, podmiot, "RunSQL", cmd => cmd.ExecuteNonQuery());
         }
 
         /// <summary>Wynik zapytania; przy bledzie pusta tabela (bez kolumn), a blad trafia do logu.</summary>
@@ -79,15 +66,23 @@ namespace SubiektGTDatabase
         /// <summary>Pierwsza kolumna pierwszego wiersza; null, gdy zapytanie nie zwrocilo wiersza.</summary>
         public object RunSqlQueryScalar(string sql, string podmiot)
         {
+            return Wykonaj(sql, podmiot, "RunSqlQueryScalar", cmd => cmd.ExecuteScalar());
+        }
+
+        private object Wykonaj(string sql, string podmiot, string nazwa, Func<SqlCommand, object> akcja)
+        {
             try
             {
                 using (SqlConnection c = Otworz(podmiot))
                 using (SqlCommand cmd = new SqlCommand(sql, c))
-                    return cmd.ExecuteScalar();
+                {
+                    cmd.CommandTimeout = Global.Parametry.SqlCommandTimeout;
+                    return akcja(cmd);
+                }
             }
             catch (Exception e)
             {
-                Logger.ErrorMsg(Logger.Tags.CONN_API_EX, "RunSqlQueryScalar: " + sql, e);
+                Logger.ErrorMsg(Logger.Tags.CONN_API_EX, nazwa + ": " + sql, e);
                 throw;
             }
         }

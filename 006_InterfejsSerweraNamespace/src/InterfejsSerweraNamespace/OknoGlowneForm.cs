@@ -58,6 +58,8 @@ namespace InterfejsSerweraNamespace
             Controls.Add(uklad);
             FormClosing += (s, e) => serwer.Zatrzymaj();
 
+            // Bledy serwera trafiaja do logu (StaleMobilnySubiekt.Error_file), o ktorym mowia komunikaty dla PDA.
+            org.fg.sORB.Logger.WlaczLogowanie();
             serwer = new MobilnySerwer(true);
             Parameters p = serwer.ZwrocParametry();
             tbSerwerSQL.Text = p.SerwerSQL;
