@@ -16,12 +16,12 @@ namespace SerwerWspolneNamespace
     /// <summary>Stale serwera: program handlowy i pliki obok programu.</summary>
     public static class StaleMobilnySubiekt
     {
-        public static AplikacjaEnum Aplikacja = AplikacjaEnum.SubiektGT;
+        public static readonly AplikacjaEnum Aplikacja = AplikacjaEnum.SubiektGT;
 
         public static string Error_file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MobilnySerwerBledy.txt");
 
         public static string MobilnySubiektStartUpFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MobilnySerwer.xml");
 
-        public static bool WersjaDlaInsertu = false;
+        public static readonly bool WersjaDlaInsertu = false;
     }
 }

@@ -205,8 +205,6 @@ namespace InsERT
 
         internal Pozycje(Sesja sesja) { this.sesja = sesja; }
 
-        public int Liczba { get { return this.Lista.Count; } }
-
         public object Dodaj(object towarId)
         {
             object[] tw = this.sesja.Wiersze("SELECT tw_Id, tw_JednMiarySprz, tw_IdVatSp FROM tw__Towar WHERE tw_Id = @p0", TypyDokumentow.Id(towarId)).FirstOrDefault();

@@ -150,7 +150,6 @@ namespace InsERT
 
     public interface SuPozycje
     {
-        int Liczba { get; }
         /// <summary>Adds a position of the product tw_Id; returns it as a SuPozycja.</summary>
         object Dodaj(object towarId);
     }

@@ -116,7 +116,7 @@ sealed class Tds
 
     public void LoginAck()
     {
-        const string name = "Microsoft SQL Server";
+        const string name = "SQL Server stand-in";
         U8(0xAD);
         U16(10 + 2 * name.Length);
         U8(1);

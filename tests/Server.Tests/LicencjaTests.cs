@@ -15,7 +15,9 @@ public class LicencjaTests : IClassFixture<BazaTestowa>
     [Fact]
     public void LicencjaOdmowiona()
     {
-        Assert.ThrowsAny<Exception>(() => Licencja.RefreshLicenseAndTryRunApp(Global.Parametry.Podmiot));
+        Exception e = Assert.ThrowsAny<Exception>(() => Licencja.RefreshLicenseAndTryRunApp(Global.Parametry.Podmiot));
+        Assert.IsType<System.Runtime.InteropServices.COMException>(e);
+        Assert.Contains("Brak licencji", e.Message);
         var biezace = Global.Parametry;
         Assert.False(new MobilnySerwer(false).Licencje_SprawdzCzyJest(baza.Parametry()));
         Assert.Same(biezace, Global.Parametry);

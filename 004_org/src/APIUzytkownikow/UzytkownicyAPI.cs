@@ -15,9 +15,9 @@ namespace APIUzytkownikow
     public class UzytkownicyAPI
     {
         /// <summary>Identyfikator, pod ktorym w UzytkownicyMobilniCeny leza ceny widoczne domyslnie.</summary>
-        public const int IdentDomyslne = -1;
+        private const int IdentDomyslne = -1;
         /// <summary>Nazwa cechy oznaczajaca brak ograniczenia kontrahentow.</summary>
-        public const string CechaDowolna = "(dowolna)";
+        private const string CechaDowolna = "(dowolna)";
         private const int LiczbaCen = 10;
 
         private static readonly List<string> przygotowanePodmioty = new List<string>();

@@ -1,6 +1,6 @@
 namespace Kontrahenci
 {
-    /// <summary>Rodzaj zapisu rozrachunku (nz__Finanse.nzf_Typ): naleznosc 39, zobowiazanie 40, zaplata 41.</summary>
+    /// <summary>Rodzaj zapisu rozrachunku (nz__Finanse.nzf_Typ); dane podmiotu maja naleznosci 39, zobowiazania 40 i zaplaty 41.</summary>
     public enum KontoRozrachunkoweTyp
     {
         Naleznosci = 33,

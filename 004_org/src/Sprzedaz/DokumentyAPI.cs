@@ -22,7 +22,7 @@ namespace Sprzedaz
         public const int TypObiektuPolaWlasne = 2;
         private const int RodzajDokument = 0;
         private const int RodzajKP = 1;
-        private const int NaleznosciArchiwalne = 39;
+        private const int NaleznosciArchiwalne = (int)Kontrahenci.KontoRozrachunkoweTyp.NaleznosciArchiwalne;
         private static readonly string[] TabelaDokumentow = { "dok__Dokument", "dok_Id" };
 
         private DatabaseAPI dba;
@@ -299,12 +299,12 @@ namespace Sprzedaz
 
         #region Przegladanie
 
-        private const string Naglowki = "SELECT d.dok_Id AS Id, d.dok_NrPelny AS Numer, d.dok_DataWyst AS Data, ISNULL(a.adr_Nazwa, '') AS Kontrahent,"
+        private static readonly string Naglowki = "SELECT d.dok_Id AS Id, d.dok_NrPelny AS Numer, d.dok_DataWyst AS Data, ISNULL(a.adr_Nazwa, '') AS Kontrahent,"
             + " d.dok_WartNetto AS WartoscNetto, d.dok_WartBrutto AS WartoscBrutto, d.dok_Typ AS Typ, d.dok_Podtyp AS Podtyp, d.dok_Status AS Status,"
-            + " ISNULL((SELECT SUM(nzf_Wartosc) FROM nz__Finanse WHERE nzf_IdDokumentu = d.dok_Id AND nzf_Typ = 39), 0) AS Pozostalo"
+            + " ISNULL((SELECT SUM(nzf_Wartosc) FROM nz__Finanse WHERE nzf_IdDokumentu = d.dok_Id AND nzf_Typ = " + NaleznosciArchiwalne + "), 0) AS Pozostalo"
             + " FROM dok__Dokument d LEFT JOIN adr__Ewid a ON a.adr_IdObiektu = d.dok_PlatnikId AND a.adr_TypAdresu = 1 WHERE 1=1";
 
-        private const string Nierozliczone = " AND d.dok_Id IN (SELECT nzf_IdDokumentu FROM nz__Finanse WHERE nzf_Typ = 39 AND nzf_Wartosc <> 0)";
+        private static readonly string Nierozliczone = " AND d.dok_Id IN (SELECT nzf_IdDokumentu FROM nz__Finanse WHERE nzf_Typ = " + NaleznosciArchiwalne + " AND nzf_Wartosc <> 0)";
 
         /// <summary>
         /// Szuka dokumentow wystawionych od..do (daty wlacznie); typ to DokumentEnum, a -1 przy typie,
@@ -419,7 +419,7 @@ namespace Sprzedaz
         public Dokument ViewDokumentDetails(int id)
         {
             DataTable t = Zapytanie(dba, "SELECT d.*, k.kh_Symbol, k.kh_EMail, k.kh_PESEL, a.adr_NazwaPelna, a.adr_Ulica, a.adr_NrDomu, a.adr_NrLokalu, a.adr_Kod, a.adr_Miejscowosc, a.adr_NIP,"
-                + " (SELECT SUM(nzf_Wartosc) FROM nz__Finanse WHERE nzf_IdDokumentu = d.dok_Id AND nzf_Typ = 39) AS Pozostalo"
+                + " (SELECT SUM(nzf_Wartosc) FROM nz__Finanse WHERE nzf_IdDokumentu = d.dok_Id AND nzf_Typ = " + NaleznosciArchiwalne + ") AS Pozostalo"
                 + " FROM dok__Dokument d LEFT JOIN kh__Kontrahent k ON k.kh_Id = d.dok_PlatnikId LEFT JOIN adr__Ewid a ON a.adr_IdObiektu = d.dok_PlatnikId AND a.adr_TypAdresu = 1"
                 + " WHERE d.dok_Id = @id", P("@id", id));
             if (t.Rows.Count == 0)

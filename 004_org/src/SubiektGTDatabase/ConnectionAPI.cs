@@ -136,9 +136,14 @@ namespace SubiektGTDatabase
                 {
                     cmd.CommandType = CommandType.StoredProcedure;
                     cmd.Parameters.AddRange(parametry.ToArray());
-                    DataTable dt = Wczytaj(cmd, CommandBehavior.Default);
-                    cmd.Parameters.Clear();
-                    return dt;
+                    try
+                    {
+                        return Wczytaj(cmd, CommandBehavior.Default);
+                    }
+                    finally
+                    {
+                        cmd.Parameters.Clear();
+                    }
                 }
             }
             catch (Exception e)

@@ -7,12 +7,12 @@ using Obiekty;
 using serwer.test;
 using Xunit;
 
-public class SerializationTests
+public class SerializacjaTests
 {
     [Theory]
     [InlineData(false)]
     [InlineData(true)]
-    public void RequestTravelsThroughSocketStreamAndComesBackEqual(bool encrypted)
+    public void RequestPrzechodziPrzezStrumienIWracaTakiSam(bool szyfrowanie)
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
@@ -21,7 +21,7 @@ public class SerializationTests
         listener.Stop();
         var sendStream = new FGSocketStream(client);
         var receiveStream = new FGSocketStream(server);
-        if (encrypted)
+        if (szyfrowanie)
         {
             string key = SerwerWspolneNamespace.Kryptografia.AlgMD5.EncryptAndGetString("haslo");
             sendStream.AllowEncryptDecrypt(key);
