@@ -536,6 +536,7 @@ namespace Sprzedaz
             string sciezka;
             Wydruk wydruk = Drukuj(dokumenty, typWydruku == (byte)Wydruk.TypWydruku.GRAFICZNY ? Wydruk.TypWydruku.GRAFICZNY : Wydruk.TypWydruku.TEKSTOWY, kopia, out sciezka);
             wydruk.Data = File.ReadAllBytes(sciezka);
+            File.Delete(sciezka);
             return wydruk;
         }
 
