@@ -333,6 +333,17 @@ namespace Sprzedaz
                 sb.Append(" AND d.dok_Status = @status");
                 p.Add(P("@status", status));
             }
+            FiltrWlasneNierozliczone(sb, p, tylkoWlasne, tylkoNierozliczone);
+            string kierunek = malejaco ? " DESC" : "";
+            sb.Append(orderBy == 1 ? " ORDER BY Numer" + kierunek + ", Id" + kierunek : " ORDER BY Data" + kierunek + ", Id" + kierunek);
+
+            int liczba = ZapamietajWynik(Zapytanie(dba, sb.ToString(), p.ToArray()), rozmiarPorcji);
+            return new ArrayList { liczba, Porcje(liczba) };
+        }
+
+        /// <summary>Zaweza wyszukiwanie do dokumentow uzytkownika i/lub nierozliczonych.</summary>
+        private void FiltrWlasneNierozliczone(StringBuilder sb, List<SqlParameter> p, bool tylkoWlasne, bool tylkoNierozliczone)
+        {
             if (tylkoWlasne)
             {
                 sb.Append(" AND d.dok_PersonelId = @uz");
@@ -340,11 +351,6 @@ namespace Sprzedaz
             }
             if (tylkoNierozliczone)
                 sb.Append(Nierozliczone);
-            string kierunek = malejaco ? " DESC" : "";
-            sb.Append(orderBy == 1 ? " ORDER BY Numer" + kierunek + ", Id" + kierunek : " ORDER BY Data" + kierunek + ", Id" + kierunek);
-
-            int liczba = ZapamietajWynik(Zapytanie(dba, sb.ToString(), p.ToArray()), rozmiarPorcji);
-            return new ArrayList { liczba, Porcje(liczba) };
         }
 
         /// <summary>
@@ -367,13 +373,7 @@ namespace Sprzedaz
                 sb.Append(" AND d.dok_PlatnikId IN (SELECT ck_IdKhnt FROM kh_CechaKh WHERE ck_IdCecha = @cecha)");
                 p.Add(P("@cecha", cechaId));
             }
-            if (tylkoWlasne)
-            {
-                sb.Append(" AND d.dok_PersonelId = @uz");
-                p.Add(P("@uz", dba.userIdentId));
-            }
-            if (tylkoNierozliczone)
-                sb.Append(Nierozliczone);
+            FiltrWlasneNierozliczone(sb, p, tylkoWlasne, tylkoNierozliczone);
             sb.Append(" ORDER BY Data DESC, Id DESC");
             return Porcje(ZapamietajWynik(Zapytanie(dba, sb.ToString(), p.ToArray()), rozmiarPorcji));
         }
