@@ -1,5 +1,9 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
 using System.Linq;
 using MobilnySubiektSerwer;
 using Obiekty;
@@ -114,5 +118,14 @@ public class SynchronizacjaTests : IClassFixture<SerwerTestowy>
         ZmianaZdjecia druga = pda.Daj<ZmianaZdjecia>("ZwrocZdjecieDoAktualizacji", 16, 16);
         Assert.Equal(new[] { "0:1", "1:3" }, new[] { pierwsza, druga }.Select(z => z.ZmianaZdjeciaEnum + ":" + z.IdTowaru).OrderBy(z => z));
         Assert.Equal(1, pda.Daj<ZmianaZdjecia>("ZwrocZmianeZdjecia", 3, zdjecie.Id, 16, 16).ZmianaZdjeciaEnum);
+
+        // Zdjecie wieksze od pola szerszego niz wysokie miesci sie w nim w swoich proporcjach.
+        pda.Wywolaj("PotwierdzAktualizacje", druga.IdZmiany, druga.NumerZmiany);
+        var png = new MemoryStream();
+        using (var obraz = new Bitmap(200, 100)) obraz.Save(png, ImageFormat.Png);
+        Sql("UPDATE tw_ZdjecieTw SET zd_Zdjecie = 0x" + BitConverter.ToString(png.ToArray()).Replace("-", "") + " WHERE zd_IdTowar = 1");
+        ZmianaZdjecia szeroka = pda.Daj<ZmianaZdjecia>("ZwrocZdjecieDoAktualizacji", 40, 30);
+        using (var obraz = Image.FromStream(new MemoryStream(szeroka.Zdejcie)))
+            Assert.Equal(new[] { 1, 40, 20 }, new[] { szeroka.IdTowaru, obraz.Width, obraz.Height });
     }
 }

@@ -250,7 +250,7 @@ namespace Towary
 				newWidth = width;
 				newHeight = height;
 			}
-			else if ( (wysokoscMiniatury / szerokoscMiniatury) > (height / width) )
+			else if ( (double)wysokoscMiniatury / szerokoscMiniatury > (double)height / width )
 			{
 				newWidth = szerokoscMiniatury;
 				newHeight = (int)(((double)newWidth / (double)width) * height);
