@@ -376,14 +376,14 @@ namespace MobilnySubiektSerwer
 			catch (Exception e)
 			{
                 String str = e.Message;
-                // str holds the COM error translated by Sfera, but only e.Message goes into the
+                // str holds the COM error translated by Sfera, or else e.Message; it goes into the
                 // thrown exception. The log gets the full exception.
                 if (e is System.Runtime.InteropServices.COMException)
                     str = Sfera.TlumaczCOMException(e as System.Runtime.InteropServices.COMException);
                 Logger.ErrorMsg(Logger.Tags.SFERA, "4", e);
                 
                 StanKonfiguracji = KonfiguracjaEnum.KONFIGURACJA_ZLA;
-				throw new KonfiguracjaSerweraException(KonfiguracjaEnum.KONFIGURACJA_ZLA, "Wystąpił błąd podczas uruchamiania serwera: " + e.Message, e);
+				throw new KonfiguracjaSerweraException(KonfiguracjaEnum.KONFIGURACJA_ZLA, "Wystąpił błąd podczas uruchamiania serwera: " + str, e);
 			}
         }
         #endregion
@@ -420,11 +420,13 @@ namespace MobilnySubiektSerwer
 		/// <param name="ustawienia">ustawienia programu, <see cref="SerwerWspolneNamespace.Parameters"/></param>
 		public void Konfiguruj(SerwerWspolneNamespace.Parameters ustawienia)
 		{
-            // Only a running server is stopped first. Setting ApplicationNotStoping back to true
-            // afterwards lets the threads that are started again run.
+            // Only a running server is stopped first; it is no longer OK until Start succeeds again.
+            // Setting ApplicationNotStoping back to true afterwards lets the threads that are
+            // started again run.
             if (StanKonfiguracji == KonfiguracjaEnum.KONFIGURACJA_OK)
             {
                 Zatrzymaj();
+                StanKonfiguracji = KonfiguracjaEnum.KONFIGURACJA_ZLA;
                 Synchronization.concurrencyFlag.ApplicationNotStoping = true;
             }
             if (!Tools.sferaExists())
@@ -788,13 +790,21 @@ namespace MobilnySubiektSerwer
                     Global.Parametry = parametry;
                     Thread thread2 = new Thread(() =>
                     {
-                        wynik = Licencja.SprawdzCzyJestLicencja(parametry.Podmiot);
-
+                        try
+                        {
+                            wynik = Licencja.SprawdzCzyJestLicencja(parametry.Podmiot);
+                        }
+                        catch (Exception e)
+                        {
+                            exc = e;
+                        }
                     }
                         );
                     thread2.TrySetApartmentState(ApartmentState.STA);
                     thread2.Start();
                     thread2.Join();
+                    if (exc != null)
+                        throw exc;
 
                     return wynik;
                 }

@@ -914,7 +914,7 @@ namespace MobilnySubiektSerwer
             catch (Exception e)
             {
                 Logger.ErrorMsg(Logger.Tags.INFO, string.Format("findDokument: {0}, {1}, {2}, {3}, {4}, {5}, {6}, {7}, {8}", (DateTime)req[0],
-                                (DateTime)req[1], (int)req[2], (int)req[3], (int)req[4], (bool)req[5], (int)req[6], (bool)req[7], (int)req[8]), e, req.Id_pda);
+                                (DateTime)req[1], (int)req[2], (int)req[3], (int)req[4], (bool)req[5], (int)req[6], (bool)req[7], (bool)req[8]), e, req.Id_pda);
                 return new Error(e);
             }
         }

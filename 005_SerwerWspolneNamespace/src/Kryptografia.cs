@@ -120,7 +120,7 @@ namespace SerwerWspolneNamespace
 				
 				byte[] buffer = new Byte[maxBuff];
 				
-				MemoryStream mStream = new MemoryStream(cipherData);
+				MemoryStream mStream = new MemoryStream(cipherData, 0, length);
 				CryptoStream cStream = new CryptoStream(mStream, getDecryptorTransform(), CryptoStreamMode.Read);
 
 				try

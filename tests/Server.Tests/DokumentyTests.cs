@@ -82,6 +82,10 @@ public class DokumentyTests
             Assert.Equal(new ArrayList { 1, 1 }, pda.Daj<ArrayList>("findDokument", DateTime.Today, DateTime.Today, (int)DokumentEnum.FS, 1, 10, false, 0, true, true, -1));
             Assert.Equal(50m, (decimal)pda.Daj<DataTable>("getMoreDokument", 0).Rows[0]["Pozostalo"]);
             Assert.Equal(new ArrayList { 0, 0 }, pda.Daj<ArrayList>("findDokument", DateTime.Today.AddDays(-9), DateTime.Today.AddDays(-1), -1, -1, 10, false, 0, false, false, -1));
+            long tics = pda.Tics;
+            pda.Tics = 1;
+            Assert.Contains("Zly numer sesji", Blad(() => pda.Wywolaj("findDokument", DateTime.Today, DateTime.Today, -1, -1, 10, false, 0, false, false, -1)));
+            pda.Tics = tics;
 
             Dokument d = pda.Daj<Dokument>("viewDokumentDetails", fsId);
             Assert.Equal("FS 1/" + Rok, d.Symbol);

@@ -66,4 +66,14 @@ public class SerializacjaTests
         client.Close();
         server.Close();
     }
+
+    [Fact]
+    public void RijndaelOdszyfrowujeTylkoPodanaDlugoscBufora()
+    {
+        var aes = new SerwerWspolneNamespace.Kryptografia.AlgRijndael();
+        byte[] szyfr = aes.Encrypt("klucz", new byte[] { 1, 2, 3 }, 3);
+        byte[] bufor = new byte[100];
+        szyfr.CopyTo(bufor, 0);
+        Assert.Equal(new byte[] { 1, 2, 3 }, aes.Decrypt("klucz", bufor, szyfr.Length));
+    }
 }
