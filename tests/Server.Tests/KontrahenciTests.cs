@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using MobilnySubiektSerwer;
 using Obiekty;
@@ -64,17 +65,21 @@ public class KontrahenciTests : IClassFixture<SerwerTestowy>
         {
             Symbol = "NOWY", Nazwa = "Nowy klient", PelnaNazwa = "Nowy klient sp. j.", Ulica = "Nowa", NrDomu = "2", NrLokalu = "",
             Miejscowosc = "Gdańsk", KodPocztowy = "80-001", NIP = "5840000005", PESEL = "", REGON = "", Email = "nowy@example.com", WWW = "",
-            Uwagi = "", Wojewodztwo = 1, RodzajKontaktu = 2, KredytMaksLiczbaDokumentow = 3, KredytMaksWartoscDokumentu = 1000,
+            Uwagi = "", Wojewodztwo = 1, RodzajKontaktu = 2, KredytMaksLiczbaDokumentow = 3, KredytMaksWartoscDokumentu = 1000.50m,
             Telefony = new ArrayList { new Telefon(false, 2, "500 600 700", "Komórka", true) }, Cechy = new ArrayList { 2 },
             PodstawowyPracownikImie = "Ewa", PodstawowyPracownikNazwisko = "Lis"
         };
-        int id = pda.Daj<int>("addKontrahent", k);
+        // Serwer w kulturze pl-PL (przecinek dziesietny) zapisuje ulamkowy limit wartosci dokumentu.
+        CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("pl-PL");
+        int id;
+        try { id = pda.Daj<int>("addKontrahent", k); }
+        finally { CultureInfo.DefaultThreadCurrentCulture = null; }
         Assert.True(id > 4);
         Kontrahent zapisany = pda.Daj<Kontrahent>("ViewKontrahentDetails", id);
         Assert.Equal("Nowy klient", zapisany.Nazwa);
         Assert.Equal(2, zapisany.RodzajKontaktu);
         Assert.Equal(3, zapisany.KredytMaksLiczbaDokumentow);
-        Assert.Equal(1000m, zapisany.KredytMaksWartoscDokumentu);
+        Assert.Equal(1000.50m, zapisany.KredytMaksWartoscDokumentu);
         Assert.Equal("500 600 700", ((Telefon)zapisany.Telefony[0]).Numer);
         Assert.Equal(new ArrayList { 2 }, zapisany.Cechy);
         Assert.Equal("Lis", zapisany.PodstawowyPracownikNazwisko);

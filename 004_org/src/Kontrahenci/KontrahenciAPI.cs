@@ -461,15 +461,24 @@ namespace Kontrahenci
                         }
 
                         // The document credit limits are written with plain SQL after Zapisz,
-                        // because they need the identifier assigned by the save.
-                        StringBuilder queueQuery = new StringBuilder("UPDATE kh__Kontrahent SET kh_MaxDokKred = ");
-                        queueQuery.Append(k.KredytMaksLiczbaDokumentow);
-                        queueQuery.Append(", kh_MaxWartDokKred = ");
-                        queueQuery.Append(k.KredytMaksWartoscDokumentu);
-                        queueQuery.Append(" WHERE kh_Id = ");
-                        queueQuery.Append(noweKh.Identyfikator);
-
-                        dba.ca.RunSQL(queueQuery.ToString(), dba.podmiot);
+                        // because they need the identifier assigned by the save. They go as
+                        // parameters, so a decimal comma of the server's culture never reaches the SQL.
+                        SqlConnection polaczenie = null;
+                        SqlCommand komenda = null;
+                        dba.ca.AcquireConnectionAndCommand(dba.podmiot, out polaczenie, out komenda);
+                        try
+                        {
+                            komenda.CommandTimeout = Parametry.SqlCommandTimeout;
+                            komenda.CommandText = "UPDATE kh__Kontrahent SET kh_MaxDokKred = @maxDokKred, kh_MaxWartDokKred = @maxWartDokKred WHERE kh_Id = @id";
+                            komenda.Parameters.AddWithValue("@maxDokKred", k.KredytMaksLiczbaDokumentow);
+                            komenda.Parameters.AddWithValue("@maxWartDokKred", k.KredytMaksWartoscDokumentu);
+                            komenda.Parameters.AddWithValue("@id", noweKh.Identyfikator);
+                            komenda.ExecuteNonQuery();
+                        }
+                        finally
+                        {
+                            dba.ca.ReleaseConnectionAndCommand(ref polaczenie, ref komenda);
+                        }
 
                         id = (int)noweKh.Identyfikator;
 

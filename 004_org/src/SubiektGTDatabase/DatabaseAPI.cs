@@ -466,7 +466,7 @@ namespace SubiektGTDatabase
     /// </summary>
     private void createUpdateTrigger(string[] sourceTable, string[] destTable)
     {
-      if (destTable.Length >= 2)
+      if (destTable.Length >= 2 && destTable.Length != 5)
       {
         string type = "UPDATE";
         string triggerName = modtimeTriggerName(sourceTable[0], destTable[0], type);
@@ -515,7 +515,7 @@ namespace SubiektGTDatabase
           destTable[2]
         });
         string type = "UPDATE";
-        string triggerName = modtimeTriggerName(sourceTable[0], destTable[0], type);
+        string triggerName = modtimeTriggerName(sourceTable[0], destTable[3], type);
         string joinTable = destTable[0];
         string joinKeyColumn = destTable[1];
         string joinValueColumn = destTable[2];
@@ -544,7 +544,7 @@ namespace SubiektGTDatabase
     /// </summary>
     private void createDeleteTrigger(string[] sourceTable, string[] destTable)
     {
-      if (destTable.Length >= 2)
+      if (destTable.Length >= 2 && destTable.Length != 5)
       {
         string type = "DELETE";
         string triggerName = modtimeTriggerName(sourceTable[0], destTable[0], type);
@@ -580,13 +580,13 @@ namespace SubiektGTDatabase
       }
       else if (destTable.Length == 5)
       {
-        this.createUpdateTrigger(sourceTable, new string[2]
+        this.createDeleteTrigger(sourceTable, new string[2]
         {
           destTable[0],
           destTable[2]
         });
         string type = "DELETE";
-        string triggerName = modtimeTriggerName(sourceTable[0], destTable[0], type);
+        string triggerName = modtimeTriggerName(sourceTable[0], destTable[3], type);
         string joinTable = destTable[0];
         string joinKeyColumn = destTable[1];
         string joinValueColumn = destTable[2];

@@ -216,30 +216,29 @@ namespace Towary
 			if (szerokoscMiniatury == -1 || wysokoscMiniatury == -1) return obiekt;
 			
 			MemoryStream ms = null;
+			MemoryStream zrodlo = null;
 			Image imgSource = null;
 			byte[] bit ;
 			
 			try
 			{
 				bit = obiekt;
-				ms = new MemoryStream(bit, true);
-				ms.Seek(0, System.IO.SeekOrigin.Begin);
-				imgSource = Image.FromStream(ms);
+				// The image reads from its stream while it lives, so the stream is closed with it.
+				zrodlo = new MemoryStream(bit, true);
+				zrodlo.Seek(0, System.IO.SeekOrigin.Begin);
+				imgSource = Image.FromStream(zrodlo);
 			}
 			catch(Exception exc)
 			{
 				// Returns null when the bytes are not a readable image.
+				if (zrodlo != null) zrodlo.Close();
 				return null;
-			}
-			finally
-			{
-				if (ms != null) ms.Close();
 			}
 			int width = imgSource.Width;
 			int height = imgSource.Height;
 				 
 			// Images smaller than the box in both dimensions are returned unchanged.
-			if (width < szerokoscMiniatury && height < wysokoscMiniatury) return obiekt;
+			if (width < szerokoscMiniatury && height < wysokoscMiniatury) { imgSource.Dispose(); zrodlo.Close(); return obiekt; }
             
 			// Compute best fitting size:
 			int newWidth;
@@ -318,12 +317,13 @@ namespace Towary
 			catch (Exception exc) 
 			{ 
 
-				return null; 
+				throw; 
 			} 
 			finally
 			{
 				if (grPhoto != null) grPhoto.Dispose();
 				if (imgSource != null) imgSource.Dispose();
+				zrodlo.Close();
 				if (bmPhoto != null) bmPhoto.Dispose();
 				if (ms != null) { ms.Dispose(); ms.Close(); }
 			}
