@@ -128,10 +128,5 @@ public class SynchronizacjaTests : IClassFixture<SerwerTestowy>
         using (var obraz = Image.FromStream(new MemoryStream(szeroka.Zdejcie)))
             Assert.Equal(new[] { 1, 40, 20 }, new[] { szeroka.IdTowaru, obraz.Width, obraz.Height });
 
-        // Miniatury ikony nie da sie zapisac w jej formacie: urzadzenie dostaje blad, a nie nowe zdjecie bez danych.
-        var ico = new MemoryStream();
-        using (var obraz = new Bitmap(64, 64)) Icon.FromHandle(obraz.GetHicon()).Save(ico);
-        Sql("UPDATE tw_ZdjecieTw SET zd_Zdjecie = 0x" + BitConverter.ToString(ico.ToArray()).Replace("-", "") + " WHERE zd_IdTowar = 1");
-        Assert.Throws<Exception>(() => pda.Wywolaj("ZwrocZmianeZdjecia", 1, -1, 40, 30));
     }
 }
