@@ -127,6 +127,5 @@ public class SynchronizacjaTests : IClassFixture<SerwerTestowy>
         ZmianaZdjecia szeroka = pda.Daj<ZmianaZdjecia>("ZwrocZdjecieDoAktualizacji", 40, 30);
         using (var obraz = Image.FromStream(new MemoryStream(szeroka.Zdejcie)))
             Assert.Equal(new[] { 1, 40, 20 }, new[] { szeroka.IdTowaru, obraz.Width, obraz.Height });
-
     }
 }
