@@ -36,6 +36,7 @@ public class SerializacjaTests
         table.Columns.Add("Cena", typeof(decimal));
         table.Rows.Add(1, "Łódź", 9.99m);
         table.Rows.Add(2, "Kraków", -0.0001m);
+        table.Rows.Add(null, null, null);
         var request = new Request { Id_pda = "PDA1", Tics = 42 };
         request.addArgument(kh);
         request.addArgument(table);
@@ -58,9 +59,10 @@ public class SerializacjaTests
         Assert.Null(kh2.Cechy);
         var table2 = (DataTable)back[1];
         Assert.Equal("T", table2.TableName);
-        Assert.Equal(2, table2.Rows.Count);
+        Assert.Equal(3, table2.Rows.Count);
         Assert.Equal("Kraków", table2.Rows[1]["Nazwa"]);
         Assert.Equal(-0.0001m, table2.Rows[1]["Cena"]);
+        Assert.Equal(new object[] { 0, "", 0m }, table2.Rows[2].ItemArray);
         Assert.Equal(79228162514264337593543950.335m, back[2]);
         Assert.Null(back[3]);
         client.Close();

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Linq;
 using libraryForClientAndServer;
+using org.fg.sORB;
 using MobilnySubiektSerwer;
 using SerwerWspolne;
 using SubiektGTDatabase;
@@ -90,6 +91,11 @@ public class SesjaTests : IClassFixture<SerwerTestowy>
         // Przed zalogowaniem wolno tylko ProduktVersion, loguj i Ping; inne polecenie zamyka polaczenie.
         Pda obcy = serwer.Polacz("SES-0");
         Assert.Equal(0, obcy.Daj<int>("Ping"));
+        // Argument innego typu daje blad polecenia, wywolanie zwolnionego obiektu - blad ORB; polaczenie zostaje.
+        Assert.IsType<Error>(obcy.O.invoke("ProduktVersion", new Request()));
+        ORBObject zwolniony = obcy.Klient.createRemoteObject(SerwerTestowy.KlasaZdalna);
+        zwolniony.release();
+        Assert.Equal("object Index invalid", Assert.Throws<FGException>(() => zwolniony.invoke("Ping", new Request())).mMessage);
         Assert.True(obcy.Rozlaczone("ZwrocIdTowaru"));
 
         Pda pda = serwer.Zalogowany("SES-1", 1);

@@ -132,7 +132,7 @@ namespace org.fg{
 				return;
 
             }else{
-				Type type = array[0].GetType();
+				Type type = array[0] == null ? typeof(object) : array[0].GetType();
 				writeStringUTF8(type.FullName+", "+type.Assembly.FullName.Substring(0,type.Assembly.FullName.IndexOf(",")));
 				serwer.test.AutoSerializationDeserialization autoSerializer = new serwer.test.AutoSerializationDeserialization();
 				for(int i=0;i<count;i++){
@@ -172,7 +172,7 @@ namespace org.fg{
                         	                        
                         default:
 
-                            autoSerializer.serializeObject(array[i], array[i].GetType(), this);
+                            autoSerializer.serializeObject(array[i], array[i] == null ? null : array[i].GetType(), this);
                             break;
 					}
 				}
@@ -231,41 +231,41 @@ namespace org.fg{
 			for(int i=0;i<dt.Rows.Count;i++){
 				for(int k=0;k<lista.Count;k++){
 					typ = lista[k];
+					tmp = dt.Rows[i][k];
 					switch(typ){
 
 						case "System.Int32":
-							writeInt32((int)dt.Rows[i][k]);
+							writeInt32(tmp == System.DBNull.Value ? 0 : (int)tmp);
 							break;
 
 						case "System.Int64":
-							writeLong((long)dt.Rows[i][k]);
+							writeLong(tmp == System.DBNull.Value ? 0 : (long)tmp);
 							break;
 
 						case "System.String":
-							tmp = dt.Rows[i][k];
 							if(tmp == System.DBNull.Value)
 								tmp = "";
 							writeStringUTF8((string)tmp);
 							break;
 
 						case "System.DateTime":
-							writeDateTime((DateTime)dt.Rows[i][k]);
+							writeDateTime(tmp == System.DBNull.Value ? new DateTime() : (DateTime)tmp);
 							break;
 
 						case "System.Single":
-							writeSingle((float)dt.Rows[i][k]);
+							writeSingle(tmp == System.DBNull.Value ? 0 : (float)tmp);
 							break;
 
 						case "System.Decimal":
-							writeDecimal((decimal)dt.Rows[i][k]);
+							writeDecimal(tmp == System.DBNull.Value ? 0 : (decimal)tmp);
 							break;
 
 						case "System.Byte":
-							writeByte((byte)dt.Rows[i][k]);
+							writeByte(tmp == System.DBNull.Value ? (byte)0 : (byte)tmp);
 							break;
 
 						case "System.Boolean":
-							writeBool((bool)dt.Rows[i][k]);
+							writeBool(tmp != System.DBNull.Value && (bool)tmp);
 							break;
 
 						default:

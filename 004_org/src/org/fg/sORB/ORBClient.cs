@@ -55,15 +55,18 @@ namespace org.fg.sORB{
 		private ORBConnection getConnectionForHostAndPort(string hostname, int port)
 		{
 			string key=hostname+":"+port;
-			ORBConnection connection = (ORBConnection) mConnections[key];
-
-			if(connection==null)
+			lock(mConnections.SyncRoot)
 			{
-				connection = new ORBConnection(hostname,port);
-				mConnections.Add(key,connection);
-			}
+				ORBConnection connection = (ORBConnection) mConnections[key];
 
-			return connection;
+				if(connection==null)
+				{
+					connection = new ORBConnection(hostname,port);
+					mConnections.Add(key,connection);
+				}
+
+				return connection;
+			}
 		}
 
 		public FGSerializeable invokeRemotely(ORBObject proxy, string methodName, FGSerializeable argument){
@@ -159,9 +162,11 @@ namespace org.fg.sORB{
 		
 				ORBConnection db = (ORBConnection)entry.Value;
 
-				db.mSer.writeObject(new EndSession());
+				try{
+					db.mSer.writeObject(new EndSession());
 
-				db.mSer.flush();
+					db.mSer.flush();
+				}catch{ } //zerwane polaczenie i tak zamykamy
 
 				db.mSer = null;
 				db.mDes = null;
@@ -171,6 +176,7 @@ namespace org.fg.sORB{
 
 
 			}
+			mConnections.Clear();
 		}
 	}
 }

@@ -62,7 +62,7 @@ namespace org.fg.sORB{
 		{
 		}
 		
-		public FGException(string msg)
+		public FGException(string msg) : base(msg)
 		{
 			mMessage =  msg;
 		}

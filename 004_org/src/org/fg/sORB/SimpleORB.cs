@@ -43,29 +43,34 @@ namespace org.fg.sORB
         {
             Object returnValue = null;
             Monitor.Enter(mObjectTable);
-            returnValue = ((RemoteObject)mObjectTable[objectID]).mImplementor;
+            RemoteObject ro = (RemoteObject)mObjectTable[objectID];
             Monitor.Exit(mObjectTable);
+            if (ro != null)
+                returnValue = ro.mImplementor;
 
             return returnValue;
         }
 
         public void updateReferenceCountFor(long objectIndex, int refDelta)
         {
-            RemoteObject ro = (RemoteObject)mObjectTable[objectIndex];
-            if (ro == null)
+            lock (mObjectTable)
             {
-                Logger.ErrorMsg(Logger.Tags.SORB_EX, "remote object not found", null, null);
-                throw new Exception("remote object not found");
-            }
+                RemoteObject ro = (RemoteObject)mObjectTable[objectIndex];
+                if (ro == null)
+                {
+                    Logger.ErrorMsg(Logger.Tags.SORB_EX, "remote object not found", null, null);
+                    throw new Exception("remote object not found");
+                }
 
-            ro.mRefCount += refDelta;
-            if (ro.mRefCount < 0)
-            {
-                Logger.ErrorMsg(Logger.Tags.SORB_EX, "object reference count < 0", null, null);
-                throw new Exception("object reference count < 0");
+                ro.mRefCount += refDelta;
+                if (ro.mRefCount < 0)
+                {
+                    Logger.ErrorMsg(Logger.Tags.SORB_EX, "object reference count < 0", null, null);
+                    throw new Exception("object reference count < 0");
+                }
+                if (ro.mRefCount == 0)
+                    mObjectTable.Remove(objectIndex);
             }
-            if (ro.mRefCount == 0)
-                mObjectTable.Remove(objectIndex);
         }
 
         public int getPort()
@@ -109,7 +114,13 @@ namespace org.fg.sORB
                         thd.IsBackground = true;
                         thd.SetApartmentState(System.Threading.ApartmentState.STA);
 
-                        stThreadContexts.Add(ctx.startWorkingTime, new object[] { StaleSerwer.connectionType.externalConnection, thd, ctx, StaleSerwer.State.Active });
+                        lock (Common.Synchronization.concurrencyFlag)
+                        {
+                            //klucz polaczenia musi byc unikalny, a dwa polaczenia moga przyjsc w tym samym takcie zegara
+                            while (stThreadContexts.ContainsKey(ctx.startWorkingTime))
+                                ctx.startWorkingTime = ctx.startWorkingTime.AddTicks(1);
+                            stThreadContexts.Add(ctx.startWorkingTime, new object[] { StaleSerwer.connectionType.externalConnection, thd, ctx, StaleSerwer.State.Active });
+                        }
 
                         thd.Start(ctx.startWorkingTime);
                     }
@@ -266,43 +277,44 @@ namespace org.fg.sORB
                 if (server != null)
                     server.Stop();
 
+                //watki koncza sie bez blokady: w finally biora ja, zeby usunac swoje wpisy
+                ArrayList arrayIndex = new ArrayList();
                 lock (Common.Synchronization.concurrencyFlag)
                 {
                     Common.Synchronization.concurrencyFlag.ApplicationNotStoping = false;
 
-                    IEnumerator enumerate = stThreadContexts.Keys.GetEnumerator();
-                    ArrayList arrayIndex = new ArrayList();
+                    IEnumerator enumerate = stThreadContexts.Values.GetEnumerator();
 
                     while (enumerate.MoveNext())
                     {
                         arrayIndex.Add(enumerate.Current);
                     }
-                    for (int i = 0; i < arrayIndex.Count; i++)
+                }
+                for (int i = 0; i < arrayIndex.Count; i++)
+                {
+                    try
                     {
-                        try
+                        object[] thread = (object[])arrayIndex[i];
+
+                        StaleSerwer.connectionType conT = (StaleSerwer.connectionType)thread[0];
+
+                        if (conT != StaleSerwer.connectionType.externalConnection)
                         {
-                            object[] thread = (object[])stThreadContexts[arrayIndex[i]];
-
-                            StaleSerwer.connectionType conT = (StaleSerwer.connectionType)thread[0];
-
-                            if (conT != StaleSerwer.connectionType.externalConnection)
-                            {
-                                continue;
-                            }
-
-                            if (((FGThreadContext)thread[2]).mTcpClient.Connected)
-                            {
-                                ((FGThreadContext)thread[2]).mTcpClient.Client.Close();
-                                ((FGThreadContext)thread[2]).mTcpClient.Close();
-                            }
-
-                            ((Thread)thread[1]).Abort();
-                            ((Thread)thread[1]).Join();
+                            continue;
                         }
-                        catch (Exception ex)
+
+                        if (((FGThreadContext)thread[2]).mTcpClient.Connected)
                         {
-                            Logger.ErrorMsg(Logger.Tags.SORB_EX, "StopSimpleORB", ex, null);
+                            ((FGThreadContext)thread[2]).mTcpClient.Client.Close();
+                            ((FGThreadContext)thread[2]).mTcpClient.Close();
                         }
+
+                        ((Thread)thread[1]).Abort();
+                        ((Thread)thread[1]).Join();
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.ErrorMsg(Logger.Tags.SORB_EX, "StopSimpleORB", ex, null);
                     }
                 }
             }
@@ -480,7 +492,16 @@ namespace org.fg.sORB
                                 AutoResetEvent ae = new AutoResetEvent(false);
                                 Thread _t = new Thread(() =>
                                 {
-                                    ret = (FGSerializeable)method.Invoke(objectInstance, new Object[] { iv.mArgument });
+                                    FGSerializeable wynik;
+                                    try
+                                    {
+                                        wynik = (FGSerializeable)method.Invoke(objectInstance, new Object[] { iv.mArgument });
+                                    }
+                                    catch (Exception e) //blad metody wraca do PDA; przerwanie (Abort) nie dochodzi do przypisania ret
+                                    {
+                                        wynik = new Error(e.InnerException ?? e);
+                                    }
+                                    ret = wynik;
                                     ae.Set();
                                 });
                                 _t.SetApartmentState(System.Threading.ApartmentState.STA);
@@ -521,7 +542,7 @@ namespace org.fg.sORB
                                     }
                                     lock (Common.Synchronization.concurrencyFlag)
                                     {
-                                        SimpleORB.listaIdPda.Add(id, cT);
+                                        SimpleORB.listaIdPda[id] = cT;
                                         Logger.ErrorMsg(Logger.Tags.PDA, String.Format("W({0}) - Skojarzono z PDA: {1}", Thread.CurrentThread.Name, id), null, null);
                                     }
                                 }
@@ -595,9 +616,12 @@ namespace org.fg.sORB
                             {
                                 SimpleORB.stThreadContexts.Remove(cT);
                             }
-                            //usuwam database
-                            DataBaseProvider.deleteDataBase(id);
-                            SimpleORB.listaIdPda.Remove(id);
+                            //usuwam database, jesli sesja urzadzenia jest nadal tego polaczenia
+                            if (cT.Equals(SimpleORB.listaIdPda[id]))
+                            {
+                                DataBaseProvider.deleteDataBase(id);
+                                SimpleORB.listaIdPda.Remove(id);
+                            }
                             Logger.ErrorMsg(Logger.Tags.BRAK, String.Format("W({0}) - Usunięto z tablicy stThreadContext, database i listaIdPda", Thread.CurrentThread.Name, id), null, null);
                         }
 
@@ -626,12 +650,17 @@ namespace org.fg.sORB
                     else
                     {
                         Logger.ErrorMsg(Logger.Tags.BRAK, String.Format("W({0}) - ApplicationStopping", Thread.CurrentThread.Name, id), null, null);
-                        //dodalem if-a o dlatego ze lock zabiera czas. 
-                        SimpleORB.stThreadContexts.Remove(cT);
-                        //usuwam database
-                        DataBaseProvider.deleteDataBase(id);
-                        SimpleORB.listaIdPda.Remove(id);
-                        Logger.ErrorMsg(Logger.Tags.BRAK, String.Format("W({0}) - Usunięto z tablicy stThreadContext, database i listaIdPda", Thread.CurrentThread.Name, id), null, null);
+                        lock (Common.Synchronization.concurrencyFlag)
+                        {
+                            SimpleORB.stThreadContexts.Remove(cT);
+                            //usuwam database, jesli sesja urzadzenia jest nadal tego polaczenia
+                            if (cT.Equals(SimpleORB.listaIdPda[id]))
+                            {
+                                DataBaseProvider.deleteDataBase(id);
+                                SimpleORB.listaIdPda.Remove(id);
+                            }
+                            Logger.ErrorMsg(Logger.Tags.BRAK, String.Format("W({0}) - Usunięto z tablicy stThreadContext, database i listaIdPda", Thread.CurrentThread.Name, id), null, null);
+                        }
                     }
                 }
                 catch (Exception ex)
