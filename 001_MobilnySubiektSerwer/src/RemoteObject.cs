@@ -267,7 +267,8 @@ namespace MobilnySubiektSerwer
                 {
                     if (!serwer.Licencja.UseOneLicense())
                     {
-                        DataBaseProvider.deleteDataBase(req.Id_pda);
+                        lock (Common.Synchronization.concurrencyFlag)
+                            DataBaseProvider.deleteDataBase(req.Id_pda);
                         errResult.ErrorId = 8;
                         result = errResult;
                     }

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -29,16 +30,29 @@ public class PocztaTests : IClassFixture<BazaTestowa>
     {
         StaleMobilnySubiekt.MobilnySubiektStartUpFile = Path.GetTempFileName();
         DokumentyEmail.Initialize();
-        DokumentyEmail.WyslijDokument(1, "Firma O'Neil", "jan@example.com", "FS 1/2026", "Magazyn", "2026-12-14", "", "1");
-        DokumentyEmail.WyslijDokument(2, "Hurt", "zly-adres", "FS 2/2026", "Magazyn", "2026-12-14", "", "1");
+        CultureInfo kultura = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("pl-PL"); // data dodania w kulturze serwera to dd.MM.yyyy
+        try
+        {
+            DokumentyEmail.WyslijDokument(1, "Firma O'Neil", "jan@example.com", "FS 1/2026", "Magazyn", "2026-12-14", "", "1");
+            DokumentyEmail.WyslijDokument(2, "Hurt", "zly-adres", "FS 2/2026", "Magazyn", "2026-12-14", "", "1");
+        }
+        finally { CultureInfo.CurrentCulture = kultura; }
         DataRow[] maile = Wiersze();
         Assert.Equal(2, maile.Length);
         Assert.Equal("Firma O'Neil", maile[0]["Kontrahent"]);
         Assert.Equal("zly-adres", maile[1]["Adres e-mail"]);
+        Assert.Equal(DateTime.Today, ((DateTime)maile[0]["Data dodania"]).Date);
 
-        // Watek wysylki zapisuje blad przy kazdym mailu bez pliku wydruku.
+        // Przy wylaczonej poczcie watek wysylki nie rusza; wlaczony zapisuje blad przy kazdym mailu bez pliku wydruku.
         Parameters p = baza.Parametry();
-        p.MailEnabled = true; p.MailFrom = "serwer@example.com"; p.MailSmtpHost = "127.0.0.1"; p.MailPort = 25; p.MailUser = "serwer";
+        p.MailFrom = "serwer@example.com"; p.MailSmtpHost = "127.0.0.1"; p.MailPort = 25; p.MailUser = "serwer";
+        serwer.Maile_AplikujZmiany(p);
+        Thread.Sleep(1000);
+        maile = Wiersze();
+        serwer.Maile_Stop();
+        Assert.All(maile, w => Assert.IsType<DBNull>(w["error"]));
+        p.MailEnabled = true;
         serwer.Maile_AplikujZmiany(p);
         for (int i = 0; i < 100 && Wiersze()[1]["error"] is DBNull; i++)
             Thread.Sleep(100);

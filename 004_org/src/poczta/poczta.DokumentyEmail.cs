@@ -3,6 +3,7 @@ using System.Text;
 using ADODB;
 using System.Data;
 using System.Text.RegularExpressions;
+using System.Data.SqlClient;
 using System.Net.Mail;
 using System.Net;
 using System.Threading;
@@ -91,10 +92,13 @@ namespace poczta
 			else
 				smtpc.Credentials = new NetworkCredential(Global.Parametry.MailUser, Global.Parametry.MailPassword);
 
-			//inicjalizuje wątek odpowiedzialny za wysyłanie email
-			sendThread = new Thread(SendThreadFunction);
-			sendThread.IsBackground = true;
-			sendThread.Start();
+			//inicjalizuje wątek odpowiedzialny za wysyłanie email, gdy poczta jest włączona i skonfigurowana
+			if (SkonfigurowanaPoczta())
+			{
+				sendThread = new Thread(SendThreadFunction);
+				sendThread.IsBackground = true;
+				sendThread.Start();
+			}
 		}
 
 		public static void Stop()
@@ -165,16 +169,28 @@ namespace poczta
 				sb.Append(EscapeSql(dokNumer));
 				sb.Append("','");
 				sb.Append(EscapeSql(mag_Nazwa));
-				sb.Append("','");
-				sb.Append(DateTime.Now.ToString());
-				sb.Append("','");
+				sb.Append("',@data,'");
 				sb.Append(EscapeSql(dataWystawienia));
 				sb.Append("','");
 				sb.Append(EscapeSql(path));
 				sb.Append("','");
 				sb.Append(EscapeSql(userID));
 				sb.Append("')");
-				capi.RunSQL(sb.ToString(), Global.Parametry.Podmiot);
+				//data dodania jako parametr, aby format daty kultury serwera nie trafiał do zapytania
+				SqlConnection polaczenie;
+				SqlCommand komenda;
+				capi.AcquireConnectionAndCommand(Global.Parametry.Podmiot, out polaczenie, out komenda);
+				try
+				{
+					komenda.CommandTimeout = Global.Parametry.SqlCommandTimeout;
+					komenda.CommandText = sb.ToString();
+					komenda.Parameters.AddWithValue("@data", DateTime.Now);
+					komenda.ExecuteNonQuery();
+				}
+				finally
+				{
+					capi.ReleaseConnectionAndCommand(ref polaczenie, ref komenda);
+				}
 			}
 		}
 
@@ -275,8 +291,18 @@ namespace poczta
 						Logger.ErrorMsg(Logger.Tags.OTHER, "DokumentyEmail.SendFunctionThread", ex);
 						if (msg != null)
 							msg.Dispose();
-						if (Thread.CurrentThread.ThreadState != ThreadState.AbortRequested)
-							ZapiszBlad(currentID, ex.Message);
+						//stan wątku w tle zawiera też flagę Background, dlatego sprawdzam sam bit AbortRequested
+						if ((Thread.CurrentThread.ThreadState & ThreadState.AbortRequested) == 0)
+						{
+							try
+							{
+								ZapiszBlad(currentID, ex.Message);
+							}
+							catch (Exception)
+							{
+								//błąd bazy przy zapisie błędu jest już w logu i nie może zakończyć wątku wysyłki
+							}
+						}
 						else
 							throw;
 					}

@@ -12,7 +12,7 @@ namespace serwer.test
 {
     /// <summary>
     /// Keeps one DataBase per handheld id. Access to the dictionary is guarded by the lock on
-    /// Common.Synchronization.concurrencyFlag, though not in every method here.
+    /// Common.Synchronization.concurrencyFlag; deleteDataBase leaves taking it to its callers.
     /// </summary>
     public static class DataBaseProvider
     {
@@ -61,15 +61,18 @@ namespace serwer.test
         }
 
         /// <summary>
-        /// Reads the dictionary without taking the lock, so a concurrent add or delete can break
-        /// the enumeration.
+        /// Reads the dictionary under the lock, so a concurrent add or delete cannot break the
+        /// enumeration.
         /// </summary>
         public static List<string> GetActiveUsers()
         {
             List<string> active = new List<string>();
-            foreach (DataBase db in database.Values)
+            lock (Common.Synchronization.concurrencyFlag)
             {
-                active.Add(db.DatabaseApi.userIdent);
+                foreach (DataBase db in database.Values)
+                {
+                    active.Add(db.DatabaseApi.userIdent);
+                }
             }
             return active;
         }
@@ -171,9 +174,12 @@ namespace serwer.test
             object[] DBAPIwatek = null;
             try
             {
-                // The check and the later Add run outside the lock. If the old entry is never
-                // removed, the Add at the end throws for the duplicate key.
-                if (database.ContainsKey(id_pda))
+                // The check, the Remove below and the later Add each take the lock. If the old
+                // entry is never removed, the Add at the end throws for the duplicate key.
+                bool istnieje;
+                lock (Common.Synchronization.concurrencyFlag)
+                    istnieje = database.ContainsKey(id_pda);
+                if (istnieje)
                 {
                     Logger.ErrorMsg(
                         Logger.Tags.DBAPI_ALREADYEXISTS,
@@ -212,9 +218,10 @@ namespace serwer.test
                             Logger.Tags.DBAPI_EXCEPTION,
                             "Błąd przy dodawaniu databaseApi dla PDA=" + id_pda + ", ktore juz istnieje", inner, null);
 
-                        // Drops the stale entry only when tearing down its thread failed, so the
-                        // Add below can succeed.
-                        database.Remove(id_pda);
+                        // Drops the stale entry and disposes its DatabaseAPI only when tearing
+                        // down its thread failed, so the Add below can succeed.
+                        lock (Common.Synchronization.concurrencyFlag)
+                            deleteDataBase(id_pda);
                     }
                 }
             }
@@ -271,7 +278,9 @@ namespace serwer.test
 
         /// <summary>
         /// Disposes the device's DatabaseAPI before removing it. Errors are logged and not
-        /// rethrown, so callers never see a failure.
+        /// rethrown, so callers never see a failure. The caller holds the lock on
+        /// Common.Synchronization.concurrencyFlag: during shutdown StopSimpleORB holds it while it
+        /// waits for the connection thread that calls this, so taking it here would deadlock.
         /// </summary>
         public static void deleteDataBase(string id_pda)
         {
