@@ -267,8 +267,7 @@ namespace MobilnySubiektSerwer
                 {
                     if (!serwer.Licencja.UseOneLicense())
                     {
-                        lock (Common.Synchronization.concurrencyFlag)
-                            DataBaseProvider.deleteDataBase(req.Id_pda);
+                        DataBaseProvider.deleteDataBase(req.Id_pda);
                         errResult.ErrorId = 8;
                         result = errResult;
                     }

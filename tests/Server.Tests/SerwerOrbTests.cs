@@ -100,6 +100,9 @@ public class SesjaTests : IClassFixture<SerwerTestowy>
 
         Pda pda = serwer.Zalogowany("SES-1", 1);
         Assert.Equal(0, pda.Daj<int>("Ping"));
+        // Ponowne logowanie na tym samym polaczeniu daje nowa sesje; polaczenie zostaje.
+        Assert.IsType<LoginResponse>(pda.Zaloguj(SerwerTestowy.Hasla[1]));
+        Assert.Equal(0, pda.Daj<int>("Ping"));
         Assert.Equal("echo", pda.Daj<string>("testConnection", "echo"));
         Assert.Empty(pda.Daj<System.Data.DataTable>("GetPodmiotData").Rows);
         pda.Tics++;

@@ -12,7 +12,7 @@ namespace serwer.test
 {
     /// <summary>
     /// Keeps one DataBase per handheld id. Access to the dictionary is guarded by the lock on
-    /// Common.Synchronization.concurrencyFlag; deleteDataBase leaves taking it to its callers.
+    /// Common.Synchronization.concurrencyFlag.
     /// </summary>
     public static class DataBaseProvider
     {
@@ -193,7 +193,14 @@ namespace serwer.test
                         // the interrupt together.
                         DBAPIwatek = (object[])SimpleORB.stThreadContexts[SimpleORB.listaIdPda[id_pda]];
 
-                        lock (DBAPIwatek)
+                        // Logging in again on the same connection: the command runs on a thread
+                        // named after the connection thread, which stays; only the old session goes.
+                        if (((Thread)DBAPIwatek[1]).Name == Thread.CurrentThread.Name)
+                        {
+                            DBAPIwatek = null;
+                            deleteDataBase(id_pda);
+                        }
+                        else lock (DBAPIwatek)
                         {
                             th = (FGThreadContext)DBAPIwatek[2];
                             // Closing the socket first unblocks a thread waiting on network reads,
@@ -220,8 +227,7 @@ namespace serwer.test
 
                         // Drops the stale entry and disposes its DatabaseAPI only when tearing
                         // down its thread failed, so the Add below can succeed.
-                        lock (Common.Synchronization.concurrencyFlag)
-                            deleteDataBase(id_pda);
+                        deleteDataBase(id_pda);
                     }
                 }
             }
@@ -278,12 +284,11 @@ namespace serwer.test
 
         /// <summary>
         /// Disposes the device's DatabaseAPI before removing it. Errors are logged and not
-        /// rethrown, so callers never see a failure. The caller holds the lock on
-        /// Common.Synchronization.concurrencyFlag: during shutdown StopSimpleORB holds it while it
-        /// waits for the connection thread that calls this, so taking it here would deadlock.
+        /// rethrown, so callers never see a failure.
         /// </summary>
         public static void deleteDataBase(string id_pda)
         {
+            lock (Common.Synchronization.concurrencyFlag)
             try
             {
                 if (database.ContainsKey(id_pda))
