@@ -463,22 +463,9 @@ namespace Kontrahenci
                         // The document credit limits are written with plain SQL after Zapisz,
                         // because they need the identifier assigned by the save. They go as
                         // parameters, so a decimal comma of the server's culture never reaches the SQL.
-                        SqlConnection polaczenie = null;
-                        SqlCommand komenda = null;
-                        dba.ca.AcquireConnectionAndCommand(dba.podmiot, out polaczenie, out komenda);
-                        try
-                        {
-                            komenda.CommandTimeout = Parametry.SqlCommandTimeout;
-                            komenda.CommandText = "UPDATE kh__Kontrahent SET kh_MaxDokKred = @maxDokKred, kh_MaxWartDokKred = @maxWartDokKred WHERE kh_Id = @id";
-                            komenda.Parameters.AddWithValue("@maxDokKred", k.KredytMaksLiczbaDokumentow);
-                            komenda.Parameters.AddWithValue("@maxWartDokKred", k.KredytMaksWartoscDokumentu);
-                            komenda.Parameters.AddWithValue("@id", noweKh.Identyfikator);
-                            komenda.ExecuteNonQuery();
-                        }
-                        finally
-                        {
-                            dba.ca.ReleaseConnectionAndCommand(ref polaczenie, ref komenda);
-                        }
+                        dba.ca.RunSQL("UPDATE kh__Kontrahent SET kh_MaxDokKred = @maxDokKred, kh_MaxWartDokKred = @maxWartDokKred WHERE kh_Id = @id", dba.podmiot,
+                            new SqlParameter("@maxDokKred", k.KredytMaksLiczbaDokumentow), new SqlParameter("@maxWartDokKred", k.KredytMaksWartoscDokumentu),
+                            new SqlParameter("@id", noweKh.Identyfikator));
 
                         id = (int)noweKh.Identyfikator;
 

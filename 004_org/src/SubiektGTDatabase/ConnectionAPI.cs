@@ -51,10 +51,10 @@ namespace SubiektGTDatabase
             return c;
         }
 
-        /// <summary>Wykonuje polecenie; blad jest logowany i rzucany dalej.</summary>
-        public void RunSQL(string sql, string podmiot)
+        /// <summary>Wykonuje polecenie (z parametrami, jesli podane); blad jest logowany i rzucany dalej.</summary>
+        public void RunSQL(string sql, string podmiot, params SqlParameter[] parametry)
         {
-            Wykonaj(sql, podmiot, "RunSQL", cmd => cmd.ExecuteNonQuery());
+            Wykonaj(sql, podmiot, "RunSQL", cmd => { cmd.Parameters.AddRange(parametry); return cmd.ExecuteNonQuery(); });
         }
 
         /// <summary>Wynik zapytania; przy bledzie pusta tabela (bez kolumn), a blad trafia do logu.</summary>

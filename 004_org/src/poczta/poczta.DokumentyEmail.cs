@@ -177,20 +177,7 @@ namespace poczta
 				sb.Append(EscapeSql(userID));
 				sb.Append("')");
 				//data dodania jako parametr, aby format daty kultury serwera nie trafiał do zapytania
-				SqlConnection polaczenie;
-				SqlCommand komenda;
-				capi.AcquireConnectionAndCommand(Global.Parametry.Podmiot, out polaczenie, out komenda);
-				try
-				{
-					komenda.CommandTimeout = Global.Parametry.SqlCommandTimeout;
-					komenda.CommandText = sb.ToString();
-					komenda.Parameters.AddWithValue("@data", DateTime.Now);
-					komenda.ExecuteNonQuery();
-				}
-				finally
-				{
-					capi.ReleaseConnectionAndCommand(ref polaczenie, ref komenda);
-				}
+				capi.RunSQL(sb.ToString(), Global.Parametry.Podmiot, new SqlParameter("@data", DateTime.Now));
 			}
 		}
 
