@@ -23,6 +23,8 @@ public class SerwerTestowy : BazaTestowa
     public static readonly string[] Hasla = { null, "jan123", "anna", "szef" };
     public readonly int Port;
     private readonly Thread nasluch;
+    /// <summary>Polaczenia testow zyja do konca klasy: GC zamknalby gniazdo i zwolnil licencje w trakcie innego testu.</summary>
+    private readonly ArrayList polaczenia = new ArrayList();
 
     public SerwerTestowy()
     {
@@ -47,7 +49,9 @@ public class SerwerTestowy : BazaTestowa
     /// <summary>Nowe polaczenie PDA z obiektem RemoteObject na serwerze.</summary>
     public Pda Polacz(string idPda)
     {
-        return new Pda(new ORBClient("127.0.0.1", Port), idPda);
+        Pda pda = new Pda(new ORBClient("127.0.0.1", Port), idPda);
+        polaczenia.Add(pda);
+        return pda;
     }
 
     /// <summary>Konto mobilne operatora (ceny 1 i 2) i zalogowane nim urzadzenie.</summary>
