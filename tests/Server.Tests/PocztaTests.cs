@@ -53,7 +53,12 @@ public class PocztaTests : IClassFixture<BazaTestowa>
         serwer.Maile_Stop();
         Assert.All(maile, w => Assert.IsType<DBNull>(w["error"]));
         p.MailEnabled = true;
+        // Baza chwilowo niedostepna: watek wysylki pyta dalej i po powrocie bazy zapisuje bledy.
+        string podmiot = Global.Parametry.Podmiot;
+        Global.Parametry.Podmiot = "BrakTakiejBazy";
         serwer.Maile_AplikujZmiany(p);
+        Thread.Sleep(1500);
+        Global.Parametry.Podmiot = podmiot;
         for (int i = 0; i < 100 && Wiersze()[1]["error"] is DBNull; i++)
             Thread.Sleep(100);
         serwer.Maile_Stop();
