@@ -200,7 +200,8 @@ public class DokumentyTests
                 zarzadzanie.Maile_AplikujZmiany(p);
                 Assert.True(pda.Daj<bool>("emailOK"));
                 string eml = Path.Combine(skrzynka, "1.eml");
-                for (int i = 0; i < 100 && !File.Exists(eml); i++)
+                // Plik powstaje przed odpowiedzia serwera SMTP, a wiersz znika dopiero po Send: czekam na oba, zanim zatrzymam watek.
+                for (int i = 0; i < 100 && (!File.Exists(eml) || zarzadzanie.Maile_GetPocztaForGrid().Rows.Count > 0); i++)
                     Thread.Sleep(100);
                 zarzadzanie.Maile_Stop();
                 smtp.StandardInput.Close();
