@@ -114,9 +114,9 @@ namespace Obiekty
         {
             return tymczasowyDla;
         }
-        public void UstawOdbiorce(Kontrahent k)
+        public void UstawOdbiorce(Kontrahent kontrahent)
         {
-            odbiorca = k;
+            odbiorca = kontrahent;
         }
         public Kontrahent ZwrocOdbiorce()
         {
@@ -352,11 +352,11 @@ namespace Obiekty
         {
             switch (nazwa)
             {
-                case "Wycofany": return 0;
-                case "Wywołany": return 1;
-                case "Bez rezerwacji": return 6;
-                case "Zarezerwowany": return 7;
-                case "Zrealizowany":  return 8;
+                case "Wycofany": return (int)StatusDokumentuEnum.Wycofany;
+                case "Wywołany": return (int)StatusDokumentuEnum.Wywolany;
+                case "Bez rezerwacji": return (int)StatusDokumentuEnum.BezRezerwacji;
+                case "Zarezerwowany": return (int)StatusDokumentuEnum.Zarezerwowany;
+                case "Zrealizowany":  return (int)StatusDokumentuEnum.Zrealizowany;
             }
             throw new Exception("String2Status - wrong status name");
         }
@@ -367,11 +367,11 @@ namespace Obiekty
         {
             switch (status)
             {
-                case 6: return "Bez rezerwacji";
-                case 0: return "Wycofany";
-                case 1: return "Wywołany";
-                case 7: return "Zarezerwowany";
-                case 8: return "Zrealizowany";
+                case (int)StatusDokumentuEnum.BezRezerwacji: return "Bez rezerwacji";
+                case (int)StatusDokumentuEnum.Wycofany: return "Wycofany";
+                case (int)StatusDokumentuEnum.Wywolany: return "Wywołany";
+                case (int)StatusDokumentuEnum.Zarezerwowany: return "Zarezerwowany";
+                case (int)StatusDokumentuEnum.Zrealizowany: return "Zrealizowany";
                 default:
                     throw new Exception("Status2String - wrong status");
             }
@@ -519,7 +519,7 @@ namespace Obiekty
 
             foreach (Pozycja pozycja in pozycje)
             {
-                if (pozycja.TwRodzaj == 4) return true;
+                if (pozycja.TwRodzaj == (int) Towar.RodzajeEnum.Opakowanie) return true;
             }
             return false;
         }

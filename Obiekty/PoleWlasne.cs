@@ -114,40 +114,40 @@ namespace Obiekty
         /// Clears Ustawione first. A value of the wrong runtime type, or null, leaves the field
         /// unset while the old slot value stays in place.
         /// </summary>
-        public void Ustaw(object pole)
+        public void Ustaw(object wartosc)
         {
             ustawione = false;
 
             if (TypEnum() == TypPolaWlasnego.Data)
             {
-                if (pole is DateTime)
+                if (wartosc is DateTime)
                 {
-                    wartoscCzas = (DateTime)pole;
+                    wartoscCzas = (DateTime)wartosc;
                     ustawione = true;
                 }
             }
             else if (TypEnum() == TypPolaWlasnego.Kwota)
             {
-                if (pole is decimal)
+                if (wartosc is decimal)
                 {
-                    wartoscKwota = (decimal)pole;
+                    wartoscKwota = (decimal)wartosc;
                     ustawione = true;
                 }
             }
             else if (TypEnum() == TypPolaWlasnego.Liczba)
             {
                 // Needs an exact boxed int, so a long or a decimal leaves the field unset.
-                if (pole is int)
+                if (wartosc is int)
                 {
-                    wartoscLiczba = (int)pole;
+                    wartoscLiczba = (int)wartosc;
                     ustawione = true;
                 }
             }
             else if (TypEnum() == TypPolaWlasnego.Teskt)
             {
-                if (pole is string)
+                if (wartosc is string)
                 {
-                    wartoscTekst = pole.ToString();
+                    wartoscTekst = wartosc.ToString();
                     ustawione = true;
                 }
             }

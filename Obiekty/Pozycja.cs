@@ -212,12 +212,12 @@ namespace Obiekty
             else
                 vatId = towar.SprzedazVatId;
 
-            Towar temp = towar;
+            Towar odlaczonyTowar = towar;
 
             // From here on getCena can no longer be used on this line.
             towar = null;
 
-            return temp;
+            return odlaczonyTowar;
         }
 
         #endregion

@@ -51,8 +51,7 @@ namespace Obiekty
         {
             if (string.IsNullOrEmpty(tekst))
             {
-                UTF8Encoding encoding = new UTF8Encoding();
-                tekst = encoding.GetString(data, 0, data.Length); 
+                tekst = new UTF8Encoding().GetString(data, 0, data.Length);
             }
             return tekst;
         }
