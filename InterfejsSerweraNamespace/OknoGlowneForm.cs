@@ -61,14 +61,14 @@ namespace InterfejsSerweraNamespace
             // Bledy serwera trafiaja do logu (StaleMobilnySubiekt.Error_file), o ktorym mowia komunikaty dla PDA.
             org.fg.sORB.Logger.WlaczLogowanie();
             serwer = new MobilnySerwer(true);
-            Parameters p = serwer.ZwrocParametry();
-            tbSerwerSQL.Text = p.SerwerSQL;
-            tbLoginSQL.Text = p.LoginSQL;
-            tbHasloSQL.Text = p.HasloSQL;
-            cbAutentykacja.SelectedItem = p.Autentykacja;
-            tbPodmiot.Text = p.Podmiot;
-            tbAdres.Text = p.Adres;
-            nudPort.Value = p.Port;
+            Parameters parametry = serwer.ZwrocParametry();
+            tbSerwerSQL.Text = parametry.SerwerSQL;
+            tbLoginSQL.Text = parametry.LoginSQL;
+            tbHasloSQL.Text = parametry.HasloSQL;
+            cbAutentykacja.SelectedItem = parametry.Autentykacja;
+            tbPodmiot.Text = parametry.Podmiot;
+            tbAdres.Text = parametry.Adres;
+            nudPort.Value = parametry.Port;
             PokazStan(serwer.ZwrocBladUruchomienia());
         }
 
@@ -86,18 +86,18 @@ namespace InterfejsSerweraNamespace
 
         private void bZapisz_Click(object sender, EventArgs e)
         {
-            Parameters p = serwer.ZwrocParametry();
-            p.SerwerSQL = tbSerwerSQL.Text;
-            p.LoginSQL = tbLoginSQL.Text;
-            p.HasloSQL = tbHasloSQL.Text;
-            p.Autentykacja = (AutentykacjaEnum)cbAutentykacja.SelectedItem;
-            p.Podmiot = tbPodmiot.Text;
-            p.Adres = tbAdres.Text;
-            p.Port = (int)nudPort.Value;
+            Parameters parametry = serwer.ZwrocParametry();
+            parametry.SerwerSQL = tbSerwerSQL.Text;
+            parametry.LoginSQL = tbLoginSQL.Text;
+            parametry.HasloSQL = tbHasloSQL.Text;
+            parametry.Autentykacja = (AutentykacjaEnum)cbAutentykacja.SelectedItem;
+            parametry.Podmiot = tbPodmiot.Text;
+            parametry.Adres = tbAdres.Text;
+            parametry.Port = (int)nudPort.Value;
             string blad = null;
             try
             {
-                serwer.Konfiguruj(p);
+                serwer.Konfiguruj(parametry);
             }
             catch (Exception ex)
             {

@@ -90,10 +90,10 @@ namespace MobilnySubiektSerwer
                 : base(info, context)
             { }
 
-            public KonfiguracjaSerweraException(KonfiguracjaEnum k, string message, Exception innerException)
+            public KonfiguracjaSerweraException(KonfiguracjaEnum stan, string message, Exception innerException)
                 : base(message, innerException)
             {
-                konfiguracja = k;
+                konfiguracja = stan;
             }
         }  
         #region constructor working methods
@@ -157,7 +157,6 @@ namespace MobilnySubiektSerwer
                 }
                 else
                 {
-                    value = null;
                     value = fileKey.GetValue("PromptAgain");
                     // The cast assumes the stored value is a DWORD. A value of another type
                     // throws, and the catch below only logs it.
@@ -276,10 +275,10 @@ namespace MobilnySubiektSerwer
                 userIdPdaAndCecha.Clear();
                 for (int i = 0; i < userIdPdaCecha.Rows.Count; i++)
                 {
-                    object ktos=userIdPdaCecha.Rows[i]["ID_PDA"];
+                    object idPda=userIdPdaCecha.Rows[i]["ID_PDA"];
                     // Rows with a null, DBNull or empty device ID are skipped, because they would
                     // be useless or invalid as Hashtable keys.
-                    if (ktos!=null && !(ktos is System.DBNull)&& !String.IsNullOrEmpty(ktos.ToString()))
+                    if (idPda!=null && !(idPda is System.DBNull)&& !String.IsNullOrEmpty(idPda.ToString()))
                         userIdPdaAndCecha.Add(userIdPdaCecha.Rows[i]["ID_PDA"], userIdPdaCecha.Rows[i]["um_Cecha"]);
                 }
                 userIdPdaCecha.Dispose();
@@ -327,26 +326,25 @@ namespace MobilnySubiektSerwer
                         // did not find those values in the file.
                         if (Global.Parametry.EncryptedPwdSQL.CompareTo("nie ustawione") == 0 || Global.Parametry.Port == 0)
                             throw new Exception("Nie udało się wczytać wszystkich niezbędnych danych z pliku konfiguracyjnego.");
-                        String eksc = null;
+                        String komunikatBledu = null;
 
                         // A failed database check does not throw right away. The port check still
                         // runs, and if the port is busy, its message replaces the database error.
                         try
                         {
-                            ConnectionAPI c = new ConnectionAPI(true);
-                            c.SprawdzPodmiot();
+                            new ConnectionAPI(true).SprawdzPodmiot();
                         }
                         catch (Exception e)
                         {
                             Logger.ErrorMsg(Logger.Tags.KONTROLER_KLIENT_SERWER, "Błąd przy sprawdzaniu podmiotu", e);
-                            eksc = e.Message;
+                            komunikatBledu = e.Message;
                         }
 
                         if (!Tools.isPortFree(Global.Parametry.Port))
-                            eksc = "Ustawienia serwera nie są poprawne. Wybrany port jest zajęty.";
+                            komunikatBledu = "Ustawienia serwera nie są poprawne. Wybrany port jest zajęty.";
 
-                        if (eksc !=null)
-                            throw new Exception(eksc);
+                        if (komunikatBledu !=null)
+                            throw new Exception(komunikatBledu);
 
 
                         // The required licence version in the message is built as "1." + 310 +
@@ -375,15 +373,15 @@ namespace MobilnySubiektSerwer
             }
 			catch (Exception e)
 			{
-                String str = e.Message;
-                // str holds the COM error translated by Sfera, or else e.Message; it goes into the
+                String komunikat = e.Message;
+                // komunikat holds the COM error translated by Sfera, or else e.Message; it goes into the
                 // thrown exception. The log gets the full exception.
                 if (e is System.Runtime.InteropServices.COMException)
-                    str = Sfera.TlumaczCOMException(e as System.Runtime.InteropServices.COMException);
+                    komunikat = Sfera.TlumaczCOMException(e as System.Runtime.InteropServices.COMException);
                 Logger.ErrorMsg(Logger.Tags.SFERA, "4", e);
                 
                 StanKonfiguracji = KonfiguracjaEnum.KONFIGURACJA_ZLA;
-				throw new KonfiguracjaSerweraException(KonfiguracjaEnum.KONFIGURACJA_ZLA, "Wystąpił błąd podczas uruchamiania serwera: " + str, e);
+				throw new KonfiguracjaSerweraException(KonfiguracjaEnum.KONFIGURACJA_ZLA, "Wystąpił błąd podczas uruchamiania serwera: " + komunikat, e);
 			}
         }
         #endregion
@@ -499,8 +497,8 @@ namespace MobilnySubiektSerwer
                 {
                     try
                     {
-                        object[] temp = (object[])SimpleORB.stThreadContexts[threadIndex];
-                        FGThreadContext ftc = (FGThreadContext)temp[2];
+                        object[] wpisWatku = (object[])SimpleORB.stThreadContexts[threadIndex];
+                        FGThreadContext ftc = (FGThreadContext)wpisWatku[2];
                         // Closing the socket first unblocks any read the worker thread is waiting
                         // on. Abort then ends the thread even if the socket was already
                         // disconnected.
@@ -510,8 +508,7 @@ namespace MobilnySubiektSerwer
                             ftc.mTcpClient.Close();
                         }
 
-                        Thread thr = (Thread)temp[1];
-                        thr.Abort();
+                        ((Thread)wpisWatku[1]).Abort();
                     }
                     catch (Exception e)
                     {
@@ -626,18 +623,18 @@ namespace MobilnySubiektSerwer
         public List<CechaKontrahenta> Kontrahenci_ZwrocCechy()
         {
             DataTable dane = new ConnectionAPI().GetKontrahenciCechy();
-            var t = new List<CechaKontrahenta>();
-            CechaKontrahenta cech;
+            var cechy = new List<CechaKontrahenta>();
+            CechaKontrahenta cecha;
             foreach (DataRow dr in dane.Rows) {
-                cech = new CechaKontrahenta();
+                cecha = new CechaKontrahenta();
                 // Assumes column 0 is an int ID and column 1 is a non-null string name. A DBNull
                 // in either column makes the cast throw.
-                cech.Id = (int)dr[0];
-                cech.Nazwa = (string)dr[1];
-                t.Add(cech);
+                cecha.Id = (int)dr[0];
+                cecha.Nazwa = (string)dr[1];
+                cechy.Add(cecha);
             }
 
-            return t;
+            return cechy;
         }
 		#endregion
         #region ustawienia widoczność cen

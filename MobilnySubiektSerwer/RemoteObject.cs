@@ -67,9 +67,9 @@ namespace MobilnySubiektSerwer
                 KontrahenciAPI api = DataBaseProvider.getKontrahenciAPI(req.Id_pda, req.Tics);
                 int kontrahentNowy = api.AddKontrahent((Kontrahent)req[0]);
 
-                Response tcrp = new Response();
-                tcrp.addArgument(kontrahentNowy);
-                return tcrp;
+                Response res = new Response();
+                res.addArgument(kontrahentNowy);
+                return res;
             }
             catch (Exception e)
             {
@@ -81,8 +81,8 @@ namespace MobilnySubiektSerwer
         [FGCommandAttribute("Loguj")]
         public FGSerializeable loguj(FGSerializeable argument)
         {
-            string passw = "";
-            string pass = "";
+            string haslo = "";
+            string zakodowaneHaslo = "";
 
             LoginRequest req;
             FGSerializeable result;
@@ -93,9 +93,7 @@ namespace MobilnySubiektSerwer
                 result = new LoginResponse();
                 errResult = new Error();
 
-                ConnectionAPI api_con = new ConnectionAPI();
-
-                UzytkownicyAPI userApi = new UzytkownicyAPI(api_con);
+                UzytkownicyAPI userApi = new UzytkownicyAPI(new ConnectionAPI());
 
                 DataTable user = GlobalConnections.users.loguj(req.Id_pda, libraryForClientAndServer.Global.Parametry.Podmiot);
 
@@ -209,12 +207,12 @@ namespace MobilnySubiektSerwer
                 }
                 else
                 {
-                    pass = userApi.usersPass(req.Id_pda, libraryForClientAndServer.Global.Parametry.Podmiot);
-                    if (pass != null)
+                    zakodowaneHaslo = userApi.usersPass(req.Id_pda, libraryForClientAndServer.Global.Parametry.Podmiot);
+                    if (zakodowaneHaslo != null)
                     {
-                        IScrambler s = new CoScramblerClass();
-                        passw = s.Decode(pass, 16);
-                        string pass_from_user = SerwerWspolneNamespace.Kryptografia.AlgSHA1.EncryptAndGetString(passw);
+                        IScrambler scrambler = new CoScramblerClass();
+                        haslo = scrambler.Decode(zakodowaneHaslo, 16);
+                        string pass_from_user = SerwerWspolneNamespace.Kryptografia.AlgSHA1.EncryptAndGetString(haslo);
                         if (req.Sha1Pass.CompareTo(pass_from_user) != 0)
                         {
                             errResult.ErrorId = 4;  //zle haslo
@@ -252,7 +250,7 @@ namespace MobilnySubiektSerwer
                     }
                     else
                     {
-                        DataBaseProvider.addNewDataBase(libraryForClientAndServer.Global.Parametry.Podmiot, (string)user.Rows[0]["Imie"], (string)user.Rows[0]["Nazwisko"], (int)user.Rows[0]["Id"], req.Id_pda, pass, passw, time);
+                        DataBaseProvider.addNewDataBase(libraryForClientAndServer.Global.Parametry.Podmiot, (string)user.Rows[0]["Imie"], (string)user.Rows[0]["Nazwisko"], (int)user.Rows[0]["Id"], req.Id_pda, zakodowaneHaslo, haslo, time);
 
                         ((LoginResponse)result).Rola = string.Empty;
                         ((LoginResponse)result).Time = time;
@@ -295,12 +293,12 @@ namespace MobilnySubiektSerwer
 
                 KontrahenciAPI api = DataBaseProvider.getKontrahenciAPI(req.Id_pda, req.Tics);
 
-                ArrayList packeds = api.FindKontrahent((string)req[0], (string)req[1],
+                ArrayList packed = api.FindKontrahent((string)req[0], (string)req[1],
                              (string)req[2], (string)req[3], (int)req[4], (int)req[5], (int)req[6], GetCechaID(req.Id_pda), (int)req[7]);
 
-                Logger.ErrorMsg(Logger.Tags.SEND, string.Format("Porcje: {0}, {1}", packeds[0], packeds[1]), null);
+                Logger.ErrorMsg(Logger.Tags.SEND, string.Format("Porcje: {0}, {1}", packed[0], packed[1]), null);
                 Response res = new Response();
-                res.addArgument(packeds);
+                res.addArgument(packed);
                 return res;
             }
             catch (Exception e)
@@ -676,8 +674,7 @@ namespace MobilnySubiektSerwer
                 DokumentyAPI api = DataBaseProvider.getDokumentyAPI(req.Id_pda, req.Tics);
                 api.RozpocznijDokument((Dokument)req[0]);
 
-                Response res = new Response();
-                return res;
+                return new Response();
             }
             catch (Exception e)
             {
@@ -695,8 +692,7 @@ namespace MobilnySubiektSerwer
                 DokumentyAPI api = DataBaseProvider.getDokumentyAPI(req.Id_pda, req.Tics);
                 api.DodajPozycje((PaczkaPozycji)req[0]);
 
-                Response res = new Response();
-                return res;
+                return new Response();
             }
             catch (Exception e)
             {
@@ -786,8 +782,7 @@ namespace MobilnySubiektSerwer
                 DokumentyAPI api = DataBaseProvider.getDokumentyAPI(req.Id_pda, req.Tics);
 
                 api.WyslijDokument((int)req[0], (string)req[1], (bool)req[2]);
-                Response res = new Response();
-                return res;
+                return new Response();
             }
             catch (Exception e)
             {
@@ -1065,17 +1060,17 @@ namespace MobilnySubiektSerwer
             APPVersion req = (APPVersion)argument;
             APPVersion res = new APPVersion();
             string[] tabWersji = req.ProductVersion.Split('.');
-            int maksymalna = int.Parse(tabWersji[0]);
-            int srednia = tabWersji.Length > 1 ? int.Parse(tabWersji[1]) : 0;
-            int minimalna = tabWersji.Length > 2 ? int.Parse(tabWersji[2]) : 0;
-            if (maksymalna > 1)
+            int wersjaGlowna = int.Parse(tabWersji[0]);
+            int wersjaPodrzedna = tabWersji.Length > 1 ? int.Parse(tabWersji[1]) : 0;
+            int wersjaPoprawki = tabWersji.Length > 2 ? int.Parse(tabWersji[2]) : 0;
+            if (wersjaGlowna > 1)
                 res.ServerAllowConnection = true;
-            else if (maksymalna < 1)
+            else if (wersjaGlowna < 1)
                 res.ServerAllowConnection = false;
             else
-                if (srednia > 7)
+                if (wersjaPodrzedna > 7)
                     res.ServerAllowConnection = true;
-                else if (srednia < 7)
+                else if (wersjaPodrzedna < 7)
                     res.ServerAllowConnection = false;
                 else
                     res.ServerAllowConnection = true;

@@ -127,10 +127,10 @@ namespace SerwerWspolneNamespace
 				{	
 					int nBytesRead = cStream.Read(buffer, 0, buffer.Length);
 
-					byte[] buff = new byte[nBytesRead];
-					for(int i=0;i<nBytesRead;i++) buff[i] = buffer[i]; 
+					byte[] odczytane = new byte[nBytesRead];
+					for(int i=0;i<nBytesRead;i++) odczytane[i] = buffer[i]; 
 
-					return buff;
+					return odczytane;
 				}
 				finally
 				{
@@ -203,8 +203,8 @@ namespace SerwerWspolneNamespace
 			}
 			public static string EncryptAndGetString(string plainData)
 			{
-				byte[] d = Encrypt(plainData);
-				return Encoding.ASCII.GetString(d,0,d.Length);
+				byte[] skrot = Encrypt(plainData);
+				return Encoding.ASCII.GetString(skrot,0,skrot.Length);
 			}
 		}
 				  
@@ -235,8 +235,8 @@ namespace SerwerWspolneNamespace
 			}
 			public static string EncryptAndGetString(string plainData)
 			{
-				byte[] d = Encrypt(plainData);
-				return Encoding.ASCII.GetString(d,0,d.Length);
+				byte[] skrot = Encrypt(plainData);
+				return Encoding.ASCII.GetString(skrot,0,skrot.Length);
 			}
 		}
 	}

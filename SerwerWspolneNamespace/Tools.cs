@@ -16,8 +16,8 @@ namespace SerwerWspolneNamespace
         {
             if (rc4 != null)
             {
-                IScrambler scr = new CoScramblerClass();
-                return scr.Decode(rc4, 16);
+                IScrambler scrambler = new CoScramblerClass();
+                return scrambler.Decode(rc4, 16);
             }
             return "";
         }
@@ -69,10 +69,10 @@ namespace SerwerWspolneNamespace
         /// <summary>Czy port jest wolny pod adresem nasluchu serwera.</summary>
         public static bool isPortFree(int port)
         {
-            TcpListener l = new TcpListener(IPAddress.Parse(Global.Parametry.Adres), port);
+            TcpListener listener = new TcpListener(IPAddress.Parse(Global.Parametry.Adres), port);
             try
             {
-                l.Start();
+                listener.Start();
                 return true;
             }
             catch (SocketException)
@@ -81,7 +81,7 @@ namespace SerwerWspolneNamespace
             }
             finally
             {
-                l.Stop();
+                listener.Stop();
             }
         }
 
