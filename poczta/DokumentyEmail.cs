@@ -36,11 +36,11 @@ namespace poczta
 
 			//inicjalizuję nazwe firmy z bazy danych
 			StringBuilder sb = new StringBuilder("SELECT adr_NazwaPelna FROM adr__Ewid WHERE (adr_TypAdresu = 8)");
-			object o = capi.RunSqlQueryScalar(sb.ToString(), Global.Parametry.Podmiot);
-			if (o == null)
+			object wynik = capi.RunSqlQueryScalar(sb.ToString(), Global.Parametry.Podmiot);
+			if (wynik == null)
 				nazwaFirmy = "";
 			else
-				nazwaFirmy = (string)o;
+				nazwaFirmy = (string)wynik;
 			//---
 
 			//ustawiam parametry połączenia
@@ -251,7 +251,7 @@ namespace poczta
 		private static void SendThreadFunction()
 		{
 			DataTable dt;
-			int dok_Id;
+			int emailId;
 			while (true)
 			{
 				dt = GetIDs();
@@ -262,16 +262,16 @@ namespace poczta
 				}
 				foreach (DataRow dr in dt.Rows)
 				{
-					dok_Id = (int)dr[0];
+					emailId = (int)dr[0];
 					try
 					{
-						PrzygotujEmail(dok_Id);
+						PrzygotujEmail(emailId);
 						if (currentID == -1)
 							continue;
 						smtpc.Send(msg);
 						msg.Dispose();
 						msg = null;
-						UsunEmail(dok_Id);
+						UsunEmail(emailId);
 					}
 					catch (Exception ex)
 					{
@@ -393,10 +393,10 @@ namespace poczta
 					{
 						capi.RunSQL("ALTER TABLE dok_Email ADD path VARCHAR(255) DEFAULT ''", Global.Parametry.Podmiot);
 						capi.RunSQL("ALTER TABLE dok_Email ADD userID VARCHAR(3) DEFAULT ''", Global.Parametry.Podmiot);
-						DataTable dt2 = capi.RunSqlQuery("select * from dok_Email", Global.Parametry.Podmiot);
+						DataTable wszystkieMaile = capi.RunSqlQuery("select * from dok_Email", Global.Parametry.Podmiot);
 						int dokId;
 						string dokNumer, path;
-						foreach (DataRow dr in dt2.Rows)
+						foreach (DataRow dr in wszystkieMaile.Rows)
 						{
 							dokId = (int)dr[0];
 							dokNumer = (string)dr["dokNumer"];

@@ -81,14 +81,14 @@ namespace org.fg
                 throw new Exception("String expected");
             }
             int len = readInt32();
-            char[] tmp = new char[len];
+            char[] chars = new char[len];
             for (int i=0; i < len; i++)
             {
-                byte t1 = mStream.next();
-                byte t2 = mStream.next();
-                tmp[i] = (char)(t1 |(t2<<8));
+                byte lo = mStream.next();
+                byte hi = mStream.next();
+                chars[i] = (char)(lo |(hi<<8));
             }
-            return(new String(tmp));
+            return(new String(chars));
         }
 
         public String readStringUTF8()
@@ -96,14 +96,14 @@ namespace org.fg
             int len = readInt32();
             if (len != 0)
             {
-                byte[] tmp = new byte[len];
-                for (int i = 0; i < tmp.Length; i++)
+                byte[] bytes = new byte[len];
+                for (int i = 0; i < bytes.Length; i++)
                 {
-                    tmp[i] = mStream.next();
+                    bytes[i] = mStream.next();
                 }
                
                 UTF8Encoding u8 = new UTF8Encoding();
-                return u8.GetString(tmp, 0, tmp.Length);
+                return u8.GetString(bytes, 0, bytes.Length);
             }
             return "";
         }
@@ -116,12 +116,12 @@ namespace org.fg
 
         public Single readSingle()
         {
-            byte[] tmp = new byte[4];
+            byte[] bytes = new byte[4];
             for (int i = 0; i < 4; i++)
             {
-                tmp[i] = mStream.next();
+                bytes[i] = mStream.next();
             }
-            return BitConverter.ToSingle(tmp, 0);
+            return BitConverter.ToSingle(bytes, 0);
         }
         public byte readByte()
         {
@@ -194,10 +194,10 @@ namespace org.fg
             }
             ArrayList klucze = this.readArrayList();
             ArrayList wartosci = this.readArrayList();
-            Hashtable ha = new Hashtable();
+            Hashtable table = new Hashtable();
             for (int i = 0; i < klucze.Count; i++)
-                ha.Add(klucze[i], wartosci[i]);
-            return ha;
+                table.Add(klucze[i], wartosci[i]);
+            return table;
         }
         
         public DataTable readDataTable()
@@ -223,15 +223,15 @@ namespace org.fg
             }
          
             int lenRow = readInt32();
-            string temptypes = null;
+            string typeName = null;
             DataRow row = null;
             for (int j = 0; j < lenRow; j++)
             {
                 row = outTable.NewRow();
                 for (int i = 0; i < types.Count; i++)
                 {
-                    temptypes = types[i];
-                    switch (temptypes)
+                    typeName = types[i];
+                    switch (typeName)
                     {
                         case "System.Int32":
                             row[i] = readInt32();
@@ -278,10 +278,10 @@ namespace org.fg
                 throw new Exception("Blob expected");
             }
             int len = readInt32();
-            byte[] tmp = new byte[len];
+            byte[] blob = new byte[len];
             for (int i = 0; i < len; i++)
-                tmp[i] = mStream.next();
-            return tmp;
+                blob[i] = mStream.next();
+            return blob;
         }
 
         public FGSerializeable readObject()
@@ -301,9 +301,9 @@ namespace org.fg
             {
                 int id = readInt32();
                 String cname = readString();
-                String temp = cname.Substring(0,1);
-                String clazzName = cname.Substring(1,cname.Length-1);
-                String classToCreate = temp.ToLower() + clazzName.Replace("1", ".");
+                String firstLetter = cname.Substring(0,1);
+                String restOfName = cname.Substring(1,cname.Length-1);
+                String classToCreate = firstLetter.ToLower() + restOfName.Replace("1", ".");
                 Type type = Type.GetType(classToCreate);
                 if (type == null)
                 {

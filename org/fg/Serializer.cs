@@ -215,57 +215,57 @@ namespace org.fg{
 
 			writeStringUTF8(dt.TableName);
 
-			System.Collections.Generic.List<string> lista = new System.Collections.Generic.List<string>();
+			System.Collections.Generic.List<string> types = new System.Collections.Generic.List<string>();
 			writeInt32(dt.Columns.Count);
 			foreach(DataColumn c in dt.Columns){
 				writeStringUTF8(c.ColumnName);
 				writeStringUTF8(c.DataType.FullName);
-				lista.Add(c.DataType.FullName);
+				types.Add(c.DataType.FullName);
 			}
 
 			writeInt32(dt.Rows.Count);
 
-			object tmp = null;
+			object cell = null;
 			string typ = null;
 
 			for(int i=0;i<dt.Rows.Count;i++){
-				for(int k=0;k<lista.Count;k++){
-					typ = lista[k];
-					tmp = dt.Rows[i][k];
+				for(int k=0;k<types.Count;k++){
+					typ = types[k];
+					cell = dt.Rows[i][k];
 					switch(typ){
 
 						case "System.Int32":
-							writeInt32(tmp == System.DBNull.Value ? 0 : (int)tmp);
+							writeInt32(cell == System.DBNull.Value ? 0 : (int)cell);
 							break;
 
 						case "System.Int64":
-							writeLong(tmp == System.DBNull.Value ? 0 : (long)tmp);
+							writeLong(cell == System.DBNull.Value ? 0 : (long)cell);
 							break;
 
 						case "System.String":
-							if(tmp == System.DBNull.Value)
-								tmp = "";
-							writeStringUTF8((string)tmp);
+							if(cell == System.DBNull.Value)
+								cell = "";
+							writeStringUTF8((string)cell);
 							break;
 
 						case "System.DateTime":
-							writeDateTime(tmp == System.DBNull.Value ? new DateTime() : (DateTime)tmp);
+							writeDateTime(cell == System.DBNull.Value ? new DateTime() : (DateTime)cell);
 							break;
 
 						case "System.Single":
-							writeSingle(tmp == System.DBNull.Value ? 0 : (float)tmp);
+							writeSingle(cell == System.DBNull.Value ? 0 : (float)cell);
 							break;
 
 						case "System.Decimal":
-							writeDecimal(tmp == System.DBNull.Value ? 0 : (decimal)tmp);
+							writeDecimal(cell == System.DBNull.Value ? 0 : (decimal)cell);
 							break;
 
 						case "System.Byte":
-							writeByte(tmp == System.DBNull.Value ? (byte)0 : (byte)tmp);
+							writeByte(cell == System.DBNull.Value ? (byte)0 : (byte)cell);
 							break;
 
 						case "System.Boolean":
-							writeBool(tmp != System.DBNull.Value && (bool)tmp);
+							writeBool(cell != System.DBNull.Value && (bool)cell);
 							break;
 
 						default:
@@ -283,9 +283,9 @@ namespace org.fg{
 		
 		public void writeObject(FGSerializeable aSerializeable){
 			
-			Object markerValue = mObjectTable[aSerializeable];
+			Object existingId = mObjectTable[aSerializeable];
 			
-			if(markerValue == null){
+			if(existingId == null){
 
 				mObjectTable.Add(aSerializeable, mObjectCounter);
 
@@ -307,7 +307,7 @@ namespace org.fg{
 
 			}else{
 				writeInt32(-1358909696);
-				writeInt32((int)markerValue);
+				writeInt32((int)existingId);
 			}
 		}
 	}

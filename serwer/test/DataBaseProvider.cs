@@ -170,7 +170,7 @@ namespace serwer.test
                 null, null
                 );
 
-            FGThreadContext th = null;
+            FGThreadContext ctx = null;
             object[] DBAPIwatek = null;
             try
             {
@@ -202,13 +202,13 @@ namespace serwer.test
                         }
                         else lock (DBAPIwatek)
                         {
-                            th = (FGThreadContext)DBAPIwatek[2];
+                            ctx = (FGThreadContext)DBAPIwatek[2];
                             // Closing the socket first unblocks a thread waiting on network reads,
                             // which Interrupt alone would not do.
-                            if (th.mTcpClient.Connected)
+                            if (ctx.mTcpClient.Connected)
                             {
-                                th.mTcpClient.Client.Close();
-                                th.mTcpClient.Close();
+                                ctx.mTcpClient.Client.Close();
+                                ctx.mTcpClient.Close();
                             }
 
                             Logger.ErrorMsg(

@@ -10,7 +10,7 @@ namespace org.fg.sORB
         private const string TAB = "\t";
         private const string SEPARATOR = "----------------------------------------";//40 znakow
 
-        public static Object flag = new Object();
+        public static Object logLock = new Object();
         public enum Tags
         {
             THREAD_NEW,
@@ -134,7 +134,7 @@ namespace org.fg.sORB
         private static StringBuilder sb;
         static Logger()
         {
-            lock (flag)
+            lock (logLock)
             {
                 if (File.Exists(StaleMobilnySubiekt.Error_file)) 
                 {
@@ -154,7 +154,7 @@ namespace org.fg.sORB
 
         public static void ErrorMsg(Tags tag, string additionalMessage, Exception e = null, string id_PDA = null)
         {
-            lock (flag)
+            lock (logLock)
             {
                 if (!wlaczony) return;
                 try

@@ -160,19 +160,19 @@ namespace org.fg.sORB{
 
 			foreach(System.Collections.DictionaryEntry entry in mConnections){
 		
-				ORBConnection db = (ORBConnection)entry.Value;
+				ORBConnection connection = (ORBConnection)entry.Value;
 
 				try{
-					db.mSer.writeObject(new EndSession());
+					connection.mSer.writeObject(new EndSession());
 
-					db.mSer.flush();
+					connection.mSer.flush();
 				}catch{ } //zerwane polaczenie i tak zamykamy
 
-				db.mSer = null;
-				db.mDes = null;
-				db.Dispose();
-				db.mTcpClient.Close();
-				db.mTcpClient = null;
+				connection.mSer = null;
+				connection.mDes = null;
+				connection.Dispose();
+				connection.mTcpClient.Close();
+				connection.mTcpClient = null;
 
 
 			}

@@ -143,12 +143,12 @@ namespace org.fg.sORB
         public static void ControlConnectionTimeOut()
         {
             FGThreadContext ctx = null;
-            object[] threadGetContext = null;
+            object[] threadEntry = null;
             while (true)
             {
                 try
                 {
-                    Hashtable temp = new Hashtable();
+                    Hashtable contextsCopy = new Hashtable();
 
                     //tworze kopie iteracyjna z synchronized
                     lock (Common.Synchronization.concurrencyFlag)
@@ -157,34 +157,34 @@ namespace org.fg.sORB
                         IEnumerator enumerateValues = stThreadContexts.Values.GetEnumerator();
                         while ((enumerate.MoveNext()) && (enumerateValues.MoveNext()))
                         {
-                            temp.Add(enumerate.Current, enumerateValues.Current);
+                            contextsCopy.Add(enumerate.Current, enumerateValues.Current);
                         }
                     }
                     //na podstawie kopi iteruje
-                    Logger.ErrorMsg(Logger.Tags.CONTROL_THREAD_COUNT, "Liczba wątków: " + temp.Count, null, null);
+                    Logger.ErrorMsg(Logger.Tags.CONTROL_THREAD_COUNT, "Liczba wątków: " + contextsCopy.Count, null, null);
 
-                    IEnumerator iterator = temp.Keys.GetEnumerator();
+                    IEnumerator iterator = contextsCopy.Keys.GetEnumerator();
                     while (iterator.MoveNext())
                     {
                         try
                         {
                             lock (Common.Synchronization.concurrencyFlag)
                             {
-                                threadGetContext = (object[])temp[iterator.Current];
+                                threadEntry = (object[])contextsCopy[iterator.Current];
 
-                                ctx = (FGThreadContext)((object[])temp[iterator.Current])[2];
+                                ctx = (FGThreadContext)((object[])contextsCopy[iterator.Current])[2];
 
                                 //dodatkowo monitor dla  Thread thd = link do mojego unikalengo watku 
-                                if (threadGetContext != null)
+                                if (threadEntry != null)
                                 {
-                                    Monitor.Enter(threadGetContext);
+                                    Monitor.Enter(threadEntry);
                                 }
                                 else
                                 {
                                     continue;
                                 }
                             }
-                            StaleSerwer.connectionType conT = (StaleSerwer.connectionType)threadGetContext[0];
+                            StaleSerwer.connectionType conT = (StaleSerwer.connectionType)threadEntry[0];
 
                             if (conT != StaleSerwer.connectionType.externalConnection)
                             {
@@ -199,8 +199,8 @@ namespace org.fg.sORB
                                     ctx.mTcpClient.Client.Close();
                                     ctx.mTcpClient.Close();
                                 }
-                                Logger.ErrorMsg(Logger.Tags.ABORT, "Abort pracującego wątku: " + ((Thread)threadGetContext[1]).Name, null, null);
-                                ((Thread)threadGetContext[1]).Abort();
+                                Logger.ErrorMsg(Logger.Tags.ABORT, "Abort pracującego wątku: " + ((Thread)threadEntry[1]).Name, null, null);
+                                ((Thread)threadEntry[1]).Abort();
                             }
                             else if ((ctx != null) && (ctx.iAmWorking) && ((DateTime.Now - ctx.startWorkingTime).TotalMilliseconds >= StaleSerwer.ControlConnectionTimeOut))
                             {
@@ -209,8 +209,8 @@ namespace org.fg.sORB
                                     ctx.mTcpClient.Client.Close();
                                     ctx.mTcpClient.Close();
                                 }
-                                Logger.ErrorMsg(Logger.Tags.INTERRUPT, "Interrupt pracującego wątku: " + ((Thread)threadGetContext[1]).Name, null, null);
-                                ((Thread)threadGetContext[1]).Interrupt();
+                                Logger.ErrorMsg(Logger.Tags.INTERRUPT, "Interrupt pracującego wątku: " + ((Thread)threadEntry[1]).Name, null, null);
+                                ((Thread)threadEntry[1]).Interrupt();
                             }
 
                             if ((ctx != null) && (!ctx.iAmWorking) && ((DateTime.Now - ctx.startWorkingTime).TotalMilliseconds >= StaleSerwer.UnUsedConnectionTimeForAbort))
@@ -220,8 +220,8 @@ namespace org.fg.sORB
                                     ctx.mTcpClient.Client.Close();
                                     ctx.mTcpClient.Close();
                                 }
-                                Logger.ErrorMsg(Logger.Tags.ABORT, "Abort niepracującego wątku: " + ((Thread)threadGetContext[1]).Name, null, null);
-                                ((Thread)threadGetContext[1]).Abort();
+                                Logger.ErrorMsg(Logger.Tags.ABORT, "Abort niepracującego wątku: " + ((Thread)threadEntry[1]).Name, null, null);
+                                ((Thread)threadEntry[1]).Abort();
                             }
                             else if ((ctx != null) && (!ctx.iAmWorking) && ((DateTime.Now - ctx.startWorkingTime).TotalMilliseconds >= StaleSerwer.UnUsedConnectionTime))
                             {
@@ -230,8 +230,8 @@ namespace org.fg.sORB
                                     ctx.mTcpClient.Client.Close();
                                     ctx.mTcpClient.Close();
                                 }
-                                Logger.ErrorMsg(Logger.Tags.INTERRUPT, "Interrupt niepracującego wątku: " + ((Thread)threadGetContext[1]).Name, null, null);
-                                ((Thread)threadGetContext[1]).Interrupt();
+                                Logger.ErrorMsg(Logger.Tags.INTERRUPT, "Interrupt niepracującego wątku: " + ((Thread)threadEntry[1]).Name, null, null);
+                                ((Thread)threadEntry[1]).Interrupt();
                             }
 
                         }
@@ -241,11 +241,11 @@ namespace org.fg.sORB
                         }
                         finally
                         {
-                            if (threadGetContext != null)
-                                Monitor.Exit(threadGetContext);
+                            if (threadEntry != null)
+                                Monitor.Exit(threadEntry);
                         }
                     }
-                    temp.Clear();
+                    contextsCopy.Clear();
                     Thread.Sleep(StaleSerwer.sleepTime);
                 }
                 catch (Exception ex)
@@ -278,7 +278,7 @@ namespace org.fg.sORB
                     server.Stop();
 
                 //watki koncza sie bez blokady: w finally biora ja, zeby usunac swoje wpisy
-                ArrayList arrayIndex = new ArrayList();
+                ArrayList entries = new ArrayList();
                 lock (Common.Synchronization.concurrencyFlag)
                 {
                     Common.Synchronization.concurrencyFlag.ApplicationNotStoping = false;
@@ -287,30 +287,30 @@ namespace org.fg.sORB
 
                     while (enumerate.MoveNext())
                     {
-                        arrayIndex.Add(enumerate.Current);
+                        entries.Add(enumerate.Current);
                     }
                 }
-                for (int i = 0; i < arrayIndex.Count; i++)
+                for (int i = 0; i < entries.Count; i++)
                 {
                     try
                     {
-                        object[] thread = (object[])arrayIndex[i];
+                        object[] threadEntry = (object[])entries[i];
 
-                        StaleSerwer.connectionType conT = (StaleSerwer.connectionType)thread[0];
+                        StaleSerwer.connectionType conT = (StaleSerwer.connectionType)threadEntry[0];
 
                         if (conT != StaleSerwer.connectionType.externalConnection)
                         {
                             continue;
                         }
 
-                        if (((FGThreadContext)thread[2]).mTcpClient.Connected)
+                        if (((FGThreadContext)threadEntry[2]).mTcpClient.Connected)
                         {
-                            ((FGThreadContext)thread[2]).mTcpClient.Client.Close();
-                            ((FGThreadContext)thread[2]).mTcpClient.Close();
+                            ((FGThreadContext)threadEntry[2]).mTcpClient.Client.Close();
+                            ((FGThreadContext)threadEntry[2]).mTcpClient.Close();
                         }
 
-                        ((Thread)thread[1]).Abort();
-                        ((Thread)thread[1]).Join();
+                        ((Thread)threadEntry[1]).Abort();
+                        ((Thread)threadEntry[1]).Join();
                     }
                     catch (Exception ex)
                     {
@@ -353,7 +353,7 @@ namespace org.fg.sORB
         private static int numerWatku = 1;
         private static object numerWatkuLock = new object();
 
-        public static void work(object cT)
+        public static void work(object contextKey)
         {
             lock (numerWatkuLock)
             {
@@ -366,49 +366,49 @@ namespace org.fg.sORB
             Boolean isLogged = false;
             String pass = "";
 
-            FGSocketStream reader = null;
-            TcpClient tmpClient = null;
+            FGSocketStream stream = null;
+            TcpClient client = null;
             try
             {
-                FGThreadContext ctx = (FGThreadContext)((object[])SimpleORB.stThreadContexts[(DateTime)cT])[2];
+                FGThreadContext ctx = (FGThreadContext)((object[])SimpleORB.stThreadContexts[(DateTime)contextKey])[2];
 
                 Logger.ErrorMsg(Logger.Tags.THREAD_NEW, String.Format("W({0}), StartWorkingTime={1} - Start", Thread.CurrentThread.Name, ctx.startWorkingTime.ToString("h:mm:ss")), null, null);
 
-                reader = new FGSocketStream();
-                reader.setTcpClient(ctx.mTcpClient);//info o podlaczonym kliencie tcp 
+                stream = new FGSocketStream();
+                stream.setTcpClient(ctx.mTcpClient);//info o podlaczonym kliencie tcp 
 
-                tmpClient = ctx.mTcpClient;
+                client = ctx.mTcpClient;
                 Deserializer dezerializer = new Deserializer();
-                dezerializer.setStream(reader);
+                dezerializer.setStream(stream);
 
-                Serializer serializer = new Serializer(reader);
+                Serializer serializer = new Serializer(stream);
 
                 bool stayInLoop = true;//czy zostajemy w glownej petli
                 bool isEncrypt = true;
                 while (stayInLoop)
                 {
-                    lock (SimpleORB.stThreadContexts[(DateTime)cT])
+                    lock (SimpleORB.stThreadContexts[(DateTime)contextKey])
                     {
                         ctx.iAmWorking = false;
                     }
                     //dezerializuje obiekt
-                    Object obj = dezerializer.readObject();
+                    Object command = dezerializer.readObject();
                     dezerializer.endDataStructure();
 
 
                     //od tego momentu wykonczuje dezerializacje
                     Logger.ErrorMsg(Logger.Tags.BRAK, String.Format("W({0}) - -->", Thread.CurrentThread.Name, id), null, null);
-                    lock (SimpleORB.stThreadContexts[(DateTime)cT])
+                    lock (SimpleORB.stThreadContexts[(DateTime)contextKey])
                     {
                         ctx.startWorkingTime = DateTime.Now;
                         ctx.iAmWorking = true; //ustawiam informacje ze pracuje
                     }
                     Logger.ErrorMsg(Logger.Tags.BRAK, String.Format("W({0}) - (t) : {2}", Thread.CurrentThread.Name, id, ctx.startWorkingTime), null, null);
 
-                    if (obj.GetType() == Type.GetType("org.fg.sORB.CreateObject"))
+                    if (command.GetType() == Type.GetType("org.fg.sORB.CreateObject"))
                     {
                         Logger.ErrorMsg(Logger.Tags.BRAK, String.Format("W({0}) - [CREATEOBJECT]", Thread.CurrentThread.Name), null, null);
-                        CreateObject co = (CreateObject)obj;
+                        CreateObject co = (CreateObject)command;
 
                         bool classAllowed = co.mClassname.CompareTo("MobilnySubiektSerwer.RemoteObject, Server, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null") == 0;
                         if (!classAllowed)
@@ -445,9 +445,9 @@ namespace org.fg.sORB
                             serializer.endDataStructure();
                         }
                     }
-                    else if (obj.GetType() == Type.GetType("org.fg.sORB.Invoke"))
+                    else if (command.GetType() == Type.GetType("org.fg.sORB.Invoke"))
                     {
-                        Invoke iv = (Invoke)obj;
+                        Invoke iv = (Invoke)command;
                         Object objectInstance = null;
                         try
                         {
@@ -489,8 +489,8 @@ namespace org.fg.sORB
                                 }
                                 Logger.ErrorMsg(Logger.Tags.BRAK, String.Format("W({0}) - [{1}()] - start", Thread.CurrentThread.Name, method.Name), null, null);
                                 FGSerializeable ret = null;
-                                AutoResetEvent ae = new AutoResetEvent(false);
-                                Thread _t = new Thread(() =>
+                                AutoResetEvent methodDone = new AutoResetEvent(false);
+                                Thread methodThread = new Thread(() =>
                                 {
                                     FGSerializeable wynik;
                                     try
@@ -502,18 +502,18 @@ namespace org.fg.sORB
                                         wynik = new Error(e.InnerException ?? e);
                                     }
                                     ret = wynik;
-                                    ae.Set();
+                                    methodDone.Set();
                                 });
-                                _t.SetApartmentState(System.Threading.ApartmentState.STA);
-                                _t.Name = Thread.CurrentThread.Name;
-                                _t.Start();
+                                methodThread.SetApartmentState(System.Threading.ApartmentState.STA);
+                                methodThread.Name = Thread.CurrentThread.Name;
+                                methodThread.Start();
 
                                 Int32 retTemp = Global.Parametry.TimeoutSerwera * 1000;
-                                if (!ae.WaitOne(retTemp)) //timeout
+                                if (!methodDone.WaitOne(retTemp)) //timeout
                                 {
                                     try
                                     {
-                                        _t.Abort();
+                                        methodThread.Abort();
                                     }
                                     catch
                                     {
@@ -532,8 +532,8 @@ namespace org.fg.sORB
                                     isLogged = true;
                                     id = ((LoginRequest)iv.mArgument).Id_pda;
                                     ConnectionAPI conAPI = new ConnectionAPI();
-                                    UzytkownicyAPI us = new UzytkownicyAPI(conAPI);
-                                    string pwdScramble = us.usersPass(id, Global.Parametry.Podmiot);
+                                    UzytkownicyAPI uzytkownicyApi = new UzytkownicyAPI(conAPI);
+                                    string pwdScramble = uzytkownicyApi.usersPass(id, Global.Parametry.Podmiot);
                                     if (pwdScramble != null)
                                     {
                                         IScrambler scrambler = new CoScramblerClass();
@@ -542,7 +542,7 @@ namespace org.fg.sORB
                                     }
                                     lock (Common.Synchronization.concurrencyFlag)
                                     {
-                                        SimpleORB.listaIdPda[id] = cT;
+                                        SimpleORB.listaIdPda[id] = contextKey;
                                         Logger.ErrorMsg(Logger.Tags.PDA, String.Format("W({0}) - Skojarzono z PDA: {1}", Thread.CurrentThread.Name, id), null, null);
                                     }
                                 }
@@ -551,16 +551,16 @@ namespace org.fg.sORB
                             }
                         }
                     }
-                    else if (obj.GetType() == Type.GetType("org.fg.sORB.ChangeRefCount"))
+                    else if (command.GetType() == Type.GetType("org.fg.sORB.ChangeRefCount"))
                     {
                         Logger.ErrorMsg(Logger.Tags.BRAK, String.Format("W({0}) - [CHANGEREFCOUNT]", Thread.CurrentThread.Name), null, null);
-                        ChangeRefCount cr = (ChangeRefCount)obj;
+                        ChangeRefCount cr = (ChangeRefCount)command;
                         ctx.mORB.updateReferenceCountFor(cr.mIOR.mObjectindex, cr.mRefDelta);
 
                         SuccessResponse succRes = new SuccessResponse();
                         serializer.writeObject(succRes);
                     }
-                    else if (obj.GetType() == Type.GetType("org.fg.sORB.EndSession"))
+                    else if (command.GetType() == Type.GetType("org.fg.sORB.EndSession"))
                     {
                         Logger.ErrorMsg(Logger.Tags.BRAK, String.Format("W({0}) - [ENDSESSION]", Thread.CurrentThread.Name), null, null);
                         stayInLoop = false;
@@ -573,7 +573,7 @@ namespace org.fg.sORB
                     if (isEncrypt && isLogged) 
                     {
                         isEncrypt = false;
-                        reader.AllowEncryptDecrypt(pass);
+                        stream.AllowEncryptDecrypt(pass);
                     }
                 }
             }
@@ -595,7 +595,7 @@ namespace org.fg.sORB
 
                 try
                 {
-                    reader.Dispose();
+                    stream.Dispose();
 
                     if (isLogged)
                     {
@@ -612,12 +612,12 @@ namespace org.fg.sORB
                         Logger.ErrorMsg(Logger.Tags.BRAK, String.Format("W({0}) - ApplicationNotStopping", Thread.CurrentThread.Name, id), null, null);
                         lock (Common.Synchronization.concurrencyFlag)
                         {
-                            if (SimpleORB.stThreadContexts.ContainsKey(cT))
+                            if (SimpleORB.stThreadContexts.ContainsKey(contextKey))
                             {
-                                SimpleORB.stThreadContexts.Remove(cT);
+                                SimpleORB.stThreadContexts.Remove(contextKey);
                             }
                             //usuwam database, jesli sesja urzadzenia jest nadal tego polaczenia
-                            if (cT.Equals(SimpleORB.listaIdPda[id]))
+                            if (contextKey.Equals(SimpleORB.listaIdPda[id]))
                             {
                                 DataBaseProvider.deleteDataBase(id);
                                 SimpleORB.listaIdPda.Remove(id);
@@ -626,11 +626,11 @@ namespace org.fg.sORB
                         }
 
 
-                        if (tmpClient != null)
+                        if (client != null)
                         {
                             try
                             {
-                                tmpClient.Client.Close();
+                                client.Client.Close();
                             }
                             catch (Exception ex)
                             {
@@ -639,7 +639,7 @@ namespace org.fg.sORB
 
                             try
                             {
-                                tmpClient.Close();
+                                client.Close();
                             }
                             catch (Exception ex)
                             {
@@ -652,9 +652,9 @@ namespace org.fg.sORB
                         Logger.ErrorMsg(Logger.Tags.BRAK, String.Format("W({0}) - ApplicationStopping", Thread.CurrentThread.Name, id), null, null);
                         lock (Common.Synchronization.concurrencyFlag)
                         {
-                            SimpleORB.stThreadContexts.Remove(cT);
+                            SimpleORB.stThreadContexts.Remove(contextKey);
                             //usuwam database, jesli sesja urzadzenia jest nadal tego polaczenia
-                            if (cT.Equals(SimpleORB.listaIdPda[id]))
+                            if (contextKey.Equals(SimpleORB.listaIdPda[id]))
                             {
                                 DataBaseProvider.deleteDataBase(id);
                                 SimpleORB.listaIdPda.Remove(id);
