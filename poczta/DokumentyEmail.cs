@@ -35,8 +35,7 @@ namespace poczta
 			CreateTables();
 
 			//inicjalizuję nazwe firmy z bazy danych
-			StringBuilder sb = new StringBuilder("SELECT adr_NazwaPelna FROM adr__Ewid WHERE (adr_TypAdresu = 8)");
-			object wynik = capi.RunSqlQueryScalar(sb.ToString(), Global.Parametry.Podmiot);
+			object wynik = capi.RunSqlQueryScalar("SELECT adr_NazwaPelna FROM adr__Ewid WHERE (adr_TypAdresu = 8)", Global.Parametry.Podmiot);
 			if (wynik == null)
 				nazwaFirmy = "";
 			else

@@ -11,10 +11,10 @@ namespace org.fg
 {
     public partial class Deserializer
     {
-        private const int STRING_MARK = unchecked((int)0xAFFE1111);
+        internal const int STRING_MARK = unchecked((int)0xAFFE1111);
         private const int BLOB_MARK = unchecked((int)0xF0F0F0F0);
-        private const int REFERENCE_OBJECT = unchecked((int)0xAF00AF00);
-        private const int NEW_OBJECT = 0x11001100;
+        internal const int REFERENCE_OBJECT = unchecked((int)0xAF00AF00);
+        internal const int NEW_OBJECT = 0x11001100;
         private const byte TRUE = 1;
 
         FGSocketStream mStream;
@@ -326,7 +326,7 @@ namespace org.fg
                 FGSerializeable result = (FGSerializeable)ctor.Invoke(ctorArgs);
                 mObjectTable.Add(id, result);
                 result.readObject(this);
-                return (FGSerializeable)result;
+                return result;
             }
             else
             {

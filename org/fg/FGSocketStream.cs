@@ -468,8 +468,7 @@ namespace org.fg
                 memCrypto.Position = position;
                 #endregion
 
-                int tmp = (int)memCrypto.Length;
-                mStream.Write(memCrypto.ToArray(), 0, tmp);
+                mStream.Write(memCrypto.ToArray(), 0, (int)memCrypto.Length);
 
                 mStream.Flush();
 				

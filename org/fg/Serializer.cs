@@ -49,7 +49,7 @@ namespace org.fg{
 		}
 
 		public void writeString(String s){
-            writeInt32(-1342303983);
+            writeInt32(Deserializer.STRING_MARK);
 
 			UnicodeEncoding en=new UnicodeEncoding();
 
@@ -57,11 +57,8 @@ namespace org.fg{
 			
 			writeInt32(src.Length/2);
 
-			byte b;
-
 			foreach(byte t in src){
-				b=t;
-				mStream.nextPut(b);
+				mStream.nextPut(t);
 			}
 		}
 
@@ -76,11 +73,8 @@ namespace org.fg{
 
 				writeInt32(src.Length);
 
-				byte b;
-			
 				foreach(byte t in src){
-					b = t;
-					mStream.nextPut(b);
+					mStream.nextPut(t);
 				}
 			}
 		}
@@ -289,7 +283,7 @@ namespace org.fg{
 
 				mObjectTable.Add(aSerializeable, mObjectCounter);
 
-				writeInt32(0x11001100);
+				writeInt32(Deserializer.NEW_OBJECT);
 				writeInt32(mObjectCounter);
 
 				mObjectCounter++;
@@ -306,7 +300,7 @@ namespace org.fg{
 				aSerializeable.writeObject(this);
 
 			}else{
-				writeInt32(-1358909696);
+				writeInt32(Deserializer.REFERENCE_OBJECT);
 				writeInt32((int)existingId);
 			}
 		}

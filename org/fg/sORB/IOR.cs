@@ -11,7 +11,7 @@ namespace org.fg.sORB{
 			ser.writeInt32(0x11FF11FF);
 			ser.writeString(mHostname);
 			ser.writeLong(mObjectindex);
-			ser.writeInt32((int)mPort);
+			ser.writeInt32(mPort);
 		}
 
 		public void readObject(Deserializer des){ 

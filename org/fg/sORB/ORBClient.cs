@@ -17,8 +17,6 @@ namespace org.fg.sORB{
 
 		public ORBObject createRemoteObject(string className){
 
-			ORBObject remote = null;
-
 			CreateObject createCommand = new CreateObject();
 			createCommand.mClassname = className;
 
@@ -42,9 +40,7 @@ namespace org.fg.sORB{
 			IOR.mHostname = connection.mHostname;
 			IOR.mPort = connection.mPort;
 
-			remote = new ORBObject(this, ior);
-
-			return remote;
+			return new ORBObject(this, ior);
 		}
 
 		private ORBConnection getConnectionForIOR(IOR ior){

@@ -172,7 +172,7 @@ namespace org.fg.sORB
                             {
                                 threadEntry = (object[])contextsCopy[iterator.Current];
 
-                                ctx = (FGThreadContext)((object[])contextsCopy[iterator.Current])[2];
+                                ctx = (FGThreadContext)threadEntry[2];
 
                                 //dodatkowo monitor dla  Thread thd = link do mojego unikalengo watku 
                                 if (threadEntry != null)
@@ -508,8 +508,7 @@ namespace org.fg.sORB
                                 methodThread.Name = Thread.CurrentThread.Name;
                                 methodThread.Start();
 
-                                Int32 retTemp = Global.Parametry.TimeoutSerwera * 1000;
-                                if (!methodDone.WaitOne(retTemp)) //timeout
+                                if (!methodDone.WaitOne(Global.Parametry.TimeoutSerwera * 1000)) //timeout
                                 {
                                     try
                                     {
