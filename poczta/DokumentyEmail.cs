@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using ADODB;
 using System.Data;
 using System.Text.RegularExpressions;
 using System.Data.SqlClient;
