@@ -39,9 +39,9 @@ namespace Kontrahenci
         /// <summary>
         /// Inicjalizuje obiekt oraz przygotowuje tablicę wynikową.
         /// </summary>
-        public KontrahenciAPI(DatabaseAPI a)
+        public KontrahenciAPI(DatabaseAPI dba)
         {
-            this.dba = a;
+            this.dba = dba;
             this.wynikAddKh = new DataTable();
             this.wynikAddKh.Columns.Add("id", typeof(int));
             this.wynikAddKh.Columns.Add("timestamp", typeof(long));
@@ -107,8 +107,8 @@ namespace Kontrahenci
             // list.
             this.idy = new ArrayList();
 
-            foreach (DataRow wieszJakDzialaARM in tableForUpdate.Rows)
-                this.idy.Add((int)wieszJakDzialaARM[0]);
+            foreach (DataRow wiersz in tableForUpdate.Rows)
+                this.idy.Add((int)wiersz[0]);
 
             // Returns [total count, page count] with 100 IDs per page. Example: 250 IDs gives
             // [250, 3], and 0 IDs gives [0, 0].
@@ -415,11 +415,11 @@ namespace Kontrahenci
 
                         if (k.Cechy != null)
                         {
-                            foreach (object cechaX in k.Cechy)
+                            foreach (object cechaKlienta in k.Cechy)
                             {
                                 // Each entry in k.Cechy must be a boxed int feature ID.
-                                int idx = (int)cechaX;
-                                noweKh.Cechy.Dodaj(idx);
+                                int idCechy = (int)cechaKlienta;
+                                noweKh.Cechy.Dodaj(idCechy);
                             }
                         }
 
@@ -537,12 +537,12 @@ namespace Kontrahenci
                 if (exists)
                 {
                     // This call also marks this customer's pending entry as fetched.
-                    var test = ZwrocKontrahentaDoAktualizacji(k.id);
+                    var oczekujacaZmiana = ZwrocKontrahentaDoAktualizacji(k.id);
 
                     // A pending entry with a different change number means the server changed the
                     // record after the client's copy, so the update is refused. No pending entry
                     // (nieok) lets it through.
-                    if (test.TypZmiany != (int)KontrahentSyncInfo.RodzajZmianyEnum.nieok && test.NrZmiany != nrZmiany)
+                    if (oczekujacaZmiana.TypZmiany != (int)KontrahentSyncInfo.RodzajZmianyEnum.nieok && oczekujacaZmiana.NrZmiany != nrZmiany)
                     {
                         throw new Exception("Dane nie zostały uaktualnione. Na serwerze znajdują się nowsze dane kontrahenta. Spróbuj zsynchronizować zmiany ponownie.");
                     }
@@ -1027,15 +1027,15 @@ namespace Kontrahenci
             // 0 and a value of 0.
             DateTime najstarszaPlatnosc = DateTime.MaxValue;
             decimal wartoscPrzeterminowanych = 0;
-            foreach (DataRow itt in tablica.Rows)
+            foreach (DataRow wiersz in tablica.Rows)
             {
-                DateTime termin = (DateTime)itt["Termin"];
-                decimal w1 = (decimal)itt["Wartosc"];
+                DateTime termin = (DateTime)wiersz["Termin"];
+                decimal wartosc = (decimal)wiersz["Wartosc"];
 
                 if (najstarszaPlatnosc > termin)
                     najstarszaPlatnosc = termin;
 
-                wartoscPrzeterminowanych += w1;
+                wartoscPrzeterminowanych += wartosc;
             }
 
             return new PrzeterminowanePlatnosci(tablica.Rows.Count, wartoscPrzeterminowanych, najstarszaPlatnosc);
@@ -1142,14 +1142,14 @@ namespace Kontrahenci
             bool pusty = true;
 
             //czy trzeba dać dodatkowy nawias
-            bool caaAnd = false;
+            bool dodatkowyNawias = false;
             if (IdCechy > -1 && IdCechySerwera > -1)
-                caaAnd = true;
+                dodatkowyNawias = true;
 
             //jeżeli cecha z mobilnego SUBIEKTa
             if (IdCechy > -1)
             {
-                if (caaAnd)
+                if (dodatkowyNawias)
                     queryBuilder.Append("WHERE ((kh_CechaKh.ck_IdCecha = ");
                 else
                     queryBuilder.Append("WHERE (kh_CechaKh.ck_IdCecha = ");
@@ -1168,7 +1168,7 @@ namespace Kontrahenci
                     queryBuilder.Append(IdCechySerwera);
                     queryBuilder.Append(")");
 
-                    if (caaAnd)
+                    if (dodatkowyNawias)
                         queryBuilder.Append(")");
 
                     pusty = false;
@@ -1179,7 +1179,7 @@ namespace Kontrahenci
                     queryBuilder.Append(IdCechySerwera);
                     queryBuilder.Append(")");
 
-                    if (caaAnd)
+                    if (dodatkowyNawias)
                         queryBuilder.Append(")");
                 }
             }
@@ -1332,27 +1332,27 @@ namespace Kontrahenci
             {
                 List<SqlParameter> parList = new List<SqlParameter>();
 
-                SqlParameter p1 = new SqlParameter("@search", SqlDbType.NVarChar, 100);
-                p1.Value = searchedString;
-                parList.Add(p1);
+                SqlParameter parametr = new SqlParameter("@search", SqlDbType.NVarChar, 100);
+                parametr.Value = searchedString;
+                parList.Add(parametr);
 
-                p1 = new SqlParameter("@count", SqlDbType.Int);
+                parametr = new SqlParameter("@count", SqlDbType.Int);
                 // A very large count so the procedure returns every match. Paging is done on the
                 // stored table instead.
-                p1.Value = 10000000;
-                parList.Add(p1);
+                parametr.Value = 10000000;
+                parList.Add(parametr);
 
-                p1 = new SqlParameter("@rodzaj", SqlDbType.Int);
-                p1.Value = 5;
-                parList.Add(p1);
+                parametr = new SqlParameter("@rodzaj", SqlDbType.Int);
+                parametr.Value = 5;
+                parList.Add(parametr);
 
-                p1 = new SqlParameter("@warand", SqlDbType.Bit);
-                p1.Value = DBNull.Value;
-                parList.Add(p1);
+                parametr = new SqlParameter("@warand", SqlDbType.Bit);
+                parametr.Value = DBNull.Value;
+                parList.Add(parametr);
 
-                p1 = new SqlParameter("@cecha", SqlDbType.Int);
-                p1.Value = IdCechaSerwera;
-                parList.Add(p1);
+                parametr = new SqlParameter("@cecha", SqlDbType.Int);
+                parametr.Value = IdCechaSerwera;
+                parList.Add(parametr);
 
                 if (lastFindKontrahent != null)
                     lastFindKontrahent.Dispose();
@@ -1389,10 +1389,10 @@ namespace Kontrahenci
                 DataTable wynik = new DataTable();
                 wynik.Columns.Add("aaA", typeof(int));
 
-                foreach (DataRow itt in this.lastFindKontrahent.Rows)
+                foreach (DataRow wiersz in this.lastFindKontrahent.Rows)
                 {
                     // Column 2 holds Id in both search paths.
-                    wynik.Rows.Add(new object[] { itt[2] });
+                    wynik.Rows.Add(new object[] { wiersz[2] });
                 }
 
                 return wynik;

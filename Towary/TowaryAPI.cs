@@ -26,9 +26,9 @@ namespace Towary
 		ArrayList idy;
 	
 
-		public TowaryAPI( DatabaseAPI a )
+		public TowaryAPI( DatabaseAPI dba )
 		{
-			dba = a;
+			this.dba = dba;
 		}
 
 		private static string EscapeSql(string value)
@@ -40,10 +40,10 @@ namespace Towary
 		public int GetID(string kodKreskowy)
 		{
 			string kod = EscapeSql(kodKreskowy);
-			object o = dba.ca.RunSqlQueryScalar("SELECT tw_Id FROM tw__Towar WHERE (tw_PodstKodKresk='" + kod + "') OR (tw_Id IN (SELECT kk_IdTowar FROM tw_KodKreskowy WHERE kk_Kod='" + kod + "'))", dba.podmiot);
+			object wynik = dba.ca.RunSqlQueryScalar("SELECT tw_Id FROM tw__Towar WHERE (tw_PodstKodKresk='" + kod + "') OR (tw_Id IN (SELECT kk_IdTowar FROM tw_KodKreskowy WHERE kk_Kod='" + kod + "'))", dba.podmiot);
 			// -1 means no product matched either the main barcode or an extra barcode.
-			if (o == DBNull.Value || o == null) return -1;
-			return (int)o;
+			if (wynik == DBNull.Value || wynik == null) return -1;
+			return (int)wynik;
 		}
 
 		public Towar ViewTowarDetails(string kodKreskowy)
@@ -122,7 +122,7 @@ namespace Towary
 				}
 				reader.Close(); reader.Dispose();
 
-				bool[] b = new bool[10];
+				bool[] nazwanyPoziomCen = new bool[10];
 				comm.CommandText = "SELECT twp_NazwaCeny1, twp_NazwaCeny2, twp_NazwaCeny3, twp_NazwaCeny4, twp_NazwaCeny5, twp_NazwaCeny6, twp_NazwaCeny7, twp_NazwaCeny8, twp_NazwaCeny9, twp_NazwaCeny10 FROM tw_Parametr";
 
 				reader = comm.ExecuteReader(CommandBehavior.SingleRow);
@@ -130,7 +130,7 @@ namespace Towary
 
 				// Only price levels with a non-empty name in tw_Parametr are returned. Keys are
 				// 1-based, so a level's key is its index plus 1.
-				for (int i = 0; i < 10; i++) b[i] = ((string)reader[i]).Length > 0;
+				for (int i = 0; i < 10; i++) nazwanyPoziomCen[i] = ((string)reader[i]).Length > 0;
 
 				
 				reader.Close(); reader.Dispose();
@@ -146,7 +146,7 @@ namespace Towary
 				towar.Ceny = new Hashtable();
 
 				for (int i = 0; i < 10; i++)
-                    if (b[i])
+                    if (nazwanyPoziomCen[i])
                     {
                         // If a price cell cannot be read as decimal, for example a NULL, that
                         // level is returned as 0 net and 0 gross instead of failing.
@@ -335,19 +335,19 @@ namespace Towary
 			// This returns an empty list until ZwrocIdyTowarow has filled idy. The list is
 			// replaced on every call, so page numbers only apply to the latest snapshot.
 			if (idy == null) return new ArrayList();
-			int i = nrPorcji*100;
+			int start = nrPorcji*100;
 			// Pages here are fixed at 100 ids, matching the page count ZwrocIdyTowarow returns.
 			// Page 0 covers indexes 0 to 99, page 2 covers 200 to 299, and a page past the end
 			// returns an empty list.
-			if (i >= idy.Count) return new ArrayList();
+			if (start >= idy.Count) return new ArrayList();
 
-			int lastIndex = Math.Min(i + 99, idy.Count - 1);
-			int s = lastIndex - i + 1;
+			int lastIndex = Math.Min(start + 99, idy.Count - 1);
+			int dlugosc = lastIndex - start + 1;
 			
-			int[] arr = new int[s];
+			int[] porcja = new int[dlugosc];
 
-			idy.CopyTo(i, arr, 0, s);
-			return new ArrayList(arr);
+			idy.CopyTo(start, porcja, 0, dlugosc);
+			return new ArrayList(porcja);
 		}
 
         public ArrayList ZwrocIdyTowarow()
@@ -369,44 +369,44 @@ namespace Towary
 			SqlCommand comm = null;
 			SqlDataReader reader = null;
 
-			ZmianaZdjecia obj = new ZmianaZdjecia();
+			ZmianaZdjecia zmiana = new ZmianaZdjecia();
 
 			try
 			{
 				dba.ca.AcquireConnectionAndCommand(dba.podmiot, out conn, out comm);
 
 				comm.CommandText = string.Format("SELECT zd_Id FROM tw_ZdjecieTw WHERE [zd_IdTowar]= {0} AND [zd_Glowne] = 1", tw_Id);
-				object o = comm.ExecuteScalar();
+				object glowneZdjecieId = comm.ExecuteScalar();
 
 				// ZmianaZdjeciaEnum codes: 0 means a new picture is sent, 1 means the picture was
 				// removed, and 2 means no change. Removal is only reported if the client had a
 				// picture, that is, when zdjecieId is not -1.
-				if (o is DBNull || o == null)
+				if (glowneZdjecieId is DBNull || glowneZdjecieId == null)
 				{
 					if (zdjecieId == -1)
-						obj.ZmianaZdjeciaEnum = 2;
+						zmiana.ZmianaZdjeciaEnum = 2;
 					else
-						obj.ZmianaZdjeciaEnum = 1;
+						zmiana.ZmianaZdjeciaEnum = 1;
 
-					obj.Id = -1;
-					obj.Zdejcie = new byte[0];
+					zmiana.Id = -1;
+					zmiana.Zdejcie = new byte[0];
 				}
 				else
 				{
-					int newThumId = (int)o;
+					int newThumId = (int)glowneZdjecieId;
 
 					if (zdjecieId != newThumId)
 					{
-						obj.ZmianaZdjeciaEnum = 0;
-						obj.Id = newThumId;
-						obj.IdTowaru = tw_Id;
-						ZwrocZdjecieTowaru(obj, szerokosc, wysokosc);
+						zmiana.ZmianaZdjeciaEnum = 0;
+						zmiana.Id = newThumId;
+						zmiana.IdTowaru = tw_Id;
+						ZwrocZdjecieTowaru(zmiana, szerokosc, wysokosc);
 					}
 					else
 					{
-						obj.ZmianaZdjeciaEnum = 2;
-						obj.Id = -1;
-						obj.Zdejcie = new byte[0];
+						zmiana.ZmianaZdjeciaEnum = 2;
+						zmiana.Id = -1;
+						zmiana.Zdejcie = new byte[0];
 					}
 				}
 			}
@@ -416,10 +416,10 @@ namespace Towary
 				dba.ca.ReleaseConnectionAndCommand(ref conn, ref comm);
 			}
 
-			return obj;
+			return zmiana;
 		}
 
-		private void ZwrocZdjecieTowaru(ZmianaZdjecia zz, int szerokosc, int wysokosc)
+		private void ZwrocZdjecieTowaru(ZmianaZdjecia zmiana, int szerokosc, int wysokosc)
 		{
 			SqlConnection conn = null;
 			SqlCommand comm = null;
@@ -429,7 +429,7 @@ namespace Towary
 			{
 				dba.ca.AcquireConnectionAndCommand(dba.podmiot, out conn, out comm);
 
-				comm.CommandText = string.Format("SELECT zd_Zdjecie AS Zdjecie, zd_Id AS IdZdjecia FROM tw_ZdjecieTw WHERE zd_IdTowar = {0} AND zd_Glowne = 1", zz.IdTowaru);
+				comm.CommandText = string.Format("SELECT zd_Zdjecie AS Zdjecie, zd_Id AS IdZdjecia FROM tw_ZdjecieTw WHERE zd_IdTowar = {0} AND zd_Glowne = 1", zmiana.IdTowaru);
 				
 				reader = comm.ExecuteReader(CommandBehavior.SingleRow);
 
@@ -437,13 +437,13 @@ namespace Towary
 				// branch.
 				if (reader.Read() && ((object)reader["Zdjecie"]).GetType() == typeof(byte[]))
 				{
-					zz.Zdejcie = F_skalujMiniatureByte((byte[])reader["Zdjecie"], szerokosc, wysokosc);
-					zz.Id = (int)reader["IdZdjecia"];
+					zmiana.Zdejcie = F_skalujMiniatureByte((byte[])reader["Zdjecie"], szerokosc, wysokosc);
+					zmiana.Id = (int)reader["IdZdjecia"];
 				}
 				else
 				{
-					zz.Id = -1;
-					zz.Zdejcie = new byte[0];
+					zmiana.Id = -1;
+					zmiana.Zdejcie = new byte[0];
 				}
 				reader.Close(); reader.Dispose();
 			}
@@ -549,16 +549,16 @@ namespace Towary
             // returned below.
             lastFindTowarRowCount = rozmiarPorcji;
 
-            ArrayList al = new ArrayList();
-            al.Add(lastFindTowar.Rows.Count);
+            ArrayList wynik = new ArrayList();
+            wynik.Add(lastFindTowar.Rows.Count);
             // Pages are counted by rounding up. For example, 45 rows with rozmiarPorcji 20 give 3
             // pages. A rozmiarPorcji of zero throws DivideByZeroException after the query has
             // already replaced lastFindTowar.
             if (lastFindTowar.Rows.Count % rozmiarPorcji == 0)
-                al.Add(lastFindTowar.Rows.Count / rozmiarPorcji);
+                wynik.Add(lastFindTowar.Rows.Count / rozmiarPorcji);
             else
-                al.Add(lastFindTowar.Rows.Count / rozmiarPorcji + 1);
-            return al;
+                wynik.Add(lastFindTowar.Rows.Count / rozmiarPorcji + 1);
+            return wynik;
 		}
 
         public ArrayList FindTowarInsTYNKT(string searchedString, int rozmiarPorcji, bool nieZerowe, int orderBy, int poziomCen, bool brutto)
@@ -589,38 +589,38 @@ namespace Towary
 			{
 				if (libraryForClientAndServer.Global.Parametry.GTVersion1 == 1 && libraryForClientAndServer.Global.Parametry.GTVersion2 < 2400)//standardowa procedura wyszukiwania uzywana dla Subiekta 2.1 w wersji pre Relase SP1
 				{
-					List<SqlParameter> sp = new List<SqlParameter>();
+					List<SqlParameter> parametry = new List<SqlParameter>();
 
 					SqlParameter par = new SqlParameter("@search", SqlDbType.NVarChar,100);
 					par.Value = searchedString;
-					sp.Add(par);
+					parametry.Add(par);
 					
 					par = new SqlParameter("@count", SqlDbType.Int);
 					// A very large count effectively returns every match, so paging happens here
 					// rather than in the procedure.
 					par.Value = 10000000;
-					sp.Add(par);
+					parametry.Add(par);
 
 					par = new SqlParameter("@magId", SqlDbType.Int);
 					par.Value = dba.magazynId;
-					sp.Add(par);
+					parametry.Add(par);
 
 					par = new SqlParameter("@stzero", SqlDbType.Bit);
 					// The procedure's flag means "include zero stock", which is the opposite of
 					// nieZerowe.
 					par.Value = !nieZerowe;
-					sp.Add(par);
+					parametry.Add(par);
 					
 					par = new SqlParameter("@rezerw", SqlDbType.Bit);
 					par.Value = 0;
-					sp.Add(par);
+					parametry.Add(par);
 					
 					par = new SqlParameter("@warand", SqlDbType.Bit);
 					par.Value = DBNull.Value;
-					sp.Add(par);
+					parametry.Add(par);
 																								
 					if (lastFindTowar != null) lastFindTowar.Dispose();
-					lastFindTowar = dba.ca.RunStoredProcedure("spxTwEwid_Select_mobilnySubiekt", sp, dba.podmiot);
+					lastFindTowar = dba.ca.RunStoredProcedure("spxTwEwid_Select_mobilnySubiekt", parametry, dba.podmiot);
 					// Rankk is removed so that columns line up with the inline query's layout:
 					// Symbol, Nazwa, the two quantities, Id, and a price. GetMoreTowar reads
 					// quantities by position 2 and 3.
@@ -637,42 +637,42 @@ namespace Towary
 				}
 				else //Subiekt 2.1 wersja release SP1 dodaje paramametry cenBrutto, nrPoziomuCeny na wejscie procedury
 				{							
-					List<SqlParameter> sp = new List<SqlParameter>();
+					List<SqlParameter> parametry = new List<SqlParameter>();
 
 					SqlParameter par = new SqlParameter("@search", SqlDbType.NVarChar,100);
 					par.Value = searchedString;
-					sp.Add(par);
+					parametry.Add(par);
 					
 					par = new SqlParameter("@count", SqlDbType.Int);
 					par.Value = 10000000;
-					sp.Add(par);
+					parametry.Add(par);
 
 					par = new SqlParameter("@magId", SqlDbType.Int);
                     par.Value = dba.magazynId;
-                    sp.Add(par);
+                    parametry.Add(par);
 
 					par = new SqlParameter("@stzero", SqlDbType.Bit);
 					par.Value = !nieZerowe;
-					sp.Add(par);
+					parametry.Add(par);
 					
 					par = new SqlParameter("@rezerw", SqlDbType.Bit);
 					par.Value = 0;
-					sp.Add(par);
+					parametry.Add(par);
 					
 					par = new SqlParameter("@warand", SqlDbType.Bit);
 					par.Value = DBNull.Value;
-					sp.Add(par);
+					parametry.Add(par);
 					
 					par = new SqlParameter("@poziomCen", SqlDbType.Int);
 					par.Value = poziomCen;
-					sp.Add(par);
+					parametry.Add(par);
 					
 					par = new SqlParameter("@brutto", SqlDbType.Bit);
 					par.Value = brutto;
-					sp.Add(par);
+					parametry.Add(par);
 
                     if (lastFindTowar != null) lastFindTowar.Dispose();
-					lastFindTowar = dba.ca.RunStoredProcedure("spxTwEwid_Select_mobilnySubiekt", sp, dba.podmiot);
+					lastFindTowar = dba.ca.RunStoredProcedure("spxTwEwid_Select_mobilnySubiekt", parametry, dba.podmiot);
 					lastFindTowar.Columns.Remove("Rankk");
 					// This adds Flaga set to -1 when the procedure does not return it. The value
 					// matches the ISNULL default used by FindTowar, so clients always see the
@@ -691,13 +691,13 @@ namespace Towary
 				}
 			}
 
-            ArrayList al = new ArrayList();
-            al.Add(lastFindTowar.Rows.Count);
+            ArrayList wynik = new ArrayList();
+            wynik.Add(lastFindTowar.Rows.Count);
             if (lastFindTowar.Rows.Count % rozmiarPorcji == 0)
-                al.Add(lastFindTowar.Rows.Count / rozmiarPorcji);
+                wynik.Add(lastFindTowar.Rows.Count / rozmiarPorcji);
             else
-                al.Add(lastFindTowar.Rows.Count / rozmiarPorcji + 1);
-			return al;
+                wynik.Add(lastFindTowar.Rows.Count / rozmiarPorcji + 1);
+			return wynik;
 		}
 
 		public DataTable GetMoreTowar(int numerPorcji)
@@ -850,14 +850,14 @@ namespace Towary
 			if (dt == null || dt.Rows.Count == 0) 
 				return new TowarSyncInfo(0, (int)TowarSyncInfo.RodzajZmianyEnum.BrakMoreTowarowDoAktualizacji, null, 0);
 			
-			int czyAktualizacji = (int)dt.Rows[0]["Id"];
+			int idZmiany = (int)dt.Rows[0]["Id"];
 			
 			// The entry is marked as downloaded before the product is built. If building fails,
 			// the error goes back in Blad and the entry is not offered again until the next count
 			// resets the flag.
-			dba.ca.RunSQL("UPDATE ms_ZmianyDlaMobilnego SET [mz_Pobrany]=1 WHERE [mz_Id]=" + czyAktualizacji, dba.podmiot);
+			dba.ca.RunSQL("UPDATE ms_ZmianyDlaMobilnego SET [mz_Pobrany]=1 WHERE [mz_Id]=" + idZmiany, dba.podmiot);
 			
-			int idt = (int)dt.Rows[0]["IdTowaru"];
+			int idTowaru = (int)dt.Rows[0]["IdTowaru"];
 			TowarSyncInfo.RodzajZmianyEnum change = (TowarSyncInfo.RodzajZmianyEnum)dt.Rows[0]["RodzajZmiany"];
             int numer = (int)dt.Rows[0]["NrZmiany"];
 
@@ -869,29 +869,29 @@ namespace Towary
 				switch (change)
 				{
 					case TowarSyncInfo.RodzajZmianyEnum.TowarZmieniony:
-						towarPelny = ViewTowarDetails(idt);
+						towarPelny = ViewTowarDetails(idTowaru);
 						break;
 					case TowarSyncInfo.RodzajZmianyEnum.TowarIstniejacyUsuniety:
 						towarPelny = new Towar();
-						towarPelny.id = idt;
+						towarPelny.id = idTowaru;
 						break;
 					case TowarSyncInfo.RodzajZmianyEnum.TowarIstniejacyAktualizacjaStanu:
 						towarPelny = new Towar();
-						towarPelny.id = idt;
-						decimal[] stan = StanTowaru(idt);
+						towarPelny.id = idTowaru;
+						decimal[] stan = StanTowaru(idTowaru);
 
 						towarPelny.IloscDostepna = stan[0];
 						towarPelny.IloscZarezerwowana = stan[1];
 						break;
 				}
-                TowarSyncInfo tsi = new TowarSyncInfo(czyAktualizacji, (int)change, towarPelny, numer);
+                TowarSyncInfo tsi = new TowarSyncInfo(idZmiany, (int)change, towarPelny, numer);
                 return tsi;
 			}
 			catch(Exception ex)
 			{
 				towarPelny = new Towar();
-				towarPelny.id = idt;
-                TowarSyncInfo tsi = new TowarSyncInfo(czyAktualizacji, (int)change, towarPelny, numer);
+				towarPelny.id = idTowaru;
+                TowarSyncInfo tsi = new TowarSyncInfo(idZmiany, (int)change, towarPelny, numer);
 				tsi.Blad = ex.ToString();
                 return tsi;
 			}
@@ -899,42 +899,42 @@ namespace Towary
 
 		public ZmianaZdjecia ZwrocZdjecieDoAktualizacji(int? twId, int szerokosc, int wysokosc)
 		{
-			ZmianaZdjecia zz = new ZmianaZdjecia();
+			ZmianaZdjecia zmiana = new ZmianaZdjecia();
 			string sql = string.Format("SELECT TOP 1 mz_Id AS Id, mz_IdObiektu AS IdTowaru, mz_NrZmiany AS NrZmiany, mz_RodzajZmiany AS RodzajZmiany FROM [ms_ZmianyDlaMobilnego] WHERE [mz_Pobrany]=0 AND [mz_TypObiektu] =2 AND [mz_Uzytkownik] ={0} {1}", dba.userIdentId, twId.HasValue ? string.Format("AND [mz_IdObiektu]={0}", twId.Value) : string.Empty);
 
 			DataTable dt = dba.ca.RunSqlQuerySingleRow(sql, dba.podmiot);
 			if (dt == null || dt.Rows.Count == 0)
 			{
-				zz.ZmianaZdjeciaEnum = 2;
+				zmiana.ZmianaZdjeciaEnum = 2;
 			}
 			else
 			{
-				zz.IdZmiany = (int)dt.Rows[0]["Id"];
+				zmiana.IdZmiany = (int)dt.Rows[0]["Id"];
                 // As with products, the entry is marked as downloaded first. A failed read is
                 // still reported with its change id so the client can confirm it.
-                dba.ca.RunSQL("UPDATE ms_ZmianyDlaMobilnego SET [mz_Pobrany]=1 WHERE [mz_Id]=" + zz.IdZmiany, dba.podmiot);
-				zz.IdTowaru = (int)dt.Rows[0]["IdTowaru"];
-				zz.NumerZmiany = (int)dt.Rows[0]["NrZmiany"];
+                dba.ca.RunSQL("UPDATE ms_ZmianyDlaMobilnego SET [mz_Pobrany]=1 WHERE [mz_Id]=" + zmiana.IdZmiany, dba.podmiot);
+				zmiana.IdTowaru = (int)dt.Rows[0]["IdTowaru"];
+				zmiana.NumerZmiany = (int)dt.Rows[0]["NrZmiany"];
 
 				try
 				{
-					ZwrocZdjecieTowaru(zz, szerokosc, wysokosc);
+					ZwrocZdjecieTowaru(zmiana, szerokosc, wysokosc);
 
 					// An id of -1 after the read means the main picture no longer exists, so the
 					// change is reported as a removal.
-					if (zz.Id == -1)
-                        zz.ZmianaZdjeciaEnum = 1;
+					if (zmiana.Id == -1)
+                        zmiana.ZmianaZdjeciaEnum = 1;
 					else
-						zz.ZmianaZdjeciaEnum = 0;
+						zmiana.ZmianaZdjeciaEnum = 0;
 				}catch(Exception ex)
 				{
-					zz.Id = -1;
-					zz.Zdejcie = new byte[0];
-					zz.Blad = ex.ToString();
+					zmiana.Id = -1;
+					zmiana.Zdejcie = new byte[0];
+					zmiana.Blad = ex.ToString();
 				}
 			}
         
-			return zz;
+			return zmiana;
 		}
 
 		public bool PotwierdzAktualizacje(int idZmiany, int nrZmiany)
