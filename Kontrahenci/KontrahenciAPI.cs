@@ -112,7 +112,7 @@ namespace Kontrahenci
 
             // Returns [total count, page count] with 100 IDs per page. Example: 250 IDs gives
             // [250, 3], and 0 IDs gives [0, 0].
-            return new ArrayList() { this.idy.Count, (int)Math.Ceiling((double)this.idy.Count / 100D) };
+            return new ArrayList() { this.idy.Count, (int)Math.Ceiling(this.idy.Count / 100D) };
         }
 
         /// <summary>
@@ -1280,8 +1280,8 @@ namespace Kontrahenci
 
             return new ArrayList(2)
             {
-                (int)this.lastFindKontrahent.Rows.Count,
-                (int)((this.lastFindKontrahent.Rows.Count / rozmiarPorcji) +
+                this.lastFindKontrahent.Rows.Count,
+                ((this.lastFindKontrahent.Rows.Count / rozmiarPorcji) +
                 ((this.lastFindKontrahent.Rows.Count % rozmiarPorcji) > 0 ? 1 : 0))
             };
         }
@@ -1367,8 +1367,8 @@ namespace Kontrahenci
 
             return new ArrayList(2)
             {
-                (int)this.lastFindKontrahent.Rows.Count,
-                (int)((this.lastFindKontrahent.Rows.Count / rozmiarPorcji) +
+                this.lastFindKontrahent.Rows.Count,
+                ((this.lastFindKontrahent.Rows.Count / rozmiarPorcji) +
                 ((this.lastFindKontrahent.Rows.Count % rozmiarPorcji) > 0 ? 1 : 0))
             };
         }

@@ -187,8 +187,8 @@ namespace SubiektGTDatabase
           }
           else
           {
-            gtApplication.Operator = this.userNazwisko + (object) ' ' + this.userImie;
-            this.nazwaOperatora = this.userImie + (object) ' ' + this.userNazwisko;
+            gtApplication.Operator = this.userNazwisko + ' ' + this.userImie;
+            this.nazwaOperatora = this.userImie + ' ' + this.userNazwisko;
           }
           gtApplication.OperatorHaslo = this.userPasswordEncoded;
           // Uruchom returns a plain object, so it is cast to InsERT.Subiekt; every later getter
@@ -234,18 +234,18 @@ namespace SubiektGTDatabase
       // session.
       try
       {
-        if (this.kontrahenci != null && System.Runtime.InteropServices.Marshal.IsComObject((object) this.kontrahenci))
-          System.Runtime.InteropServices.Marshal.ReleaseComObject((object) this.kontrahenci);
-        if (this.suDokumenty != null && System.Runtime.InteropServices.Marshal.IsComObject((object) this.suDokumenty))
-          System.Runtime.InteropServices.Marshal.ReleaseComObject((object) this.suDokumenty);
-        if (this.finManager != null && System.Runtime.InteropServices.Marshal.IsComObject((object) this.finManager))
-          System.Runtime.InteropServices.Marshal.ReleaseComObject((object) this.finManager);
-        if (this.danePodmiotu != null && System.Runtime.InteropServices.Marshal.IsComObject((object) this.danePodmiotu))
-          System.Runtime.InteropServices.Marshal.ReleaseComObject((object) this.danePodmiotu);
-        if (this.kontrahenciManager != null && System.Runtime.InteropServices.Marshal.IsComObject((object) this.kontrahenciManager))
-          System.Runtime.InteropServices.Marshal.ReleaseComObject((object) this.kontrahenciManager);
-        if (this.suDokumentyManager != null && System.Runtime.InteropServices.Marshal.IsComObject((object) this.suDokumentyManager))
-          System.Runtime.InteropServices.Marshal.ReleaseComObject((object) this.suDokumentyManager);
+        if (this.kontrahenci != null && System.Runtime.InteropServices.Marshal.IsComObject(this.kontrahenci))
+          System.Runtime.InteropServices.Marshal.ReleaseComObject(this.kontrahenci);
+        if (this.suDokumenty != null && System.Runtime.InteropServices.Marshal.IsComObject(this.suDokumenty))
+          System.Runtime.InteropServices.Marshal.ReleaseComObject(this.suDokumenty);
+        if (this.finManager != null && System.Runtime.InteropServices.Marshal.IsComObject(this.finManager))
+          System.Runtime.InteropServices.Marshal.ReleaseComObject(this.finManager);
+        if (this.danePodmiotu != null && System.Runtime.InteropServices.Marshal.IsComObject(this.danePodmiotu))
+          System.Runtime.InteropServices.Marshal.ReleaseComObject(this.danePodmiotu);
+        if (this.kontrahenciManager != null && System.Runtime.InteropServices.Marshal.IsComObject(this.kontrahenciManager))
+          System.Runtime.InteropServices.Marshal.ReleaseComObject(this.kontrahenciManager);
+        if (this.suDokumentyManager != null && System.Runtime.InteropServices.Marshal.IsComObject(this.suDokumentyManager))
+          System.Runtime.InteropServices.Marshal.ReleaseComObject(this.suDokumentyManager);
         if (this.sgt != null)
           this.sgt.Zakoncz();
       }
@@ -267,7 +267,7 @@ namespace SubiektGTDatabase
     /// </summary>
     public bool UpdateUserInfo()
     {
-      DataTable dataTable = this.ca.RunSqlQuerySingleRow("SELECT uz_IdKasy, uz_Imie, uz_Nazwisko FROM pd_Uzytkownik WHERE uz_Id = " + (object) this.userIdentId, this.podmiot);
+      DataTable dataTable = this.ca.RunSqlQuerySingleRow("SELECT uz_IdKasy, uz_Imie, uz_Nazwisko FROM pd_Uzytkownik WHERE uz_Id = " + this.userIdentId, this.podmiot);
       if (dataTable.Rows.Count == 0)
         return false;
       // The cast assumes uz_IdKasy is a non-null int; a DBNull value here throws
@@ -280,7 +280,7 @@ namespace SubiektGTDatabase
       if (imie == null || imie.Length == 0)
         this.nazwaOperatora = nazwisko;
       else
-        this.nazwaOperatora = imie + (object) ' ' + nazwisko;
+        this.nazwaOperatora = imie + ' ' + nazwisko;
       dataTable.Dispose();
       return true;
     }
@@ -335,8 +335,7 @@ namespace SubiektGTDatabase
     {
       if (this.triggerExists(triggerName))
         return;
-      string text = string.Format("CREATE TRIGGER {0} ON {1} FOR {2} AS {3} ", (object) triggerName, (object) tableName, (object) type, (object) action);
-      this.ca.RunSQL(text, this.podmiot);
+      this.ca.RunSQL(string.Format("CREATE TRIGGER {0} ON {1} FOR {2} AS {3} ", triggerName, tableName, type, action), this.podmiot);
     }
 
     public void CreateTrigger(string triggerName, string sqlCode)
@@ -381,7 +380,7 @@ namespace SubiektGTDatabase
       createSql.Append(" datetime NOT NULL DEFAULT getdate(), CONSTRAINT PK");
       createSql.Append(modtimeTableName);
       createSql.Append(" PRIMARY KEY");
-      createSql.Append((object) primaryKey);
+      createSql.Append(primaryKey);
       createSql.Append(" )");
       SqlConnection connection;
       SqlCommand command;
@@ -533,7 +532,7 @@ namespace SubiektGTDatabase
       }
       else
       {
-        org.fg.sORB.Logger.ErrorMsg(org.fg.sORB.Logger.Tags.DBAPI_EXCEPTION, "CreateUpdateTrigger", (System.Exception) null, null);
+        org.fg.sORB.Logger.ErrorMsg(org.fg.sORB.Logger.Tags.DBAPI_EXCEPTION, "CreateUpdateTrigger", null, null);
         throw new System.ArgumentException();
       }
     }
@@ -601,7 +600,7 @@ namespace SubiektGTDatabase
       }
       else
       {
-        org.fg.sORB.Logger.ErrorMsg(org.fg.sORB.Logger.Tags.DBAPI_EXCEPTION, "CreateDeleteTrigger", (System.Exception) null, null);
+        org.fg.sORB.Logger.ErrorMsg(org.fg.sORB.Logger.Tags.DBAPI_EXCEPTION, "CreateDeleteTrigger", null, null);
         throw new System.ArgumentException();
       }
     }
@@ -617,8 +616,7 @@ namespace SubiektGTDatabase
     /// </summary>
     private void createTablicaTriggersTable()
     {
-      string text = string.Format("CREATE TABLE {0} ({1} varchar(100) PRIMARY KEY, {2} datetime NOT NULL DEFAULT getdate() )", (object) this.tablicaTriggerTableName, (object) this.tablicaTriggerKeyName, (object) this.tablicaTriggerModtimeName);
-      this.ca.RunSQL(text, this.podmiot);
+      this.ca.RunSQL(string.Format("CREATE TABLE {0} ({1} varchar(100) PRIMARY KEY, {2} datetime NOT NULL DEFAULT getdate() )", this.tablicaTriggerTableName, this.tablicaTriggerKeyName, this.tablicaTriggerModtimeName), this.podmiot);
     }
 
     /// <summary>
@@ -655,13 +653,11 @@ namespace SubiektGTDatabase
       {
         // tablica is placed both as an identifier and inside '...' literals without escaping, so
         // it must be a plain table name.
-        string text = string.Format("CREATE TRIGGER {1} ON {0} FOR UPDATE, INSERT AS IF ((SELECT COUNT({3}) FROM {2} WHERE {3}='{0}')=0) INSERT INTO {2} VALUES ('{0}',getdate()) ELSE UPDATE {2} SET {4}=getdate() WHERE {3}='{0}'", (object) tablica, (object) this.tablicaTriggerName(tablica), (object) this.tablicaTriggerTableName, (object) this.tablicaTriggerKeyName, (object) this.tablicaTriggerModtimeName);
-        this.ca.RunSQL(text, this.podmiot);
+        this.ca.RunSQL(string.Format("CREATE TRIGGER {1} ON {0} FOR UPDATE, INSERT AS IF ((SELECT COUNT({3}) FROM {2} WHERE {3}='{0}')=0) INSERT INTO {2} VALUES ('{0}',getdate()) ELSE UPDATE {2} SET {4}=getdate() WHERE {3}='{0}'", tablica, this.tablicaTriggerName(tablica), this.tablicaTriggerTableName, this.tablicaTriggerKeyName, this.tablicaTriggerModtimeName), this.podmiot);
       }
       if (this.triggerExists(this.tablicaTriggerName(tablica) + "_delete"))
         return;
-      string text1 = string.Format("CREATE TRIGGER {1} ON {0} FOR DELETE AS IF ((SELECT COUNT({3}) FROM {2} WHERE {3}='{0}')=0) INSERT INTO {2} VALUES ('{0}',getdate()) ELSE UPDATE {2} SET {4}=getdate() WHERE {3}='{0}'", (object) tablica, (object) (this.tablicaTriggerName(tablica) + "_delete"), (object) this.tablicaTriggerTableName, (object) this.tablicaTriggerKeyName, (object) this.tablicaTriggerModtimeName);
-      this.ca.RunSQL(text1, this.podmiot);
+      this.ca.RunSQL(string.Format("CREATE TRIGGER {1} ON {0} FOR DELETE AS IF ((SELECT COUNT({3}) FROM {2} WHERE {3}='{0}')=0) INSERT INTO {2} VALUES ('{0}',getdate()) ELSE UPDATE {2} SET {4}=getdate() WHERE {3}='{0}'", tablica, this.tablicaTriggerName(tablica) + "_delete", this.tablicaTriggerTableName, this.tablicaTriggerKeyName, this.tablicaTriggerModtimeName), this.podmiot);
     }
 
     /// <summary>

@@ -218,17 +218,15 @@ namespace Towary
 			MemoryStream ms = null;
 			MemoryStream zrodlo = null;
 			Image imgSource = null;
-			byte[] bit ;
 			
 			try
 			{
-				bit = obiekt;
 				// The image reads from its stream while it lives, so the stream is closed with it.
-				zrodlo = new MemoryStream(bit, true);
+				zrodlo = new MemoryStream(obiekt, true);
 				zrodlo.Seek(0, System.IO.SeekOrigin.Begin);
 				imgSource = Image.FromStream(zrodlo);
 			}
-			catch(Exception exc)
+			catch(Exception)
 			{
 				// Returns null when the bytes are not a readable image.
 				if (zrodlo != null) zrodlo.Close();
@@ -252,12 +250,12 @@ namespace Towary
 			else if ( (double)wysokoscMiniatury / szerokoscMiniatury > (double)height / width )
 			{
 				newWidth = szerokoscMiniatury;
-				newHeight = (int)(((double)newWidth / (double)width) * height);
+				newHeight = (int)(((double)newWidth / width) * height);
 			}
 			else
 			{
 				newHeight = wysokoscMiniatury;
-				newWidth = (int)(((double)newHeight / (double)height) * width);
+				newWidth = (int)(((double)newHeight / height) * width);
 			}
   
 			int sourceWidth = imgSource.Width;
@@ -272,8 +270,8 @@ namespace Towary
 			float nPercentW = 0;
 			float nPercentH = 0;
     		
-			nPercentW = ((float)newWidth / (float)sourceWidth);
-			nPercentH = ((float)newHeight / (float)sourceHeight);
+			nPercentW = ((float)newWidth / sourceWidth);
+			nPercentH = ((float)newHeight / sourceHeight);
     
 			// Letterboxing is centred on the axis that has spare space. Since newWidth and
 			// newHeight already keep the aspect ratio, the offset is usually 0 or 1 pixel.
@@ -309,12 +307,10 @@ namespace Towary
 				// The thumbnail is saved in the source's format, so the client gets the same image
 				// type.
 				bmPhoto.Save(ms, imgSource.RawFormat);
-				byte[] newBit = ms.ToArray();
-				 
-				return newBit ; 
+				return ms.ToArray();
 				 
 			} 
-			catch (Exception exc) 
+			catch (Exception) 
 			{ 
 
 				throw; 
@@ -384,9 +380,9 @@ namespace Towary
 				if (glowneZdjecieId is DBNull || glowneZdjecieId == null)
 				{
 					if (zdjecieId == -1)
-						zmiana.ZmianaZdjeciaEnum = 2;
+						zmiana.ZmianaZdjeciaEnum = (int)ZmianaZdjeciaEnum.koniecZmian;
 					else
-						zmiana.ZmianaZdjeciaEnum = 1;
+						zmiana.ZmianaZdjeciaEnum = (int)ZmianaZdjeciaEnum.usunieto;
 
 					zmiana.Id = -1;
 					zmiana.Zdejcie = new byte[0];
@@ -397,14 +393,14 @@ namespace Towary
 
 					if (zdjecieId != newThumId)
 					{
-						zmiana.ZmianaZdjeciaEnum = 0;
+						zmiana.ZmianaZdjeciaEnum = (int)ZmianaZdjeciaEnum.zmieniono;
 						zmiana.Id = newThumId;
 						zmiana.IdTowaru = tw_Id;
 						ZwrocZdjecieTowaru(zmiana, szerokosc, wysokosc);
 					}
 					else
 					{
-						zmiana.ZmianaZdjeciaEnum = 2;
+						zmiana.ZmianaZdjeciaEnum = (int)ZmianaZdjeciaEnum.koniecZmian;
 						zmiana.Id = -1;
 						zmiana.Zdejcie = new byte[0];
 					}
@@ -435,7 +431,7 @@ namespace Towary
 
 				// The type check lets a NULL picture column fall through to the "no picture"
 				// branch.
-				if (reader.Read() && ((object)reader["Zdjecie"]).GetType() == typeof(byte[]))
+				if (reader.Read() && reader["Zdjecie"].GetType() == typeof(byte[]))
 				{
 					zmiana.Zdejcie = F_skalujMiniatureByte((byte[])reader["Zdjecie"], szerokosc, wysokosc);
 					zmiana.Id = (int)reader["IdZdjecia"];
@@ -628,9 +624,8 @@ namespace Towary
 					// This procedure takes no price level, so every row gets a price of 0.
 					lastFindTowar.Columns.Add("Cena");
 					lastFindTowar.Columns["Cena"].ReadOnly = false;
-					foreach (object o in lastFindTowar.Rows)
+					foreach (DataRow dr in lastFindTowar.Rows)
 					{
-						DataRow dr = (DataRow)o;
 						dr["Cena"] = 0;
 					}
 					lastFindTowarRowCount = rozmiarPorcji;
@@ -681,9 +676,8 @@ namespace Towary
 					{
 						lastFindTowar.Columns.Add("Flaga", typeof(int));
 						lastFindTowar.Columns["Flaga"].ReadOnly = false;
-						foreach (object o in lastFindTowar.Rows)
+						foreach (DataRow dr in lastFindTowar.Rows)
 						{
-							DataRow dr = (DataRow)o;
 							dr["Flaga"] = -1;
 						}
 					}
@@ -821,8 +815,7 @@ namespace Towary
 			// All of the user's product entries are marked as not downloaded again. This lets
 			// entries fetched without confirmation be sent again before counting.
 			dba.ca.RunSQL("UPDATE [ms_ZmianyDlaMobilnego] SET [mz_Pobrany]=0 WHERE [mz_TypObiektu]=0 AND [mz_Uzytkownik]=" + dba.userIdentId, dba.podmiot);
-			object o = dba.ca.RunSqlQueryScalar("SELECT COUNT (mz_Id) FROM [ms_ZmianyDlaMobilnego] WHERE [mz_TypObiektu]=0 AND [mz_Uzytkownik]=" + dba.userIdentId, dba.podmiot);
-			return (int)o;
+			return (int)dba.ca.RunSqlQueryScalar("SELECT COUNT (mz_Id) FROM [ms_ZmianyDlaMobilnego] WHERE [mz_TypObiektu]=0 AND [mz_Uzytkownik]=" + dba.userIdentId, dba.podmiot);
 		}
 
 		public bool OznaczWszystkieZdjeciaDoSynchronizacji()
@@ -836,8 +829,7 @@ namespace Towary
 		public int LiczbaZdjecDoAktualizacji()
 		{
 			dba.ca.RunSQL("UPDATE [ms_ZmianyDlaMobilnego] SET [mz_Pobrany]=0 WHERE [mz_TypObiektu]=2 AND [mz_Uzytkownik]=" + dba.userIdentId, dba.podmiot);
-			object o = dba.ca.RunSqlQueryScalar("SELECT COUNT (mz_Id) FROM [ms_ZmianyDlaMobilnego] WHERE [mz_TypObiektu]=2 AND [mz_Uzytkownik]=" + dba.userIdentId, dba.podmiot);
-			return (int)o;
+			return (int)dba.ca.RunSqlQueryScalar("SELECT COUNT (mz_Id) FROM [ms_ZmianyDlaMobilnego] WHERE [mz_TypObiektu]=2 AND [mz_Uzytkownik]=" + dba.userIdentId, dba.podmiot);
 		}
 
         public TowarSyncInfo ZwrocTowarDoAktualizacji(int? twId)
@@ -884,8 +876,7 @@ namespace Towary
 						towarPelny.IloscZarezerwowana = stan[1];
 						break;
 				}
-                TowarSyncInfo tsi = new TowarSyncInfo(idZmiany, (int)change, towarPelny, numer);
-                return tsi;
+                return new TowarSyncInfo(idZmiany, (int)change, towarPelny, numer);
 			}
 			catch(Exception ex)
 			{
@@ -905,7 +896,7 @@ namespace Towary
 			DataTable dt = dba.ca.RunSqlQuerySingleRow(sql, dba.podmiot);
 			if (dt == null || dt.Rows.Count == 0)
 			{
-				zmiana.ZmianaZdjeciaEnum = 2;
+				zmiana.ZmianaZdjeciaEnum = (int)ZmianaZdjeciaEnum.koniecZmian;
 			}
 			else
 			{
@@ -923,9 +914,9 @@ namespace Towary
 					// An id of -1 after the read means the main picture no longer exists, so the
 					// change is reported as a removal.
 					if (zmiana.Id == -1)
-                        zmiana.ZmianaZdjeciaEnum = 1;
+                        zmiana.ZmianaZdjeciaEnum = (int)ZmianaZdjeciaEnum.usunieto;
 					else
-						zmiana.ZmianaZdjeciaEnum = 0;
+						zmiana.ZmianaZdjeciaEnum = (int)ZmianaZdjeciaEnum.zmieniono;
 				}catch(Exception ex)
 				{
 					zmiana.Id = -1;
