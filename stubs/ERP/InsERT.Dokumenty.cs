@@ -362,23 +362,23 @@ namespace InsERT
 
         internal static List<string> Strona(SqlConnection c, int id, bool kopia)
         {
-            object[] d = Sql.Wiersze(c, "SELECT d.dok_Typ, d.dok_NrPelny, d.dok_DataWyst, d.dok_WartNetto, d.dok_WartBrutto, k.kh_Symbol, a.adr_NazwaPelna, a.adr_Ulica, a.adr_NrDomu, a.adr_Kod, a.adr_Miejscowosc, a.adr_NIP"
+            object[] dokument = Sql.Wiersze(c, "SELECT d.dok_Typ, d.dok_NrPelny, d.dok_DataWyst, d.dok_WartNetto, d.dok_WartBrutto, k.kh_Symbol, a.adr_NazwaPelna, a.adr_Ulica, a.adr_NrDomu, a.adr_Kod, a.adr_Miejscowosc, a.adr_NIP"
                 + " FROM dok__Dokument d LEFT JOIN kh__Kontrahent k ON k.kh_Id = d.dok_PlatnikId LEFT JOIN adr__Ewid a ON a.adr_IdObiektu = d.dok_PlatnikId AND a.adr_TypAdresu = 1 WHERE d.dok_Id = @p0", id).FirstOrDefault();
-            if (d == null)
+            if (dokument == null)
                 throw TypyDokumentow.Blad("Dokument o identyfikatorze " + id + " nie istnieje.");
             object[] firma = Sql.Wiersze(c, "SELECT adr_NazwaPelna, adr_NIP FROM adr__Ewid WHERE adr_TypAdresu = 8").FirstOrDefault() ?? new object[] { "", "" };
             List<string> linie = new List<string>
             {
-                TypyDokumentow.Nazwa((int)d[0]) + " " + d[1], kopia ? "KOPIA" : "ORYGINAŁ", "Data wystawienia: " + ((DateTime)d[2]).ToString("yyyy-MM-dd"),
+                TypyDokumentow.Nazwa((int)dokument[0]) + " " + dokument[1], kopia ? "KOPIA" : "ORYGINAŁ", "Data wystawienia: " + ((DateTime)dokument[2]).ToString("yyyy-MM-dd"),
                 "Sprzedawca: " + firma[0] + ", NIP " + firma[1],
-                d[5] is DBNull ? "Nabywca: -" : string.Format("Nabywca: {0}, {1}, {2} {3}, {4} {5}, NIP {6}", d[5], d[6], d[7], d[8], d[9], d[10], d[11]),
+                dokument[5] is DBNull ? "Nabywca: -" : string.Format("Nabywca: {0}, {1}, {2} {3}, {4} {5}, NIP {6}", dokument[5], dokument[6], dokument[7], dokument[8], dokument[9], dokument[10], dokument[11]),
                 "Lp. Symbol, nazwa: ilość x cena netto, rabat % = wartość netto / brutto"
             };
             foreach (object[] p in Sql.Wiersze(c, "SELECT p.ob_Lp, t.tw_Symbol, t.tw_Nazwa, p.ob_Ilosc, p.ob_Jm, p.ob_CenaNetto, p.ob_Rabat, p.ob_WartNetto, p.ob_WartBrutto"
                 + " FROM dok_Pozycja p INNER JOIN tw__Towar t ON t.tw_Id = p.ob_TowId WHERE p.ob_DokHanId = @p0 ORDER BY p.ob_Lp", id))
                 linie.Add(string.Format("{0}. {1}, {2}: {3} {4} x {5}, {6}% = {7} / {8}", p[0], p[1], p[2], ((decimal)p[3]).ToString("0.###", CultureInfo.InvariantCulture),
                     p[4], Kwota(p[5]), Kwota(p[6]), Kwota(p[7]), Kwota(p[8])));
-            linie.Add("Razem netto: " + Kwota(d[3]) + ", razem brutto: " + Kwota(d[4]));
+            linie.Add("Razem netto: " + Kwota(dokument[3]) + ", razem brutto: " + Kwota(dokument[4]));
             return linie;
         }
 

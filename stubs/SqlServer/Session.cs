@@ -247,7 +247,7 @@ sealed class Session : ISink
         byte type = d[o++];
         switch (type)
         {
-            case 0x26 or 0x68 or 0x6D or 0x6E or 0x6F:   // INTN, BITN, FLTN, MONEYN, DATETIMN
+            case Col.IntN or Col.BitN or Col.FltN or Col.MoneyN or Col.DateTimeN:   // INTN, BITN, FLTN, MONEYN, DATETIMN
             {
                 int max = d[o++], n = d[o++];
                 var r = Fixed(type, max, n == 0 ? null : d.AsSpan(o, n).ToArray());
@@ -257,7 +257,7 @@ sealed class Session : ISink
             case 0x30 or 0x32 or 0x34 or 0x38 or 0x3B or 0x3C or 0x3D or 0x3E or 0x7A or 0x7F:   // fixed-length types
             {
                 int n = type switch { 0x30 or 0x32 => 1, 0x34 => 2, 0x38 or 0x3B or 0x7A => 4, _ => 8 };
-                byte general = type switch { 0x30 or 0x34 or 0x38 or 0x7F => 0x26, 0x32 => 0x68, 0x3B or 0x3E => 0x6D, 0x3C or 0x7A => 0x6E, _ => 0x6F };
+                byte general = type switch { 0x30 or 0x34 or 0x38 or 0x7F => Col.IntN, 0x32 => Col.BitN, 0x3B or 0x3E => Col.FltN, 0x3C or 0x7A => Col.MoneyN, _ => Col.DateTimeN };
                 var r = Fixed(general, n, d.AsSpan(o, n).ToArray());
                 o += n;
                 return r;
@@ -330,8 +330,8 @@ sealed class Session : ISink
 
     static (object, NpgsqlDbType) Text(byte type, byte[] b) => type switch
     {
-        0xA5 or 0xAD or 0x22 => (b ?? (object)DBNull.Value, NpgsqlDbType.Bytea),
-        0xE7 or 0xEF or 0x63 => (b == null ? DBNull.Value : Encoding.Unicode.GetString(b), NpgsqlDbType.Text),
+        Col.VarBinary or 0xAD or 0x22 => (b ?? (object)DBNull.Value, NpgsqlDbType.Bytea),
+        Col.NVarChar or 0xEF or 0x63 => (b == null ? DBNull.Value : Encoding.Unicode.GetString(b), NpgsqlDbType.Text),
         _ => (b == null ? DBNull.Value : Encoding.Latin1.GetString(b), NpgsqlDbType.Text),
     };
 
@@ -340,15 +340,15 @@ sealed class Session : ISink
         object Read(Func<byte[], object> f) => b == null ? DBNull.Value : f(b);
         return type switch
         {
-            0x26 when size == 1 => (Read(x => (short)x[0]), NpgsqlDbType.Smallint),
-            0x26 when size == 2 => (Read(x => BitConverter.ToInt16(x)), NpgsqlDbType.Smallint),
-            0x26 when size == 4 => (Read(x => BitConverter.ToInt32(x)), NpgsqlDbType.Integer),
-            0x26 => (Read(x => BitConverter.ToInt64(x)), NpgsqlDbType.Bigint),
-            0x68 => (Read(x => x[0] != 0), NpgsqlDbType.Boolean),
-            0x6D when size == 4 => (Read(x => (double)BitConverter.ToSingle(x)), NpgsqlDbType.Double),
-            0x6D => (Read(x => BitConverter.ToDouble(x)), NpgsqlDbType.Double),
-            0x6E when size == 4 => (Read(x => BitConverter.ToInt32(x) / 10000m), NpgsqlDbType.Numeric),
-            0x6E => (Read(x => ((long)BitConverter.ToInt32(x) << 32 | BitConverter.ToUInt32(x, 4)) / 10000m), NpgsqlDbType.Numeric),
+            Col.IntN when size == 1 => (Read(x => (short)x[0]), NpgsqlDbType.Smallint),
+            Col.IntN when size == 2 => (Read(x => BitConverter.ToInt16(x)), NpgsqlDbType.Smallint),
+            Col.IntN when size == 4 => (Read(x => BitConverter.ToInt32(x)), NpgsqlDbType.Integer),
+            Col.IntN => (Read(x => BitConverter.ToInt64(x)), NpgsqlDbType.Bigint),
+            Col.BitN => (Read(x => x[0] != 0), NpgsqlDbType.Boolean),
+            Col.FltN when size == 4 => (Read(x => (double)BitConverter.ToSingle(x)), NpgsqlDbType.Double),
+            Col.FltN => (Read(x => BitConverter.ToDouble(x)), NpgsqlDbType.Double),
+            Col.MoneyN when size == 4 => (Read(x => BitConverter.ToInt32(x) / 10000m), NpgsqlDbType.Numeric),
+            Col.MoneyN => (Read(x => ((long)BitConverter.ToInt32(x) << 32 | BitConverter.ToUInt32(x, 4)) / 10000m), NpgsqlDbType.Numeric),
             _ when size == 4 => (Read(x => new DateTime(1900, 1, 1).AddDays(BitConverter.ToUInt16(x)).AddMinutes(BitConverter.ToUInt16(x, 2))), NpgsqlDbType.Timestamp),
             _ => (Read(x => new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(x)).AddTicks((long)Math.Round(BitConverter.ToUInt32(x, 4) * (TimeSpan.TicksPerSecond / 300.0)))), NpgsqlDbType.Timestamp),
         };

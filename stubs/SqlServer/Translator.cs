@@ -1,17 +1,17 @@
 // Stand-in for SQL Server used for tries and tests: translates the T-SQL batches the program
-// sends into PostgreSQL commands. Only the constructs listed in shared/sql-inventory.md §2 are
+// sends into PostgreSQL commands. Only the constructs listed in README.md ("What it translates") are
 // translated; the rest is left to the functions, domains and operators of schema/compat.sql.
 using System.Text;
 
 namespace SqlServerStandIn;
 
-enum K { Word, Var, Str, Num, Sym, QId }
+enum TokKind { Word, Var, Str, Num, Sym, QId }
 
-readonly record struct Tok(K Kind, string Text, bool Space)
+readonly record struct Tok(TokKind Kind, string Text, bool Space)
 {
-    public string Up => Kind == K.Word ? Text.ToUpperInvariant() : null;
-    public bool Is(string word) => Kind == K.Word && string.Equals(Text, word, StringComparison.OrdinalIgnoreCase);
-    public bool IsSym(string s) => Kind == K.Sym && Text == s;
+    public string Up => Kind == TokKind.Word ? Text.ToUpperInvariant() : null;
+    public bool Is(string word) => Kind == TokKind.Word && string.Equals(Text, word, StringComparison.OrdinalIgnoreCase);
+    public bool IsSym(string s) => Kind == TokKind.Sym && Text == s;
 }
 
 /// <summary>One PostgreSQL command of a translated batch.</summary>
@@ -101,7 +101,7 @@ sealed class Translator
 
     public static string ProcName(string proc)
     {
-        var parts = Tokenize(proc).Where(k => k.Kind is K.Word or K.QId).ToList();
+        var parts = Tokenize(proc).Where(k => k.Kind is TokKind.Word or TokKind.QId).ToList();
         return parts.Count == 0 ? proc : parts[^1].Text.ToLowerInvariant();
     }
 
@@ -123,35 +123,35 @@ sealed class Translator
             if (c == '/' && At(s, i + 1) == '*') { int e = s.IndexOf("*/", i + 2, StringComparison.Ordinal); i = e < 0 ? s.Length : e + 2; space = true; continue; }
             if ((c == 'N' || c == 'n') && At(s, i + 1) == '\'') c = s[++i];
             int start = i;
-            K kind;
-            if (c == '\'') { i = Close(s, i, '\''); kind = K.Str; }
-            else if (c == '[') { i = Close(s, i, ']'); kind = K.QId; }
-            else if (c == '"') { i = Close(s, i, '"'); kind = K.QId; }
+            TokKind kind;
+            if (c == '\'') { i = Close(s, i, '\''); kind = TokKind.Str; }
+            else if (c == '[') { i = Close(s, i, ']'); kind = TokKind.QId; }
+            else if (c == '"') { i = Close(s, i, '"'); kind = TokKind.QId; }
             else if (c == '@' || char.IsLetter(c) || c == '_' || c == '#')
             {
                 i++;
                 while (i < s.Length && (char.IsLetterOrDigit(s[i]) || s[i] is '_' or '#' or '$' or '@')) i++;
-                kind = c == '@' ? K.Var : K.Word;
+                kind = c == '@' ? TokKind.Var : TokKind.Word;
             }
             else if (c == '0' && At(s, i + 1) is 'x' or 'X')
             {
                 for (i += 2; i < s.Length && Uri.IsHexDigit(s[i]); i++) { }
-                kind = K.Num;
+                kind = TokKind.Num;
             }
             else if (char.IsDigit(c) || (c == '.' && char.IsDigit(At(s, i + 1))))
             {
                 while (i < s.Length && (char.IsDigit(s[i]) || s[i] == '.')) i++;
                 if (i < s.Length && s[i] is 'e' or 'E' && (char.IsDigit(At(s, i + 1)) || (At(s, i + 1) is '+' or '-' && char.IsDigit(At(s, i + 2))))) { i += 2; while (i < s.Length && char.IsDigit(s[i])) i++; }
-                kind = K.Num;
+                kind = TokKind.Num;
             }
             else
             {
                 string two = i + 1 < s.Length ? s.Substring(i, 2) : "";
                 i += two is "<>" or "<=" or ">=" or "!=" or "::" or "||" or "!<" or "!>" ? 2 : 1;
-                kind = K.Sym;
+                kind = TokKind.Sym;
             }
             string text = s[start..i];
-            if (kind == K.QId) text = text[1..^1].Replace(c == '[' ? "]]" : "\"\"", c == '[' ? "]" : "\"");
+            if (kind == TokKind.QId) text = text[1..^1].Replace(c == '[' ? "]]" : "\"\"", c == '[' ? "]" : "\"");
             r.Add(new Tok(kind, text, space));
             space = false;
         }
@@ -195,7 +195,7 @@ sealed class Translator
             if (k.IsSym(")")) { if (--depth < 0) return i; continue; }
             if (depth > 0) continue;
             if (k.IsSym(";")) return i;
-            if (k.Kind != K.Word) continue;
+            if (k.Kind != TokKind.Word) continue;
             string u = k.Up, prev = Up(i - 1);
             if (u == "CASE") { cases++; continue; }
             if (u == "END") { if (cases-- == 0) return i; continue; }
@@ -233,21 +233,21 @@ sealed class Translator
                 return new BlockNode(items);
             case "IF":
             {
-                int c = ++p;
-                p = End(c, "IF");
-                int ce = p;
+                int condFrom = ++p;
+                p = End(condFrom, "IF");
+                int condTo = p;
                 var then = Next();
                 if (S(p, ";") && W(p + 1, "ELSE")) p++;
                 Node other = null;
                 if (W(p, "ELSE")) { p++; other = Next(); }
-                return new IfNode(c, ce, then, other);
+                return new IfNode(condFrom, condTo, then, other);
             }
             case "WHILE":
             {
-                int c = ++p;
-                p = End(c, "WHILE");
-                int ce = p;
-                return new WhileNode(c, ce, Next());
+                int condFrom = ++p;
+                p = End(condFrom, "WHILE");
+                int condTo = p;
+                return new WhileNode(condFrom, condTo, Next());
             }
             case "DECLARE":
                 if (W(p + 2, "CURSOR"))
@@ -272,7 +272,7 @@ sealed class Translator
                     return new DeclareNode(vars);
                 }
             case "SET":
-                if (p + 2 < n && t[p + 1].Kind == K.Var && S(p + 2, "="))
+                if (p + 2 < n && t[p + 1].Kind == TokKind.Var && S(p + 2, "="))
                 {
                     string v = t[p + 1].Text;
                     p = End(p + 3, "SET");
@@ -288,12 +288,12 @@ sealed class Translator
                 p = End(p + 1, "FETCH");
                 int f = start;
                 while (f < p && !W(f, "FROM")) f++;
-                var vars = t.Skip(f).Take(p - f).Where(k => k.Kind == K.Var).Select(k => k.Text).ToList();
+                var vars = t.Skip(f).Take(p - f).Where(k => k.Kind == TokKind.Var).Select(k => k.Text).ToList();
                 return new CursorOpNode(w, t[f + 1].Text, vars);
             }
             case "RETURN":
                 p++;
-                if (p < n && t[p].Kind is K.Num or K.Var) p++;
+                if (p < n && t[p].Kind is TokKind.Num or TokKind.Var) p++;
                 return new ReturnNode();
             case "PRINT":
                 p = End(p + 1, w);
@@ -349,7 +349,7 @@ sealed class Translator
         {
             if (t[end].IsSym("(")) depth++;
             else if (t[end].IsSym(")")) depth--;
-            else if (depth == 0 && t[end].Kind == K.Word && ListEnd.Contains(t[end].Up)) break;
+            else if (depth == 0 && t[end].Kind == TokKind.Word && ListEnd.Contains(t[end].Up)) break;
         }
         return Split(i, end);
     }
@@ -365,15 +365,15 @@ sealed class Translator
     {
         var last = t[b - 1];
         if (last.IsSym("*")) return null;
-        if (b - a >= 2 && t[b - 2].Is("AS")) return last.Kind == K.Str ? Unquote(last.Text) : last.Text;
+        if (b - a >= 2 && t[b - 2].Is("AS")) return last.Kind == TokKind.Str ? Unquote(last.Text) : last.Text;
         bool column = (b - a) % 2 == 1;
         for (int j = a; j < b && column; j++)
-            column = (j - a) % 2 == 0 ? t[j].Kind is K.Word or K.QId : t[j].IsSym(".");
+            column = (j - a) % 2 == 0 ? t[j].Kind is TokKind.Word or TokKind.QId : t[j].IsSym(".");
         if (column) return last.Text;
         if (b - a < 2) return "";
         var prev = t[b - 2];
-        bool alias = (last.Kind == K.QId || (last.Kind == K.Word && !NotAlias.Contains(last.Up)))
-            && (prev.IsSym(")") || prev.Kind is K.Num or K.Str or K.QId || (prev.Kind == K.Word && !NotAlias.Contains(prev.Up)));
+        bool alias = (last.Kind == TokKind.QId || (last.Kind == TokKind.Word && !NotAlias.Contains(last.Up)))
+            && (prev.IsSym(")") || prev.Kind is TokKind.Num or TokKind.Str or TokKind.QId || (prev.Kind == TokKind.Word && !NotAlias.Contains(prev.Up)));
         return alias ? last.Text : "";
     }
 
@@ -382,7 +382,7 @@ sealed class Translator
     // ---- expressions ----
 
     /// <summary>Tokens [from, to) in PostgreSQL.</summary>
-    string Expr(int from, int to, Ctx c)
+    string Expr(int from, int to, Ctx ctx)
     {
         var sb = new StringBuilder();
         var suffix = new List<string> { null };   // per parenthesis depth: text after its ')'
@@ -394,30 +394,30 @@ sealed class Translator
             string s = k.Text;
             switch (k.Kind)
             {
-                case K.QId:
+                case TokKind.QId:
                     s = Quote(k.Text);
                     break;
-                case K.Str when W(i - 1, "AS"):
+                case TokKind.Str when W(i - 1, "AS"):
                     s = Quote(Unquote(k.Text));
                     break;
-                case K.Num when s.Length > 1 && s[1] is 'x' or 'X':
+                case TokKind.Num when s.Length > 1 && s[1] is 'x' or 'X':
                     s = $"'\\x{s[2..]}'::bytea";
                     break;
-                case K.Var:
-                    s = c.Params != null && c.Params.TryGetValue(k.Text, out int pn) ? "$" + pn : Quote(k.Text);
+                case TokKind.Var:
+                    s = ctx.Params != null && ctx.Params.TryGetValue(k.Text, out int pn) ? "$" + pn : Quote(k.Text);
                     break;
-                case K.Sym when s == "(":
+                case TokKind.Sym when s == "(":
                     suffix.Add(nextSuffix);
                     limit.Add(null);
                     nextSuffix = null;
                     break;
-                case K.Sym when s == ")" && suffix.Count > 1:
+                case TokKind.Sym when s == ")" && suffix.Count > 1:
                     if (limit[^1] != null) sb.Append(" LIMIT ").Append(limit[^1]);
                     s = ")" + suffix[^1];
                     suffix.RemoveAt(suffix.Count - 1);
                     limit.RemoveAt(limit.Count - 1);
                     break;
-                case K.Word:
+                case TokKind.Word:
                     switch (k.Up)
                     {
                         case "LIKE":
@@ -427,7 +427,7 @@ sealed class Translator
                             nextSuffix = "::int4";
                             break;
                         case "TOP" when Up(i - 1) is "SELECT" or "DISTINCT" or "ALL":
-                            if (S(i + 1, "(")) { int m = Match(i + 1); limit[^1] = Expr(i + 2, m, c); i = m; }
+                            if (S(i + 1, "(")) { int m = Match(i + 1); limit[^1] = Expr(i + 2, m, ctx); i = m; }
                             else limit[^1] = t[++i].Text;
                             continue;
                         case "INSERT" when !W(i + 1, "INTO"):
@@ -438,7 +438,7 @@ sealed class Translator
                             if (S(i + 1, "("))
                             {
                                 int m = Match(i + 1);
-                                var seed = Split(i + 2, m).Select(x => Expr(x.A, x.B, c)).ToList();
+                                var seed = Split(i + 2, m).Select(x => Expr(x.A, x.B, ctx)).ToList();
                                 s += $" (START WITH {seed[0]} INCREMENT BY {(seed.Count > 1 ? seed[1] : "1")})";
                                 i = m;
                             }
@@ -469,11 +469,11 @@ sealed class Translator
                             i = Match(i + 1);
                             break;
                         default:
-                            if (c.Missing != null && k.Text.Equals(c.Missing, StringComparison.OrdinalIgnoreCase) && !S(i - 1, ".") && !S(i + 1, "."))
+                            if (ctx.Missing != null && k.Text.Equals(ctx.Missing, StringComparison.OrdinalIgnoreCase) && !S(i - 1, ".") && !S(i + 1, "."))
                             {
-                                s = $"(SELECT * FROM {c.Other} WHERE false)";
-                                bool aliased = i + 1 < to && (t[i + 1].Kind == K.QId || (t[i + 1].Kind == K.Word && (!NotAlias.Contains(t[i + 1].Up) || W(i + 1, "AS"))));
-                                if (!aliased) s += " AS " + c.Missing;
+                                s = $"(SELECT * FROM {ctx.Other} WHERE false)";
+                                bool aliased = i + 1 < to && (t[i + 1].Kind == TokKind.QId || (t[i + 1].Kind == TokKind.Word && (!NotAlias.Contains(t[i + 1].Up) || W(i + 1, "AS"))));
+                                if (!aliased) s += " AS " + ctx.Missing;
                             }
                             break;
                     }
@@ -521,7 +521,7 @@ sealed class Translator
     /// <summary>Remembers the spelling of mixed-case names (PostgreSQL folds them) for result column names.</summary>
     static Step Spellings(string scope, IEnumerable<Tok> toks)
     {
-        var names = toks.Where(k => (k.Kind == K.QId || (k.Kind == K.Word && !Keywords.Contains(k.Up))) && k.Text != k.Text.ToLowerInvariant()).Select(k => Literal(k.Text)).Distinct().ToList();
+        var names = toks.Where(k => (k.Kind == TokKind.QId || (k.Kind == TokKind.Word && !Keywords.Contains(k.Up))) && k.Text != k.Text.ToLowerInvariant()).Select(k => Literal(k.Text)).Distinct().ToList();
         return new Step { Sql = $"SELECT mssql_name({Literal(scope)}, ARRAY[{string.Join(",", names)}]::text[])", Hidden = true };
     }
 
@@ -551,7 +551,7 @@ sealed class Translator
     }
 
     bool IsAssignment(SqlNode s) => s.Kind == "SELECT" && SelectItems(s.From, s.To, out _) is var items
-        && items.Count > 0 && t[items[0].A].Kind == K.Var && S(items[0].A + 1, "=");
+        && items.Count > 0 && t[items[0].A].Kind == TokKind.Var && S(items[0].A + 1, "=");
 
     /// <summary>The name at i ([dbo.]name), advancing i past it.</summary>
     string NameAt(ref int i)
@@ -587,7 +587,7 @@ sealed class Translator
             plan.Steps.Add(new Step { Sql = $"CREATE OR REPLACE FUNCTION {fn}() RETURNS trigger LANGUAGE plpgsql AS {body}", Hidden = true });
             plan.Steps.Add(new Step { Sql = $"CREATE TRIGGER {fn} AFTER {ev} ON {Quote(table)} REFERENCING {refs} FOR EACH STATEMENT EXECUTE FUNCTION {fn}()", Hidden = true });
         }
-        plan.Steps.Add(Spellings("", new[] { new Tok(K.Word, name, false) }));
+        plan.Steps.Add(Spellings("", new[] { new Tok(TokKind.Word, name, false) }));
         plan.Transaction = true;
     }
 
@@ -596,7 +596,7 @@ sealed class Translator
         int i = s.From + 2;
         string name = NameAt(ref i);
         int body = i;
-        while (body < n && !(W(body, "AS") && t[body - 1].Kind != K.Var)) body = S(body, "(") ? Match(body) + 1 : body + 1;
+        while (body < n && !(W(body, "AS") && t[body - 1].Kind != TokKind.Var)) body = S(body, "(") ? Match(body) + 1 : body + 1;
         int from = i, to = body;
         if (S(from, "(") && S(to - 1, ")")) { from++; to--; }
         var ctx = new Ctx();
@@ -614,7 +614,7 @@ sealed class Translator
         cursors = new(StringComparer.OrdinalIgnoreCase);
         string fn = Function(Statements(s.To), ctx, null);
         plan.Steps.Add(new Step { Sql = $"CREATE FUNCTION {Quote(name)}({string.Join(", ", pars)}) RETURNS SETOF refcursor LANGUAGE plpgsql AS {fn}", Hidden = true });
-        plan.Steps.Add(Spellings("", new[] { new Tok(K.Word, name, false) }));
+        plan.Steps.Add(Spellings("", new[] { new Tok(TokKind.Word, name, false) }));
         plan.Steps.Add(Spellings(name.ToLowerInvariant(), t.Skip(body + 1).Take(s.To - body - 1)));
         plan.Transaction = true;
     }

@@ -50,8 +50,8 @@ public class DokumentyTests
     static ArrayList WystawFaktureWCzesciach(Pda pda, string guid)
     {
         Dokument fs = new Dokument { TypDokumentu = 2, KontrahentId = 1, GUID = guid, LiczonyOdCenNetto = true, PlatnoscKredytKwota = 50,
-            FlagaWlasna = new FlagaWlasna { Id = 3, TypObiektu = 4, Komentarz = "Dostawa jutro" } };
-        PoleWlasne pole = new PoleWlasne { Id = 1, TypInt = 3 };
+            FlagaWlasna = new FlagaWlasna { Id = 3, TypObiektu = (int)FlagaWlasna.TypObiektuEnum.FS, Komentarz = "Dostawa jutro" } };
+        PoleWlasne pole = new PoleWlasne { Id = 1, TypInt = (int)PoleWlasne.TypPolaWlasnego.Teskt };
         pole.Ustaw("ZAM-7");
         fs.PolaWlasne.Add(pole);
         pda.Wywolaj("PrzeslijDokument", fs);
@@ -181,7 +181,7 @@ public class DokumentyTests
             Assert.EndsWith("%%EOF\n", dane);
             foreach (string s in new[] { "/Count 2", "(Faktura sprzedazy FS 1/" + Rok + ")", "(Paragon PA 1/" + Rok + ")", "(KOPIA)", "(Razem netto: 12.00, razem brutto: 14.76)" })
                 Assert.Contains(s, dane);
-            Assert.Contains("Nie ma dokumentu o identyfikatorze 999", Blad(() => pda.Wywolaj("printDokument", 999, (byte)1, false)));
+            Assert.Contains("Nie ma dokumentu o identyfikatorze 999", Blad(() => pda.Wywolaj("printDokument", 999, (byte)Wydruk.TypWydruku.TEKSTOWY, false)));
 
             TcpListener wolny = new TcpListener(IPAddress.Loopback, 0);
             wolny.Start();

@@ -23,7 +23,7 @@ public class LogowanieTests : IClassFixture<SerwerTestowy>
     public void UzgodnienieWersji()
     {
         Pda pda = serwer.Polacz("WERSJA");
-        Func<string, APPVersion> wersja = v => (APPVersion)pda.O.invoke("ProduktVersion", new APPVersion { ProductVersion = v });
+        Func<string, APPVersion> wersja = v => (APPVersion)pda.Obiekt.invoke("ProduktVersion", new APPVersion { ProductVersion = v });
         Assert.Equal("1.7.0.0", wersja("1.7.2").ProductVersion);
         Assert.Equal(new[] { true, true, true, false, false }, new[] { "1.7.2", "1.8", "2.0.0", "1.6.9", "0.9" }.Select(v => wersja(v).ServerAllowConnection));
     }
@@ -33,11 +33,11 @@ public class LogowanieTests : IClassFixture<SerwerTestowy>
     {
         CechaKontrahenta mobilny = zarzadzanie.Kontrahenci_ZwrocCechy().Single(c => c.Nazwa == "Mobilny");
         zarzadzanie.Uzytkownicy_Modyfikuj(1, mobilny, "LOG-A", new ArrayList { 1 }, null, true, true, 2);
-        Pda a = serwer.Polacz("LOG-A");
-        Assert.Equal(4, ((Error)a.Zaloguj("zle")).ErrorId);
-        var ok = Assert.IsType<LoginResponse>(a.Zaloguj("jan123"));
+        Pda pda = serwer.Polacz("LOG-A");
+        Assert.Equal(4, ((Error)pda.Zaloguj("zle")).ErrorId);
+        var ok = Assert.IsType<LoginResponse>(pda.Zaloguj("jan123"));
         Assert.Equal(new object[] { 1, Global.Parametry.PodmiotGUID, mobilny.Id, 2, false }, new object[] { ok.IdMagazynu, ok.GUID, ok.CechaKh, ok.Blokada, ok.EmailOK });
-        Assert.Equal(1, a.Daj<int>("ZwrocIdTowaru", "5901234123457"));
+        Assert.Equal(1, pda.Daj<int>("ZwrocIdTowaru", "5901234123457"));
         Assert.Equal(3, ((Error)serwer.Polacz("LOG-X").Zaloguj("jan123")).ErrorId);
 
         // Nowy identyfikator urzadzenia ze starym: konto i cecha przechodza na nowy, stary jest nieznany.
@@ -92,7 +92,7 @@ public class SesjaTests : IClassFixture<SerwerTestowy>
         Pda obcy = serwer.Polacz("SES-0");
         Assert.Equal(0, obcy.Daj<int>("Ping"));
         // Argument innego typu daje blad polecenia, wywolanie zwolnionego obiektu - blad ORB; polaczenie zostaje.
-        Assert.IsType<Error>(obcy.O.invoke("ProduktVersion", new Request()));
+        Assert.IsType<Error>(obcy.Obiekt.invoke("ProduktVersion", new Request()));
         ORBObject zwolniony = obcy.Klient.createRemoteObject(SerwerTestowy.KlasaZdalna);
         zwolniony.release();
         Assert.Equal("object Index invalid", Assert.Throws<FGException>(() => zwolniony.invoke("Ping", new Request())).mMessage);

@@ -28,10 +28,10 @@ public class SerwerTestowy : BazaTestowa
 
     public SerwerTestowy()
     {
-        var l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        Port = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
+        var wolny = new TcpListener(IPAddress.Loopback, 0);
+        wolny.Start();
+        Port = ((IPEndPoint)wolny.LocalEndpoint).Port;
+        wolny.Stop();
         Global.Parametry.Adres = "127.0.0.1";
         Global.Parametry.Port = Port;
         Licencja.MaxLicenseCount = 5;
@@ -85,14 +85,14 @@ public class SerwerTestowy : BazaTestowa
 public class Pda
 {
     public readonly ORBClient Klient;
-    public readonly ORBObject O;
+    public readonly ORBObject Obiekt;
     public readonly string Id;
     public long Tics;
 
     public Pda(ORBClient klient, string id)
     {
         Klient = klient;
-        O = klient.createRemoteObject(SerwerTestowy.KlasaZdalna);
+        Obiekt = klient.createRemoteObject(SerwerTestowy.KlasaZdalna);
         Id = id;
     }
 
@@ -100,7 +100,7 @@ public class Pda
     public FGSerializeable Zaloguj(string haslo, string staryIdPda = "")
     {
         var req = new LoginRequest { Id_pda = Id, Id_pda_old = staryIdPda, Sha1Pass = AlgSHA1.EncryptAndGetString(haslo) };
-        FGSerializeable wynik = O.invokeLogOn("loguj", req, AlgMD5.EncryptAndGetString(haslo));
+        FGSerializeable wynik = Obiekt.invokeLogOn("loguj", req, AlgMD5.EncryptAndGetString(haslo));
         if (wynik is LoginResponse)
             Tics = ((LoginResponse)wynik).Time;
         return wynik;
@@ -112,7 +112,7 @@ public class Pda
         var req = new Request { Id_pda = Id, Tics = Tics };
         foreach (object a in argumenty)
             req.addArgument(a);
-        FGSerializeable wynik = O.invoke(polecenie, req);
+        FGSerializeable wynik = Obiekt.invoke(polecenie, req);
         if (wynik is Error)
             throw new System.Exception(((Error)wynik).ErrorId + ": " + ((Error)wynik).Msg);
         return (Response)wynik;
@@ -123,7 +123,7 @@ public class Pda
     {
         try
         {
-            O.invoke(polecenie, new Request { Id_pda = Id, Tics = Tics });
+            Obiekt.invoke(polecenie, new Request { Id_pda = Id, Tics = Tics });
             return false;
         }
         catch (System.Exception)

@@ -8,10 +8,10 @@ public class SferaTests
     [Fact]
     public void KonfiguracjaZapisanaWczytujeSieZPowrotem()
     {
-        var p = new Parameters { SerwerSQL = "serwer,1433", LoginSQL = "sa", HasloSQL = "Tajne!1", Podmiot = "Firma", Port = 5000,
+        var zapisane = new Parameters { SerwerSQL = "serwer,1433", LoginSQL = "sa", HasloSQL = "Tajne!1", Podmiot = "Firma", Port = 5000,
             SferaCiagleAktywna = true, MailSmtpHost = "smtp", MailPassword = "poczta", MailEnabled = true };
         string plik = Path.GetTempFileName();
-        Sfera.saveToXML(plik, p);
+        Sfera.saveToXML(plik, zapisane);
 
         GT gt = new GT();
         gt.Wczytaj(plik);
@@ -21,16 +21,16 @@ public class SferaTests
         Assert.Equal(AutentykacjaEnum.gtaAutentykacjaMieszana, gt.Autentykacja);
         Assert.Equal("Tajne!1", Tools.decryptRC4(gt.UzytkownikHaslo));
 
-        var q = new Parameters();
-        q.StartParameters();
-        Sfera.readAdditionalInformation(plik, q);
+        var wczytane = new Parameters();
+        wczytane.StartParameters();
+        Sfera.readAdditionalInformation(plik, wczytane);
         File.Delete(plik);
-        Assert.Equal(gt.UzytkownikHaslo, q.EncryptedPwdSQL);
-        Assert.Equal(5000, q.Port);
-        Assert.True(q.SferaCiagleAktywna);
-        Assert.Equal("smtp", q.MailSmtpHost);
-        Assert.Equal("poczta", q.MailPassword);
-        Assert.True(q.MailEnabled);
-        Assert.Null(q.MailUser);
+        Assert.Equal(gt.UzytkownikHaslo, wczytane.EncryptedPwdSQL);
+        Assert.Equal(5000, wczytane.Port);
+        Assert.True(wczytane.SferaCiagleAktywna);
+        Assert.Equal("smtp", wczytane.MailSmtpHost);
+        Assert.Equal("poczta", wczytane.MailPassword);
+        Assert.True(wczytane.MailEnabled);
+        Assert.Null(wczytane.MailUser);
     }
 }

@@ -103,12 +103,12 @@ public class SynchronizacjaTests : IClassFixture<SerwerTestowy>
         Assert.True(pda.Daj<bool>("OznaczWszystkieZdjeciaDoSynchronizacji"));
         Assert.Equal(1, pda.Daj<int>("LiczbaZdjecDoAktualizacji"));
         ZmianaZdjecia zdjecie = pda.Daj<ZmianaZdjecia>("ZwrocZdjecieDoAktualizacji", 16, 16);
-        Assert.Equal(new[] { 0, 3 }, new[] { zdjecie.ZmianaZdjeciaEnum, zdjecie.IdTowaru });
+        Assert.Equal(new[] { (int)ZmianaZdjeciaEnum.zmieniono, 3 }, new[] { zdjecie.ZmianaZdjeciaEnum, zdjecie.IdTowaru });
         Assert.NotEmpty(zdjecie.Zdejcie);
         pda.Wywolaj("PotwierdzAktualizacje", zdjecie.IdZmiany, zdjecie.NumerZmiany);
-        Assert.Equal(2, pda.Daj<ZmianaZdjecia>("ZwrocZdjecieDoAktualizacji", 16, 16).ZmianaZdjeciaEnum);
-        Assert.Equal(2, pda.Daj<ZmianaZdjecia>("ZwrocZmianeZdjecia", 3, zdjecie.Id, 16, 16).ZmianaZdjeciaEnum);
-        Assert.Equal(0, pda.Daj<ZmianaZdjecia>("ZwrocZmianeZdjecia", 3, -1, 16, 16).ZmianaZdjeciaEnum);
+        Assert.Equal((int)ZmianaZdjeciaEnum.koniecZmian, pda.Daj<ZmianaZdjecia>("ZwrocZdjecieDoAktualizacji", 16, 16).ZmianaZdjeciaEnum);
+        Assert.Equal((int)ZmianaZdjeciaEnum.koniecZmian, pda.Daj<ZmianaZdjecia>("ZwrocZmianeZdjecia", 3, zdjecie.Id, 16, 16).ZmianaZdjeciaEnum);
+        Assert.Equal((int)ZmianaZdjeciaEnum.zmieniono, pda.Daj<ZmianaZdjecia>("ZwrocZmianeZdjecia", 3, -1, 16, 16).ZmianaZdjeciaEnum);
 
         Sql("INSERT INTO tw_ZdjecieTw (zd_IdTowar, zd_Glowne, zd_Zdjecie) SELECT 1, 1, zd_Zdjecie FROM tw_ZdjecieTw WHERE zd_IdTowar = 3");
         Sql("DELETE FROM tw_ZdjecieTw WHERE zd_IdTowar = 3");
@@ -117,7 +117,7 @@ public class SynchronizacjaTests : IClassFixture<SerwerTestowy>
         pda.Wywolaj("PotwierdzAktualizacje", pierwsza.IdZmiany, pierwsza.NumerZmiany);
         ZmianaZdjecia druga = pda.Daj<ZmianaZdjecia>("ZwrocZdjecieDoAktualizacji", 16, 16);
         Assert.Equal(new[] { "0:1", "1:3" }, new[] { pierwsza, druga }.Select(z => z.ZmianaZdjeciaEnum + ":" + z.IdTowaru).OrderBy(z => z));
-        Assert.Equal(1, pda.Daj<ZmianaZdjecia>("ZwrocZmianeZdjecia", 3, zdjecie.Id, 16, 16).ZmianaZdjeciaEnum);
+        Assert.Equal((int)ZmianaZdjeciaEnum.usunieto, pda.Daj<ZmianaZdjecia>("ZwrocZmianeZdjecia", 3, zdjecie.Id, 16, 16).ZmianaZdjeciaEnum);
 
         // Zdjecie wieksze od pola szerszego niz wysokie miesci sie w nim w swoich proporcjach.
         pda.Wywolaj("PotwierdzAktualizacje", druga.IdZmiany, druga.NumerZmiany);
