@@ -1,5 +1,7 @@
 using System;
 using System.Data.SqlClient;
+using System.Net;
+using System.Net.Sockets;
 using libraryForClientAndServer;
 using SerwerWspolneNamespace;
 using SubiektGTDatabase;
@@ -28,6 +30,16 @@ public class BazaTestowa : IDisposable
     public Parameters Parametry()
     {
         return new Parameters { SerwerSQL = Serwer, LoginSQL = Login, HasloSQL = Haslo, Podmiot = Podmiot };
+    }
+
+    /// <summary>Port wolny w tej chwili; stale porty z zakresu efemerycznego bywaja zajete przez polaczenia klienckie.</summary>
+    public static int WolnyPort()
+    {
+        var wolny = new TcpListener(IPAddress.Loopback, 0);
+        wolny.Start();
+        int port = ((IPEndPoint)wolny.LocalEndpoint).Port;
+        wolny.Stop();
+        return port;
     }
 
     public static void Master(string sql)

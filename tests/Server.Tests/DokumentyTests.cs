@@ -4,8 +4,6 @@ using System.Data;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using libraryForClientAndServer;
@@ -183,10 +181,7 @@ public class DokumentyTests
                 Assert.Contains(s, dane);
             Assert.Contains("Nie ma dokumentu o identyfikatorze 999", Blad(() => pda.Wywolaj("printDokument", 999, (byte)Wydruk.TypWydruku.TEKSTOWY, false)));
 
-            TcpListener wolny = new TcpListener(IPAddress.Loopback, 0);
-            wolny.Start();
-            int port = ((IPEndPoint)wolny.LocalEndpoint).Port;
-            wolny.Stop();
+            int port = BazaTestowa.WolnyPort();
             string skrzynka = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "smtp" + port)).FullName;
             using (Process smtp = SerwerSmtp(port, skrzynka))
             {

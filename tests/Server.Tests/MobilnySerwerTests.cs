@@ -20,7 +20,7 @@ public class MobilnySerwerTests : IClassFixture<BazaTestowa>
 
         var ustawienia = baza.Parametry();
         ustawienia.Adres = "127.0.0.1";
-        ustawienia.Port = 47801;
+        ustawienia.Port = BazaTestowa.WolnyPort();
         var blad = Assert.Throws<System.Exception>(() => serwer.Konfiguruj(ustawienia));
         Assert.Contains("Niepoprawne uprawnienia dla podmiotu: " + baza.Podmiot, blad.Message);
         Assert.Equal(KonfiguracjaEnum.KONFIGURACJA_ZLA, serwer.ZwrocStanKonfiguracji());

@@ -30,7 +30,7 @@ public class OknoGlowneFormTests : IClassFixture<BazaTestowa>
             Pole<TextBox>(okno, "tbHasloSQL").Text = BazaTestowa.Haslo;
             Pole<TextBox>(okno, "tbPodmiot").Text = baza.Podmiot;
             Pole<TextBox>(okno, "tbAdres").Text = "127.0.0.1";
-            Pole<NumericUpDown>(okno, "nudPort").Value = 47802;
+            Pole<NumericUpDown>(okno, "nudPort").Value = BazaTestowa.WolnyPort();
             Pole<Button>(okno, "bZapisz").PerformClick();
 
             Assert.True(File.Exists(StaleMobilnySubiekt.MobilnySubiektStartUpFile));

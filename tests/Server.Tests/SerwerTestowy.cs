@@ -1,6 +1,4 @@
 using System.Collections;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using libraryForClientAndServer;
 using MobilnySubiektSerwer;
@@ -28,10 +26,7 @@ public class SerwerTestowy : BazaTestowa
 
     public SerwerTestowy()
     {
-        var wolny = new TcpListener(IPAddress.Loopback, 0);
-        wolny.Start();
-        Port = ((IPEndPoint)wolny.LocalEndpoint).Port;
-        wolny.Stop();
+        Port = WolnyPort();
         Global.Parametry.Adres = "127.0.0.1";
         Global.Parametry.Port = Port;
         Licencja.MaxLicenseCount = 5;
